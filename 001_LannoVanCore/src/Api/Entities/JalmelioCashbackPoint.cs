@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace LannoVan.Core.Api.Entities
+{
+    /// <summary>
+    /// A shop cashback point. Its converter builds it, then LocationEntityConverter sets Id and
+    /// coordinates.
+    /// </summary>
+    public class JalmelioCashbackPoint : LocationBase
+    {
+        private string address1;
+        private string address2;
+        private string address3;
+        private string address4;
+        private string address5;
+        private string postCode;
+        private string locationName;
+        /// <summary>
+        /// Null when not yet set; IsOpenAtDateTime then reports closed.
+        /// </summary>
+        private IList<JalmelioCashbackPointOpeningHours> openingHours;
+
+        public string Address1
+        {
+            get { return address1; }
+            set
+            {
+                if (address1 != value)
+                {
+                    address1 = value;
+                    OnPropertyChanged("Address1");
+                }
+            }
+        }
+
+        public string Address2
+        {
+            get { return address2; }
+            set
+            {
+                if (address2 != value)
+                {
+                    address2 = value;
+                    OnPropertyChanged("Address2");
+                }
+            }
+        }
+
+        public string Address3
+        {
+            get { return address3; }
+            set
+            {
+                if (address3 != value)
+                {
+                    address3 = value;
+                    OnPropertyChanged("Address3");
+                }
+            }
+        }
+
+        public string Address4
+        {
+            get { return address4; }
+            set
+            {
+                if (address4 != value)
+                {
+                    address4 = value;
+                    OnPropertyChanged("Address4");
+                }
+            }
+        }
+
+        public string Address5
+        {
+            get { return address5; }
+            set
+            {
+                if (address5 != value)
+                {
+                    address5 = value;
+                    OnPropertyChanged("Address5");
+                }
+            }
+        }
+
+        public string PostCode
+        {
+            get { return postCode; }
+            set
+            {
+                if (postCode != value)
+                {
+                    postCode = value;
+                    OnPropertyChanged("PostCode");
+                }
+            }
+        }
+
+        public string LocationName
+        {
+            get { return locationName; }
+            set
+            {
+                if (locationName != value)
+                {
+                    locationName = value;
+                    OnPropertyChanged("LocationName");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Replacing the list notifies; changing items inside it does not.
+        /// </summary>
+        public IList<JalmelioCashbackPointOpeningHours> OpeningHours
+        {
+            get { return openingHours; }
+            set
+            {
+                if (openingHours != value)
+                {
+                    openingHours = value;
+                    OnPropertyChanged("OpeningHours");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Open if any day entry covers the time; null or empty hours give false.
+        /// </summary>
+        public bool IsOpenAtDateTime(DateTime dateTime)
+            => OpeningHours?.Any(o => o.IsOpenAtDateTime(dateTime)) ?? false;
+    }
+}

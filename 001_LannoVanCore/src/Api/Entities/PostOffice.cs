@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace LannoVan.Core.Api.Entities
+{
+    /// <summary>
+    /// A post office. Its converter maps the JSON field "Hearing" to HearingLoop.
+    /// </summary>
+    public class PostOffice : LocationBase
+    {
+        private string address1;
+        private string address2;
+        private string address3;
+        private string address4;
+        private string address5;
+        private string postCode;
+        private string locationName;
+        /// <summary>
+        /// Null when not yet set; IsOpenAtDateTime then reports closed.
+        /// </summary>
+        private IList<PostOfficeOpeningHours> openingHours;
+        private bool wheelChair;
+        private bool stepFreeAccess;
+        private bool hearingLoop;
+        private bool visualImpairment;
+
+        public string Address1
+        {
+            get { return address1; }
+            set
+            {
+                if (address1 != value)
+                {
+                    address1 = value;
+                    OnPropertyChanged("Address1");
+                }
+            }
+        }
+
+        public string Address2
+        {
+            get { return address2; }
+            set
+            {
+                if (address2 != value)
+                {
+                    address2 = value;
+                    OnPropertyChanged("Address2");
+                }
+            }
+        }
+
+        public string Address3
+        {
+            get { return address3; }
+            set
+            {
+                if (address3 != value)
+                {
+                    address3 = value;
+                    OnPropertyChanged("Address3");
+                }
+            }
+        }
+
+        public string Address4
+        {
+            get { return address4; }
+            set
+            {
+                if (address4 != value)
+                {
+                    address4 = value;
+                    OnPropertyChanged("Address4");
+                }
+            }
+        }
+
+        public string Address5
+        {
+            get { return address5; }
+            set
+            {
+                if (address5 != value)
+                {
+                    address5 = value;
+                    OnPropertyChanged("Address5");
+                }
+            }
+        }
+
+        public string PostCode
+        {
+            get { return postCode; }
+            set
+            {
+                if (postCode != value)
+                {
+                    postCode = value;
+                    OnPropertyChanged("PostCode");
+                }
+            }
+        }
+
+        public string LocationName
+        {
+            get { return locationName; }
+            set
+            {
+                if (locationName != value)
+                {
+                    locationName = value;
+                    OnPropertyChanged("LocationName");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Replacing the list notifies; edits inside the same list do not.
+        /// </summary>
+        public IList<PostOfficeOpeningHours> OpeningHours
+        {
+            get { return openingHours; }
+            set
+            {
+                if (openingHours != value)
+                {
+                    openingHours = value;
+                    OnPropertyChanged("OpeningHours");
+                }
+            }
+        }
+
+        public bool WheelChair
+        {
+            get { return wheelChair; }
+            set
+            {
+                if (wheelChair != value)
+                {
+                    wheelChair = value;
+                    OnPropertyChanged("WheelChair");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The field is named stepFreeAccess but notifications use "StepFree".
+        /// </summary>
+        public bool StepFree
+        {
+            get { return stepFreeAccess; }
+            set
+            {
+                if (stepFreeAccess != value)
+                {
+                    stepFreeAccess = value;
+                    OnPropertyChanged("StepFree");
+                }
+            }
+        }
+
+        public bool HearingLoop
+        {
+            get { return hearingLoop; }
+            set
+            {
+                if (hearingLoop != value)
+                {
+                    hearingLoop = value;
+                    OnPropertyChanged("HearingLoop");
+                }
+            }
+        }
+
+        public bool VisualImpairment
+        {
+            get { return visualImpairment; }
+            set
+            {
+                if (visualImpairment != value)
+                {
+                    visualImpairment = value;
+                    OnPropertyChanged("VisualImpairment");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Open if any day entry covers the time; null or empty hours give false.
+        /// </summary>
+        public bool IsOpenAtDateTime(DateTime dateTime)
+            => OpeningHours?.Any(o => o.IsOpenAtDateTime(dateTime)) ?? false;
+    }
+}

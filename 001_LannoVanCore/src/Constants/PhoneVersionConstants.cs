@@ -1,0 +1,11 @@
+namespace LannoVan.Core.Constants
+{
+    /// <summary>
+    /// Major OS version numbers, for comparing against the running device's version.
+    /// </summary>
+    public static class PhoneVersionConstants
+    {
+        public static int iOS_14 = 14;
+        public static int API_11 = 11;
+    }
+}

@@ -1,0 +1,59 @@
+using LannoVan.Api.Entities;
+using LannoVan.Constants;
+using LannoVan.Maps;
+using System;
+
+namespace LannoVan.Droid.Maps
+{
+    /// <summary>
+    /// Maps a location to its pin image and drawing order, where ATM_CT and ATM types are split
+    /// further by whether they charge.
+    /// </summary>
+    public class LocationImageResolver : ILocationImageResolver
+    {
+        public string GetImageFilename(LocationBase location)
+        {
+            switch (location)
+            {
+                // Case order matters: the charged test has to come before the plain ATM_CT case,
+                // which matches any charge.
+                case Atm atm when location.Type == "ATM_CT" && atm.Charge > 0:
+                    return "atm_ct_charge";
+                case Atm atm when location.Type == "ATM_CT":
+                    return "atm_ct_no_charge";
+                case Atm atm when location.Type == "ATM" && atm.Charge > 0:
+                    return "atm_charge";
+                // Any other ATM type, including an unknown one, falls through here and is shown
+                // without a charge.
+                case Atm atm:
+                    return "atm_no_charge";
+                case PostOffice post:
+                    return "post_office";
+                default:
+                    // Unlike GetZIndex, an unknown location type throws here instead of falling
+                    // back to a default.
+                    throw new ArgumentException("Unsupported location type", nameof(location));
+            }
+        }
+
+        public int GetZIndex(LocationBase location)
+        {
+            switch (location)
+            {
+                case Atm atm when location.Type == "ATM_CT" && atm.Charge > 0:
+                    return MapPinZIndexConstants.PayToUseCT;
+                case Atm atm when location.Type == "ATM_CT" && atm.Charge <= 0:
+                    return MapPinZIndexConstants.FreeToUseCT;
+                // Unlike GetImageFilename, any non-CT type with a charge ranks as a paid ATM.
+                case Atm atm when atm.Charge > 0:
+                    return MapPinZIndexConstants.PayToUseAtm;
+                case Atm atm when atm.Charge <= 0:
+                    return MapPinZIndexConstants.FreeToUseAtm;
+                case PostOffice post:
+                    return MapPinZIndexConstants.PostOffice;
+                default:
+                    return MapPinZIndexConstants.DefaultValue;
+            }
+        }
+    }
+}

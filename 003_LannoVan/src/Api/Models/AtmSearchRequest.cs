@@ -1,0 +1,49 @@
+using LannoVan.ViewModels;
+using Newtonsoft.Json.Linq;
+using System.Linq;
+
+namespace LannoVan.Api.Models
+{
+  /// <summary>
+  /// Body of a nearby search: the point plus the flags from the advanced-search view model.
+  /// </summary>
+  public class AtmSearchRequest
+  {
+    public double Latitude { get; set; }
+    public double Longitude { get; set; }
+    public AtmAdvancedSearchViewModel AdvancedSearchParameters { get; set; }
+
+    /// <summary>
+    /// AdvancedSearchParameters must be set; the flags are read from it without a null check.
+    /// </summary>
+    public JObject ToJson()
+    {
+      var toRet = new JObject();
+      
+      toRet.Add("Latitude", this.Latitude);
+      toRet.Add("Longitude", this.Longitude);
+      toRet.Add("FiverNotes", this.AdvancedSearchParameters.FiverNotes);
+      toRet.Add("Audio", this.AdvancedSearchParameters.Audio);
+      toRet.Add("PinManagement", this.AdvancedSearchParameters.PinManagement);
+      toRet.Add("Wheelchair", this.AdvancedSearchParameters.Wheelchair);
+      toRet.Add("OnlyFreeToUse", this.AdvancedSearchParameters.OnlyFreeToUse);
+      toRet.Add("IncludePostOffices", this.AdvancedSearchParameters.IncludePostOffices);
+      // Type ids go as a comma-separated string: "1,3" when cashback at the till is included,
+      // otherwise "1".
+      toRet.Add("ATMTypeIds", this.AdvancedSearchParameters.IncludeCashbackAtTheTill ? "1,3" : "1");
+
+      // When every bank is selected, an empty list is sent rather than every name. An empty
+      // InstitutionList also counts as all selected.
+      if (this.AdvancedSearchParameters.InstitutionList.All(ins => ins.WillFilter))
+      {
+        toRet.Add("InstitutionNames", new JArray());
+      }
+      else
+      {
+        toRet.Add("InstitutionNames", new JArray(this.AdvancedSearchParameters.InstitutionList.Where(ins => ins.WillFilter).Select(ins => ins.InstitutionName)));
+      }
+
+      return toRet;
+    }
+  }
+}

@@ -1,0 +1,11 @@
+namespace LannoVan.Constants
+{
+    /// <summary>
+    /// Major OS version thresholds used for platform checks.
+    /// </summary>
+    public static class PhoneVersionConstants
+    {
+        public static int iOS_14 = 14;
+        public static int API_11 = 11;
+    }
+}

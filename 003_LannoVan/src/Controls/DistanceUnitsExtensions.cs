@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using LannoVan.ViewModels;
+using Xamarin.Forms;
+
+namespace LannoVan.Controls
+{
+    public static class DistanceUnitsExtensions
+    {
+        /// <summary>
+        /// Matching is case-insensitive and on substrings, and "miles" is checked first, so "Miles
+        /// (km)" gives Miles; a name with no match also gives Miles, and a null name throws.
+        /// </summary>
+        public static DistanceUnits GetFileTypeFromName(string name)
+        {
+            if (name.ToLower().Contains("miles"))
+            {
+                return DistanceUnits.Miles;
+            }
+            else if (name.ToLower().Contains("km") || name.ToLower().Contains("meters"))
+            {
+                return DistanceUnits.Kilometers;
+            }
+            return DistanceUnits.Miles;
+        }
+
+        /// <summary>
+        /// One entry per enum member in declaration order, using the member names, which
+        /// GetFileTypeFromName maps back.
+        /// </summary>
+        public static List<string> ReturnAllAsList()
+        {
+            List<string> fileTypeOptions = new List<string>();
+
+            foreach (DistanceUnits op in Enum.GetValues(typeof(DistanceUnits)))
+            {
+                fileTypeOptions.Add(op.ToString());
+            }
+
+            return fileTypeOptions;
+        }
+    }
+}

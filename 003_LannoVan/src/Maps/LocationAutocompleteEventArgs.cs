@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace LannoVan.Maps
+{
+    /// <summary>
+    /// Results starts as an empty list, so it is non-null unless a caller sets it to null.
+    /// </summary>
+    public class LocationAutocompleteEventArgs
+    {
+        public LocationAutocompleteEventArgs()
+        {
+            Results = new List<string>();
+        }
+
+        public List<string> Results { get; set; }
+    }
+}

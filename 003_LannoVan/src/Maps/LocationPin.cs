@@ -1,0 +1,85 @@
+using LannoVan.Api.Entities;
+using LannoVan.Constants;
+using Xamarin.Forms.Maps;
+
+namespace LannoVan.Maps
+{
+    /// <summary>
+    /// Map pin for a location. Label, position and image are derived from the location on each
+    /// read, not stored.
+    /// </summary>
+    public class LocationPin : Pin
+    {
+        private readonly ILocationImageResolver locationImageResolver;
+
+        public LocationPin(LocationBase location, ILocationImageResolver locationImageResolver)
+        {
+            this.locationImageResolver = locationImageResolver;
+
+            Location = location;
+        }
+
+        public LocationBase Location { get; internal set; }
+
+        public override string Label
+        {
+            get
+            {
+                // Location types other than "ATM_CT" and "Post Office" are cast to Atm and throw
+                // InvalidCastException if they are not ATMs.
+                switch (Location.Type)
+                {
+                    case var type when type == "ATM_CT":
+                        Atm location = (Atm)Location;
+                        return $"{TorveMex.CashAtTheTill} {(location.Charge > 0 ? "(Pay to Use)" : "(Free to Use)")}";
+
+                    case var type when type == "Post Office":
+                        return "Post Office";
+
+                    default:
+                        return ((Atm)Location).Title;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Read-only override: the base setter is never used, so setting Position has no effect on
+        /// this pin.
+        /// </summary>
+        public override Position Position => new Position(Location.Latitude, Location.Longitude);
+
+        public string ImageFilename => locationImageResolver.GetImageFilename(Location);
+
+        public int ZIndex => locationImageResolver.GetZIndex(Location);
+
+        public string AccessibilityTitle
+        {
+            get
+            {
+                // Pattern match on the runtime type; "ATM_CT" ATMs must stay ahead of plain ATMs.
+                switch(Location)
+                {
+                    case Atm location when location.Type == "ATM_CT":
+                        return $"{(location.Charge > 0 ? "Pay" : "Free")} to use {TorveMex.CashAtTheTill} on {location.Street}";
+
+                    case Atm location:
+                        return $"{location.Title} on {location.Street}";
+
+                    case PostOffice location:
+                        return $"{location.LocationName} Post Office on {location.Address1}";
+
+                    default:
+                        throw new System.NotImplementedException();
+                }
+            }
+        }
+        /// <summary>
+        /// Base hash uses Label and Position, both derived from Location. Equality is left to the
+        /// base Pin class.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return base.GetHashCode() * 31 ^ Location.GetHashCode();
+        }
+    }
+}

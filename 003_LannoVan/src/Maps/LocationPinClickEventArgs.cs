@@ -1,0 +1,12 @@
+using System;
+
+namespace LannoVan.Maps
+{
+    /// <summary>
+    /// Carries the clicked pin to LocationPinClicked handlers.
+    /// </summary>
+    public class LocationPinClickEventArgs : EventArgs
+    {
+        public LocationPin Pin { get; set; }
+    }
+}
