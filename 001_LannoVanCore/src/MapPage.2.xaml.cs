@@ -10,16 +10,11 @@ using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using LannoVan.Core.Api;
 using LannoVan.Core.Api.Entities;
-using LannoVan.Core.Configuration;
 using LannoVan.Core.Controls;
-using LannoVan.Core.DAL;
-using LannoVan.Core.Exceptions;
 using LannoVan.Core.Extensions;
 using LannoVan.Core.Helpers;
 using LannoVan.Core.Maps;
-using LannoVan.Core.Maps.Interfaces;
 using LannoVan.Core.Metrics;
-using LannoVan.Core.Stores;
 using LannoVan.Core.ViewModels;
 using LannoVan.Core.ViewModels.Details;
 using Newtonsoft.Json.Linq;
@@ -544,7 +539,7 @@ namespace LannoVan.Core
 
             // The continuation runs on a background thread once the slide finishes, and is used to
             // scroll to the first item and move accessibility focus.
-            translationTask.ContinueWith(_ =>
+            translationTask.ContinueWith(task =>
             {
                 if (ATMList.ItemsSource != null && ATMList.ItemsSource.Cast<LocationListItemViewModel>().FirstOrDefault() != null)
                 {

@@ -12,12 +12,9 @@ using LannoVan.Core.Api.Entities;
 using LannoVan.Core.Api.Models;
 using LannoVan.Core.Commands;
 using LannoVan.Core.Controls;
-using LannoVan.Core.DependencyServices.Geolocation;
 using LannoVan.Core.Helpers;
 using LannoVan.Core.Maps;
 using LannoVan.Core.Metrics;
-using LannoVan.Core.Models;
-using LannoVan.Core.RestEndpoints;
 using LannoVan.Core.ViewModels;
 using LannoVan.Core.ViewModels.Details;
 using Newtonsoft.Json;
@@ -497,7 +494,7 @@ namespace LannoVan.Core
             ATMListHeaderLoading.IsVisible = false;
 
             HideAtmListFrame();
-            ShowLocationDetails(atm, centerMapOnLocationDetails: true);
+            ShowLocationDetails(atm, doZoom: true);
 
             DebugHelpers.L("DisplayFavouriteLocation END IsTrackingUser {0}", MainMap.IsTrackingUser);
         }

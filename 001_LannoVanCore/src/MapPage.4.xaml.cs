@@ -3,13 +3,10 @@ using System.Collections.Generic;
 
 using LannoVan.Core.Api.Entities;
 using LannoVan.Core.Controls.Details;
-using LannoVan.Core.Controls.Tabs;
 using LannoVan.Core.Maps;
 using LannoVan.Core.Utilities;
 using LannoVan.Core.ViewModels;
 using LannoVan.Core.ViewModels.Details;
-using LannoVan.Core.ViewModels.PickerViewModels;
-using LannoVan.Core.ViewModels.Tabs;
 using FFImageLoading;
 using FFImageLoading.Forms;
 using Xamarin.Forms;

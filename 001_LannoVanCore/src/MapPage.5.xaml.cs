@@ -130,7 +130,7 @@ namespace LannoVan.Core
             MainMap.SetValue(RelativeLayout.YConstraintProperty, Constraint.Constant(0.0));
             MainMap.SetValue(RelativeLayout.WidthConstraintProperty, Constraint.RelativeToParent((parent) => { return parent.Width; }));
             MainMap.SetValue(RelativeLayout.HeightConstraintProperty, Constraint.RelativeToParent((parent) => { return parent.Height; }));
-            MapPageLayout.Children.Add(MainMap);
+            ((Layout<View>)MapPageLayout).Children.Add(MainMap);
 
             var lol = new StackLayout();
             lol.SetValue(AndroidAccessibility.ImportantForAccessibilityProperty, ImportantForAccessibility.NoHideDescendants);
@@ -166,7 +166,7 @@ namespace LannoVan.Core
                 Content = SearchMapViewButton
             };
             lol.Children.Add(SearchMapViewFrame);
-            MapPageLayout.Children.Add(lol);
+            ((Layout<View>)MapPageLayout).Children.Add(lol);
 
             SearchBarFrame = new Frame
             {
@@ -246,7 +246,7 @@ namespace LannoVan.Core
             SearchBarLayout.Children.Add(SearchSuggestionsLoading);
 
             SearchBarFrame.Content = SearchBarLayout;
-            MapPageLayout.Children.Add(SearchBarFrame);
+            ((Layout<View>)MapPageLayout).Children.Add(SearchBarFrame);
 
             BottomButtons = new ContentView();
             BottomButtons.SetValue(RelativeLayout.XConstraintProperty, Constraint.Constant(0.0));
@@ -280,7 +280,7 @@ namespace LannoVan.Core
 
             bottomButtonsFrame.Content = UserLocationButton;
             BottomButtons.Content = bottomButtonsFrame;
-            MapPageLayout.Children.Add(BottomButtons);
+            ((Layout<View>)MapPageLayout).Children.Add(BottomButtons);
 
             ATMListFrame = new Frame
             {
@@ -391,7 +391,7 @@ namespace LannoVan.Core
             listBoxWithHeader.Children.Add(ATMList);
 
             ATMListFrame.Content = listBoxWithHeader;
-            MapPageLayout.Children.Add(ATMListFrame);
+            ((Layout<View>)MapPageLayout).Children.Add(ATMListFrame);
 
             LocationDetailFrame = new LocationDetailFrame();
             LocationDetailFrame.SetValue(RelativeLayout.WidthConstraintProperty, Constraint.RelativeToParent((parent) => { return parent.Width - 16; }));
@@ -406,7 +406,7 @@ namespace LannoVan.Core
             LocationDetailFrame.Padding = new Thickness(0, 0, 0, 0);
             LocationDetailFrame.IsClippedToBounds = false;
             LocationDetailFrame.DetailTemplateSelector = Resources["locationDetailDataTemplateSelector"] as DataTemplateSelector;
-            MapPageLayout.Children.Add(LocationDetailFrame);
+            ((Layout<View>)MapPageLayout).Children.Add(LocationDetailFrame);
             this.Content = MapPageLayout;
         }
     }

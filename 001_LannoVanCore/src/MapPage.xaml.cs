@@ -454,9 +454,9 @@ namespace LannoVan.Core
 				position,
 				null,
 				"Searching for ATMs around your location",
-				showUrgently: true,
-				dontRecentre: false,
-				cancelToken: token);
+				centerOnSearchPosition: true,
+				plotSearchPositionPin: false,
+				cancellationToken: token);
 
 			await searchTask.ConfigureAwait(false);
 
@@ -523,8 +523,8 @@ namespace LannoVan.Core
 					lastRequestedPosition,
 					null,
 					"Refreshing",
-					showUrgently: true,
-					dontRecentre: !MainMap.IsTrackingUser
+					centerOnSearchPosition: true,
+					plotSearchPositionPin: !MainMap.IsTrackingUser
 				).ConfigureAwait(false);
 			} catch (Exception ex)
 			{

@@ -1,7 +1,6 @@
 using LannoVan.Core.Constants;
 using LannoVan.Core.Metrics;
 using LannoVan.Core.ViewModels;
-using LannoVan.Core.ViewModels.Helpers;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -30,19 +30,6 @@ namespace LannoVan.Core
         public static readonly BindableProperty InstitutionSubtextProperty =
             BindableProperty.Create(nameof(InstitutionSubtext), typeof(string), typeof(SidebarPage), string.Empty, BindingMode.OneWay);
 
-        public SidebarPage()
-        {
-            InitializeComponent();
-
-            // Set after InitializeComponent, since the layouts exist only once the XAML has
-            // loaded.
-            WheelchairLayout.AccessibilityText = AccessibilityConstants.ImprovedSearch.RequiresWheelchairAccess;
-            StepFreeLayout.AccessibilityText = AccessibilityConstants.ImprovedSearch.RequiresStepFreeAccess;
-            AudioLayout.AccessibilityText = AccessibilityConstants.ImprovedSearch.HasAudioAccess;
-            HearingLoopLayout.AccessibilityText = AccessibilityConstants.ImprovedSearch.HasHearingLoopAccess;
-            SetAccessibilityLabels();
-        }
-
         void IsPresentedChanged(object sender, EventArgs e)
         {
             // Raised before the focus calls so bindings on IsPresented update even when the menu

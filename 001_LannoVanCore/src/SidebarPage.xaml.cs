@@ -16,7 +16,6 @@ using SQLite;
 
 namespace LannoVan.Core
 {
-	[XamlFilePath("SidebarPage.xaml")]
 	public partial class SidebarPage : ContentPage
 	{
         public SQLiteConnection Database;

@@ -1,4 +1,5 @@
 using LannoVan.Core.Api.Entities;
+using LannoVan.Core.Utilities;
 using LannoVan.Core.ViewModels;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using LannoVan.Core.Api.IntegratedTypes;
 using LannoVan.Core.Api.ValueObjects;
 using LannoVan.Core.Helpers;
 using LannoVan.Core.Notifications;

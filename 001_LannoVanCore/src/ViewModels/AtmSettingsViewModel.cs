@@ -59,7 +59,7 @@ namespace LannoVan.Core.ViewModels
                 if (useGoogleMapsOnIos == value)
                     return;
 
-                (value ? Events.IosGoogleMapsSettingOn : Events.IosGoogleMapsSettingOff).Track();
+                (value ? Events.Settings_UseGoogleMapsOnIos_Enabled : Events.Settings_UseGoogleMapsOnIos_Disabled).Track();
                 useGoogleMapsOnIos = value;
                 NotifyPropertyChanged();
             }
@@ -113,7 +113,7 @@ namespace LannoVan.Core.ViewModels
                 if (favouriteATMAlerts == value)
                     return;
 
-                (value ? Events.SettingsNotificationsToggleOn : Events.SettingsNotificationsToggleOff).Track();
+                (value ? Events.Settings_FavouriteATMAlerts_Enabled : Events.Settings_FavouriteATMAlerts_Disabled).Track();
                 // Turning alerts off takes effect at once. Turning them on waits for the
                 // permission check, so the getter returns false until it finishes, and setting
                 // true again meanwhile starts another check.

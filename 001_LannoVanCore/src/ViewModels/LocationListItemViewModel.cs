@@ -170,7 +170,7 @@ namespace LannoVan.Core.ViewModels
         /// Separate flags for single-denomination and notes-and-coins deposits, so the view can
         /// show one icon or the combined label.
         /// </summary>
-        public bool IsDepositCapable => Location is Atm atm && atm.DepositCapability != AtmDepositCapability.None
+        public bool IsDepositCapable => Location is Atm atm && atm.DepositCapability != AtmDepositCapability.Unknown
                               && atm.DepositDenomination != AtmDepositDenomination.NotesAndCoins;
 
         /// <summary>

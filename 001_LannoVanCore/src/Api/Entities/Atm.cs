@@ -40,6 +40,12 @@ namespace LannoVan.Core.Api.Entities
         private bool pinManagement;
         private bool wheelchair;
 
+        /// <summary>
+        /// When the last nearby notification for this favourite was shown; kept in the favourites
+        /// tables.
+        /// </summary>
+        public System.DateTime LastNotified { get; set; }
+
         public string Title
         {
             get { return title; }

@@ -79,5 +79,10 @@ namespace LannoVan.Core.Api.Entities
         /// </summary>
         public LocationIdentity Identity
             => new LocationIdentity(Type, Id);
+
+        /// <summary>
+        /// When a favourite's row was last written; read back from the favourites tables.
+        /// </summary>
+        public System.DateTime LastModified { get; set; }
     }
 }

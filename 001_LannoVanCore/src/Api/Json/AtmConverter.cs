@@ -74,9 +74,9 @@ namespace LannoVan.Core.Api.Json
                 Audio = jObject.Value<bool>("Audio"),
                 FiverNotes = jObject.Value<bool>("FiverNotes"),
                 DepositCapability =
-                    jObject.Value<char>("DepositCapability").FromApiRepresentation(),
+                    AtmDepositCapabilityExtensions.FromApiRepresentation(jObject.Value<char>("DepositCapability")),
                 DepositDenomination =
-                    jObject.Value<char>("DepositDenomination").FromApiRepresentation(),
+                    AtmDepositDenominationExtensions.FromApiRepresentation(jObject.Value<char>("DepositDenomination")),
                 DepositForeignCurrencies = ConvertYNCharToBool(
                     jObject.Value<char>("DepositForeignCurrencies"), @default: false),
                 Currency1 = jObject.Value<string>("Currency1"),

@@ -1,5 +1,4 @@
 using LannoVan.Core.Constants;
-using LannoVan.Core.Controls.Extended;
 using LannoVan.Core.Helpers;
 using LannoVan.Core.ViewModels.Details;
 using System;

@@ -1,4 +1,3 @@
-using LannoVan.Core.Controls.Extended;
 using LannoVan.Core.Helpers;
 using LannoVan.Core.ViewModels;
 using LannoVan.Core.ViewModels.Details;

@@ -1,6 +1,4 @@
 using LannoVan.Core.Constants;
-using LannoVan.Core.Controls.Extended;
-using LannoVan.Core.Models;
 using LannoVan.Core.ViewModels.Details;
 using System;
 using Xamarin.Essentials;

@@ -1,5 +1,3 @@
-using LannoVan.Core.Controls.Extended;
-using LannoVan.Core.Models;
 using LannoVan.Core.Utilities;
 using LannoVan.Core.ViewModels.Details;
 using System;

@@ -226,13 +226,13 @@ namespace LannoVan.Core.ViewModels.Details
         /// True only for single-denomination depositors. Notes-and-coins machines use
         /// IsDepositCapableBothDenomination instead, so at most one of the two is true.
         /// </summary>
-        public bool IsDepositCapable => Location.DepositCapability != AtmDepositCapability.None 
+        public bool IsDepositCapable => Location.DepositCapability != AtmDepositCapability.Unknown 
                                         && Location.DepositDenomination != AtmDepositDenomination.NotesAndCoins;
 
-        public bool IsDepositCapableBothDenomination => Location.DepositCapability != AtmDepositCapability.None 
+        public bool IsDepositCapableBothDenomination => Location.DepositCapability != AtmDepositCapability.Unknown 
                                                         && Location.DepositDenomination == AtmDepositDenomination.NotesAndCoins;
 
-        public bool DisplayDepositCharge => Location.DepositCapability != AtmDepositCapability.None;
+        public bool DisplayDepositCharge => Location.DepositCapability != AtmDepositCapability.Unknown;
 
         /// <summary>
         /// Only single-denomination deposits have an icon. Notes and coins, or an unrecognised

@@ -1,6 +1,6 @@
 using System;
 
-namespace LannoVan.Tutorial
+namespace LannoVan.Core.Tutorial
 {
 	/// <summary>
 	/// Base for tutorial steps; lets the tutorial host raise Skipped and Finished on a step.

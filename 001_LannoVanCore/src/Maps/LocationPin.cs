@@ -1,8 +1,8 @@
-using LannoVan.Api.Entities;
-using LannoVan.Constants;
+using LannoVan.Core.Api.Entities;
+using LannoVan.Core.Constants;
 using Xamarin.Forms.Maps;
 
-namespace LannoVan.Maps
+namespace LannoVan.Core.Maps
 {
     /// <summary>
     /// Map pin for a location. Label, position and image are derived from the location on each
@@ -25,16 +25,23 @@ namespace LannoVan.Maps
         {
             get
             {
-                // Location types other than "ATM_CT" and "Post Office" are cast to Atm and throw
-                // InvalidCastException if they are not ATMs.
+                // Location types other than "ATM_CT", "Post Office", "Banking Hub" and "Jalmelio
+                // Cashback Point" are cast to Atm and throw InvalidCastException if they are not
+                // ATMs.
                 switch (Location.Type)
                 {
                     case var type when type == "ATM_CT":
                         Atm location = (Atm)Location;
-                        return $"{TorveMex.CashAtTheTill} {(location.Charge > 0 ? "(Pay to Use)" : "(Free to Use)")}";
+                        return $"{LinkConstants.CashAtTheTill} {(location.WithdrawalCharge > 0 ? "(Pay to Use)" : "(Free to Use)")}";
 
                     case var type when type == "Post Office":
                         return "Post Office";
+
+                    case var type when type == "Banking Hub":
+                        return "Banking Hub";
+
+                    case var type when type == "Jalmelio Cashback Point":
+                        return LinkConstants.CashbackPoint;
 
                     default:
                         return ((Atm)Location).Title;
@@ -60,13 +67,19 @@ namespace LannoVan.Maps
                 switch(Location)
                 {
                     case Atm location when location.Type == "ATM_CT":
-                        return $"{(location.Charge > 0 ? "Pay" : "Free")} to use {TorveMex.CashAtTheTill} on {location.Street}";
+                        return $"{(location.WithdrawalCharge > 0 ? "Pay" : "Free")} to use {LinkConstants.CashAtTheTill} on {location.Street}";
 
                     case Atm location:
                         return $"{location.Title} on {location.Street}";
 
                     case PostOffice location:
                         return $"{location.LocationName} Post Office on {location.Address1}";
+
+                    case BankingHubs location:
+                        return $"{location.LocationName} Banking Hub on {location.Address1}";
+
+                    case JalmelioCashbackPoint location:
+                        return $"{location.LocationName} {LinkConstants.CashbackPoint} on {location.Address1}";
 
                     default:
                         throw new System.NotImplementedException();

@@ -1,7 +1,7 @@
-using Plugin.Geofence;
+using LannoVan.Core.Plugins.Geofence;
 using System.Reflection;
 
-namespace LannoVan.Helpers
+namespace LannoVan.Core.Helpers
 {
 	/// <summary>
 	/// Switches the iOS geofence plugin's "Always Use" prompt on and off through reflection.

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Xamarin.Forms;
 
-namespace LannoVan.Controls
+namespace LannoVan.Core.Controls
 {
     public class HamburgerLabelConverter : IValueConverter
     {

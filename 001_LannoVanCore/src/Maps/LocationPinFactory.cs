@@ -1,6 +1,6 @@
-using LannoVan.Api.Entities;
+using LannoVan.Core.Api.Entities;
 
-namespace LannoVan.Maps
+namespace LannoVan.Core.Maps
 {
     /// <summary>
     /// Gives every pin the same image resolver instance.

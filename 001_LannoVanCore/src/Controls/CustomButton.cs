@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace LannoVan.Controls
+namespace LannoVan.Core.Controls
 {
     public class CustomButton : Button
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace LannoVan.Metrics
+namespace LannoVan.Core.Metrics
 {
     /// <summary>
     /// Overloads pass null for the data they lack. The full overload has an empty body, so calls

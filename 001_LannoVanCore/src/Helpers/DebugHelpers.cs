@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Diagnostics;
 
-namespace LannoVan
+namespace LannoVan.Core.Helpers
 {
     public static class DebugHelpers
     {

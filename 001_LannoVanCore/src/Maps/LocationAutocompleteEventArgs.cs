@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace LannoVan.Maps
+namespace LannoVan.Core.Maps
 {
     /// <summary>
     /// Results starts as an empty list, so it is non-null unless a caller sets it to null.

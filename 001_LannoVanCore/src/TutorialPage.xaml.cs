@@ -1,14 +1,14 @@
 using System;
 using System.Threading.Tasks;
-using LannoVan.Tutorial;
+using LannoVan.Core.Tutorial;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
-using LannoVan.Constants;
+using LannoVan.Core.Constants;
 using System.Runtime.CompilerServices;
 
-namespace LannoVan
+namespace LannoVan.Core
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TutorialPage : ContentPage
@@ -17,9 +17,9 @@ namespace LannoVan
         /// These are static so the XAML can bind to them through x:Static.
         /// </summary>
         public static readonly Color LinkBackgroundColor = Color.FromHex("#356aba");
-        public static readonly string FindText = TorveMex.FindTutorialText;
-        public static readonly string PageTwoText = TorveMex.TutorialPageTwoText;
-        public static readonly string PageFourText = TorveMex.TutorialPageFourText;
+        public static readonly string FindText = LinkConstants.FindTutorialText;
+        public static readonly string PageTwoText = LinkConstants.TutorialPageTwoText;
+        public static readonly string PageFourText = LinkConstants.TutorialPageFourText;
         
         public TutorialPage()
         {

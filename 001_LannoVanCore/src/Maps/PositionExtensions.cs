@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms.Maps;
 
-namespace LannoVan.Maps
+namespace LannoVan.Core.Maps
 {
     /// <summary>
     /// Great-circle distance by the haversine formula on a sphere of mean radius 6371 km.

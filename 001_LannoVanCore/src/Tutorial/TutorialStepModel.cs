@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace LannoVan.Tutorial
+namespace LannoVan.Core.Tutorial
 {
     /// <summary>
     /// A tutorial step with heading, description, image and colours; Content is an optional custom

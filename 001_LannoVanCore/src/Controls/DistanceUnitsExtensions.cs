@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using LannoVan.ViewModels;
+using LannoVan.Core.ViewModels;
 using Xamarin.Forms;
 
-namespace LannoVan.Controls
+namespace LannoVan.Core.Controls
 {
     public static class DistanceUnitsExtensions
     {

@@ -1,9 +1,9 @@
-using LannoVan.Api.Entities;
-using LannoVan.Constants;
+using LannoVan.Core.Api.Entities;
+using LannoVan.Core.Constants;
 
 using System;
 
-namespace LannoVan.Notifications
+namespace LannoVan.Core.Notifications
 {
     /// <summary>
     /// Notification text for a favourite the user is near. The title is built once in the
@@ -32,11 +32,15 @@ namespace LannoVan.Notifications
                 case Atm atm when atm.Type == "ATM_CT":
                     // Any charge above zero reads as "pay"; zero or a negative charge reads as
                     // "free".
-                    return $"Nearby {(atm.Charge > 0 ? "pay" : "free")} to use {TorveMex.CashAtTheTill} service at {atm.Premises}";
+                    return $"Nearby {(atm.WithdrawalCharge > 0 ? "pay" : "free")} to use {LinkConstants.CashAtTheTill} service at {atm.Premises}";
                 case Atm atm:
                     return $"Nearby ATM at {atm.Premises}";
                 case PostOffice postOffice:
                     return $"Nearby Post Office at {postOffice.LocationName}";
+                case BankingHubs bankingHub:
+                    return $"Nearby Banking Hub at {bankingHub.LocationName}";
+                case JalmelioCashbackPoint cashbackPoint:
+                    return $"Nearby {LinkConstants.CashbackPoint} at {cashbackPoint.LocationName}";
                 default:
                     throw new NotImplementedException();
             }

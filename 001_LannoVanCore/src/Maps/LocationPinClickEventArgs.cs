@@ -1,6 +1,6 @@
 using System;
 
-namespace LannoVan.Maps
+namespace LannoVan.Core.Maps
 {
     /// <summary>
     /// Carries the clicked pin to LocationPinClicked handlers.
