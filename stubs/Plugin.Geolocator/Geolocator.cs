@@ -21,10 +21,6 @@ namespace Plugin.Geolocator.Abstractions
         public double Latitude { get; set; }
 
         public double Longitude { get; set; }
-
-        public double Heading { get; set; }
-
-        public DateTimeOffset Timestamp { get; set; }
     }
 
     public class ListenerSettings
@@ -77,6 +73,8 @@ namespace Plugin.Geolocator.Abstractions
 
         bool IsListening { get; }
 
+        bool IsGeolocationEnabled { get; }
+
         event EventHandler<PositionErrorEventArgs> PositionError;
 
         event EventHandler<PositionEventArgs> PositionChanged;
@@ -102,6 +100,8 @@ namespace Plugin.Geolocator
 
         public bool IsListening { get; private set; }
 
+        public bool IsGeolocationEnabled => true;
+
         public event EventHandler<PositionErrorEventArgs> PositionError;
 
         public event EventHandler<PositionEventArgs> PositionChanged;
@@ -125,9 +125,5 @@ namespace Plugin.Geolocator
             IsListening = false;
             return Task.FromResult(true);
         }
-
-        protected void OnPositionChanged(Position position) => PositionChanged?.Invoke(this, new PositionEventArgs(position));
-
-        protected void OnPositionError(GeolocationError error) => PositionError?.Invoke(this, new PositionErrorEventArgs(error));
     }
 }

@@ -213,7 +213,7 @@ namespace LannoVan.Core.Plugins.Geofence
 
         public void IsLocationEnabled(Action<bool> returnAction)
         {
-            returnAction(geolocator.IsListening);
+            returnAction(geolocator.IsGeolocationEnabled);
         }
 
         void OnPositionChanged(object sender, PositionEventArgs e)
