@@ -15,15 +15,19 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Java.Lang;
-using LannoVan.Constants;
-using LannoVan.Maps;
+using LannoVan.Core;
+using LannoVan.Core.Constants;
+using LannoVan.Core.Helpers;
+using LannoVan.Core.Maps;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Maps.Android;
 using Xamarin.Forms.Platform.Android;
 using ResourceManager = Xamarin.Forms.Platform.Android.ResourceManager;
-using Pin = LannoVan.Maps.Pin;
-using LannoVan.Controls;
+using Pin = LannoVan.Core.Maps.Pin;
+using LannoVan.Core.Controls;
 using Xamarin.Forms;
+
+[assembly: ExportRenderer(typeof(CustomMap), typeof(LannoVan.Droid.CustomMapRenderer))]
 
 namespace LannoVan.Droid
 {
@@ -223,9 +227,9 @@ namespace LannoVan.Droid
                 MessagingCenter.Subscribe<CustomMap, Position>(this, CenterMessageName, OnCenterMap, (CustomMap)Element);
 
                 // The native map and its children are hidden from accessibility services; the renderer carries the description
-                ((Android.Views.View)base.Control).ImportantForAccessibility = ImportantForAccessibility.NoHideDescendants;
+                ((Android.Views.View)base.Control).ImportantForAccessibility = Android.Views.ImportantForAccessibility.NoHideDescendants;
 
-                this.ImportantForAccessibility = ImportantForAccessibility.Yes;
+                this.ImportantForAccessibility = Android.Views.ImportantForAccessibility.Yes;
                 ContentDescription = "Map of ATMs. Refer to ATM List for details";
 
                 DebugHelpers.L("CustomMapRenderer ElementChanged (new)");
@@ -464,7 +468,7 @@ namespace LannoVan.Droid
                     // anchor.
                     markerOptions.Anchor(.5f, .5f);
 
-                    var imageResolver = XLabs.Ioc.Resolver.Resolve<ILocationImageResolver>();
+                    var imageResolver = DependencyService.Get<ILocationImageResolver>();
 
                     int drawableId = ResourceManager.GetDrawableId(Context, imageResolver.GetImageFilename(pin.Location));
 

@@ -8,8 +8,8 @@ using Android.Locations;
 using Android.Runtime;
 using Android.Util;
 using Java.Lang;
-using LannoVan.Constants;
-using LannoVan.Maps;
+using LannoVan.Core.Constants;
+using LannoVan.Core.Maps;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Platform.Android;
@@ -17,6 +17,8 @@ using Object = Java.Lang.Object;
 using ResourceManager = Xamarin.Forms.Platform.Android.ResourceManager;
 using Android.Text.Style;
 using Java.Interop;
+
+[assembly: ExportRenderer(typeof(LannoVan.Core.Controls.TappableStackLayout), typeof(LannoVan.Droid.TappableStackLayoutRenderer))]
 
 namespace LannoVan.Droid
 {
@@ -72,14 +74,14 @@ namespace LannoVan.Droid
     /// Gives tappable panels a pressed ripple; a custom background colour keeps its look and gets
     /// no ripple.
     /// </summary>
-    public class TappableStackLayoutRenderer : Xamarin.Forms.Platform.Android.VisualElementRenderer<LannoVan.Controls.TappableStackLayout>
+    public class TappableStackLayoutRenderer : Xamarin.Forms.Platform.Android.VisualElementRenderer<LannoVan.Core.Controls.TappableStackLayout>
     {
         public TappableStackLayoutRenderer(Android.Content.Context context) : base(context)
         {
             this.ElementChanged += (TappableStackLayoutRenderer__ElementChanged);
         }
 
-        protected void TappableStackLayoutRenderer__ElementChanged(object source, Xamarin.Forms.Platform.Android.ElementChangedEventArgs<LannoVan.Controls.TappableStackLayout> e)
+        protected void TappableStackLayoutRenderer__ElementChanged(object source, Xamarin.Forms.Platform.Android.ElementChangedEventArgs<LannoVan.Core.Controls.TappableStackLayout> e)
         {
             if (null != e.NewElement)
             {

@@ -1,7 +1,9 @@
-// Stand-in for Plugin.Geolocator (not served here): the members the app calls, with a locator
-// that follows listening starts and stops.
+// Stand-in for Plugin.Geolocator on Android (not served here): while listening, the locator reports
+// the Android stand-in's device location, and again each time the device moves.
 using System;
 using System.Threading.Tasks;
+using Android.OS;
+using Android.Runtime;
 using Plugin.Geolocator.Abstractions;
 
 namespace Plugin.Geolocator.Abstractions
@@ -108,11 +110,17 @@ namespace Plugin.Geolocator
 
         public Task<bool> StartListeningAsync(TimeSpan minimumTime, double minimumDistance, bool includeHeading = false, ListenerSettings listenerSettings = null)
         {
+            if (!DeviceState.LocationWhenInUseGranted)
+            {
+                throw new GeolocationException(GeolocationError.Unauthorized);
+            }
             if (IsListening)
             {
                 return Task.FromResult(false);
             }
             IsListening = true;
+            DeviceState.LocationChanged += OnDeviceLocationChanged;
+            OnDeviceLocationChanged();
             return Task.FromResult(true);
         }
 
@@ -123,7 +131,24 @@ namespace Plugin.Geolocator
                 return Task.FromResult(true);
             }
             IsListening = false;
+            DeviceState.LocationChanged -= OnDeviceLocationChanged;
             return Task.FromResult(true);
+        }
+
+        /// <summary>Reports the device's location on the main thread, as Android's location callbacks come.</summary>
+        void OnDeviceLocationChanged()
+        {
+            var location = DeviceState.Location;
+            if (location.HasValue)
+            {
+                Looper.MainLooper.Post(() =>
+                {
+                    if (IsListening)
+                    {
+                        PositionChanged?.Invoke(this, new PositionEventArgs(new Position(location.Value.Latitude, location.Value.Longitude)));
+                    }
+                });
+            }
         }
     }
 }

@@ -13,7 +13,7 @@ namespace LannoVan.Core.Controls
             /// This id must match the resolution group and export name of the Android effect for it
             /// to resolve.
             /// </summary>
-            public AddAndroidAccessibilityEffect() : base("com.telretec.AddAndroidAccessibilityEffect")
+            public AddAndroidAccessibilityEffect() : base("lannoVan.AndroidAccessibility")
             {
             }
         }

@@ -1,4 +1,4 @@
-using LannoVan.Database;
+using LannoVan.Core.Database;
 using SQLite;
 using System;
 using System.IO;

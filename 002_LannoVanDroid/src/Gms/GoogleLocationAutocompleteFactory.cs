@@ -1,8 +1,8 @@
-using LannoVan.Maps;
+using LannoVan.Core.Maps;
 
 namespace LannoVan.Droid.Gms
 {
-    public class GoogleLocationAutocompleteFactory : LannoVan.Maps.ILocationAutocompleterFactory
+    public class GoogleLocationAutocompleteFactory : LannoVan.Core.Maps.ILocationAutocompleterFactory
     {
         /// <summary>
         /// Each call returns a new autocompleter with its own timer and request state.

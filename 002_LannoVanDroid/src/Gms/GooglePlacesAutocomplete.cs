@@ -1,7 +1,7 @@
 using Android.Gms.Maps.Model;
 using LannoVan.Droid.Gms.Services;
 using LannoVan.Droid.Gms.Services.Models;
-using LannoVan.Maps;
+using LannoVan.Core.Maps;
 using System;
 using System.Threading;
 using System.Timers;

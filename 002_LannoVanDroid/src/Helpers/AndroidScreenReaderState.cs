@@ -1,6 +1,6 @@
 using Android.App;
 using Android.Views.Accessibility;
-using LannoVan.Helpers;
+using LannoVan.Core.Helpers;
 using System.Linq;
 
 namespace LannoVan.Droid.Helpers

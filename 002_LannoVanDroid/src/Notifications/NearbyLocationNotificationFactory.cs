@@ -4,7 +4,7 @@ using Android.Graphics;
 using Android.Media;
 using Android.OS;
 using AndroidX.Core.App;
-using LannoVan.Notifications;
+using LannoVan.Core.Notifications;
 using System;
 
 namespace LannoVan.Droid.Notifications

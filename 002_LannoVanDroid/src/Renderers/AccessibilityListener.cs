@@ -2,7 +2,7 @@ using Android.App;
 using Android.Views;
 using Android.Views.Accessibility;
 using Java.Lang;
-using LannoVan.Controls;
+using LannoVan.Core.Controls;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

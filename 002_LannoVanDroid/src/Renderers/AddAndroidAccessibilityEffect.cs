@@ -2,7 +2,7 @@ using Android.Views;
 using Android.Views.Accessibility;
 using Android.Widget;
 using AndroidX.Core.View.Accessibility;
-using LannoVan.Controls;
+using LannoVan.Core.Controls;
 using LannoVan.Droid.Renderers;
 using System;
 using System.ComponentModel;
@@ -62,7 +62,7 @@ namespace LannoVan.Droid.Renderers
         {
             if (!HasSetProperty(AndroidAccessibility.ImportantForAccessibilityProperty))
                 return;
-            actualElement.ImportantForAccessibility = AndroidAccessibility.GetImportantForAccessibility(Element);
+            actualElement.ImportantForAccessibility = (Android.Views.ImportantForAccessibility)AndroidAccessibility.GetImportantForAccessibility(Element);
         }
 
         private void UpdateContentDescription()

@@ -2,7 +2,7 @@ using Android.OS;
 using Android.Views;
 using Android.Animation;
 using Android.Content;
-using LannoVan.Controls;
+using LannoVan.Core.Controls;
 using LannoVan.Droid.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

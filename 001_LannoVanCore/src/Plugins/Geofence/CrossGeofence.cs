@@ -169,13 +169,20 @@ namespace LannoVan.Core.Plugins.Geofence
             if (first)
             {
                 geolocator.PositionChanged += OnPositionChanged;
-                if (!geolocator.IsListening)
+                try
                 {
-                    geolocator.StartListeningAsync(TimeSpan.FromSeconds(10), 0, false, new ListenerSettings
+                    if (!geolocator.IsListening)
                     {
-                        AllowBackgroundUpdates = true,
-                        PauseLocationUpdatesAutomatically = false
-                    });
+                        geolocator.StartListeningAsync(TimeSpan.FromSeconds(10), 0, false, new ListenerSettings
+                        {
+                            AllowBackgroundUpdates = true,
+                            PauseLocationUpdatesAutomatically = false
+                        });
+                    }
+                }
+                catch (GeolocationException ex)
+                {
+                    CrossGeofence.GeofenceListener?.OnError(ex.Message);
                 }
             }
             CrossGeofence.GeofenceListener?.OnMonitoringStarted(region.Id);

@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content.PM;
 using Android.Util;
+using LannoVan.Core.Helpers;
 using LannoVan.Droid.Constants;
 using LannoVan.Droid.Gms.Services.Models;
 using Newtonsoft.Json;
