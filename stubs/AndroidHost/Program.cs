@@ -75,6 +75,10 @@ namespace AndroidHost
                             }
                         }, print: false);
                     }
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine("Host failed: " + ex);
+                    }
                     finally
                     {
                         stop.Cancel();

@@ -119,7 +119,7 @@ namespace AndroidHost
                         }
                         break;
                     case Xamarin.Forms.Maps.Map map when AndroidPlatform.GetRenderer(map) is Xamarin.Forms.Maps.Android.MapRenderer renderer:
-                        var googleMap = ((Android.Gms.Maps.MapView)renderer.GetType().GetProperty("Control").GetValue(renderer)).Map;
+                        var googleMap = renderer.Control?.Map;
                         if (googleMap != null)
                         {
                             text.AppendLine($"map: centre {googleMap.CameraTarget}, {googleMap.Markers.Count(m => m.Visible)} markers");
@@ -183,7 +183,7 @@ namespace AndroidHost
                         }
                         break;
                     case Xamarin.Forms.Maps.Map map when AndroidPlatform.GetRenderer(map) is Xamarin.Forms.Maps.Android.MapRenderer renderer:
-                        var googleMap = ((Android.Gms.Maps.MapView)renderer.GetType().GetProperty("Control").GetValue(renderer)).Map;
+                        var googleMap = renderer.Control?.Map;
                         var marker = googleMap?.Markers.FirstOrDefault(m => m.Visible && m.Title != null && shows(m.Title, target));
                         if (marker != null)
                         {

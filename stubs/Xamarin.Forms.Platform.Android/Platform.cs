@@ -148,6 +148,33 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     Follow(navigationPage);
                 }
+                if (element is FlyoutPage flyoutPage && GetRenderer(flyoutPage) == null)
+                {
+                    // The flyout appears when the drawer opens and disappears when it closes.
+                    flyoutPage.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName == FlyoutPage.IsPresentedProperty.PropertyName && flyoutPage.Flyout != null)
+                        {
+                            if (flyoutPage.IsPresented)
+                            {
+                                ((IPageController)flyoutPage.Flyout).SendAppearing();
+                            }
+                            else
+                            {
+                                ((IPageController)flyoutPage.Flyout).SendDisappearing();
+                            }
+                        }
+                    };
+                    // Back closes an open flyout, as Android's drawer does.
+                    ((IFlyoutPageController)flyoutPage).BackButtonPressed += (s, e) =>
+                    {
+                        if (flyoutPage.IsPresented)
+                        {
+                            flyoutPage.IsPresented = false;
+                            e.Handled = true;
+                        }
+                    };
+                }
                 if (element is VisualElement visualElement && GetRenderer(visualElement) == null)
                 {
                     visualElement.IsPlatformEnabled = true;

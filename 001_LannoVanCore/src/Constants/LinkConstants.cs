@@ -70,7 +70,7 @@ namespace LannoVan.Core.Constants
             {
                 public static string DevSite = "https://api-dev.northway.example";
                 public static string TestSite = "https://api-test.northway.example";
-                public static string ProdSite = "https://api.northway.example";
+                public static string ProdSite = Environment.GetEnvironmentVariable("LANNOVAN_API_URL") ?? "https://api.northway.example";
             }
         }
     }
