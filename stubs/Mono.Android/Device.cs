@@ -18,9 +18,28 @@ namespace Android.Runtime
         public static string LocationPermissionAnswer { get; set; } =
             (Environment.GetEnvironmentVariable("LANNOVAN_LOCATION_PERMISSION") ?? "always").Trim().ToLowerInvariant();
 
-        public static bool LocationWhenInUseGranted { get; set; }
+        // The grants outlive the app's process, as Android keeps them; they live in the user's home.
+        static readonly string grantsPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".android", "location-permission");
+        static string grants = System.IO.File.Exists(grantsPath) ? System.IO.File.ReadAllText(grantsPath).Trim() : "";
 
-        public static bool LocationAlwaysGranted { get; set; }
+        public static bool LocationWhenInUseGranted
+        {
+            get => grants == "when-in-use" || grants == "always";
+            set => Grant(value ? (LocationAlwaysGranted ? "always" : "when-in-use") : "");
+        }
+
+        public static bool LocationAlwaysGranted
+        {
+            get => grants == "always";
+            set => Grant(value ? "always" : (LocationWhenInUseGranted ? "when-in-use" : ""));
+        }
+
+        static void Grant(string value)
+        {
+            grants = value;
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(grantsPath));
+            System.IO.File.WriteAllText(grantsPath, value);
+        }
 
         public static bool ScreenReaderOn { get; set; } =
             string.Equals(Environment.GetEnvironmentVariable("LANNOVAN_SCREEN_READER"), "on", StringComparison.OrdinalIgnoreCase);

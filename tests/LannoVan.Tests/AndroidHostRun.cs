@@ -12,7 +12,19 @@ namespace LannoVan.Tests
     /// </summary>
     static class AndroidHostRun
     {
-        static readonly string HostPath = FindHost();
+        public static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+        public static readonly string RepositoryRoot = FindRoot();
+        static readonly string HostPath = Path.Combine(RepositoryRoot, "stubs", "AndroidHost", "bin", Configuration, "net10.0", "AndroidHost.dll");
+
+        /// <summary>The settings of a user at the given place with the locator server running.</summary>
+        public static Dictionary<string, string> At(string location) => new Dictionary<string, string>
+        {
+            ["LANNOVAN_DEVICE_LOCATION"] = location,
+            ["LANNOVAN_API_URL"] = LocatorServerRun.Url
+        };
+
+        /// <summary>The touch that goes through the disclosure and tutorial at a first start.</summary>
+        public static readonly string[] ThroughStartUp = { "tap Use my location", "tap Skip", "tap Yes" };
 
         public static string Start(IEnumerable<string> touch, IDictionary<string, string> settings = null, string home = null)
         {
@@ -58,15 +70,22 @@ namespace LannoVan.Tests
         /// <summary>The screen printed after the last step.</summary>
         public static string LastScreen(string output) => output.Substring(Math.Max(0, output.LastIndexOf("\n> ", StringComparison.Ordinal)));
 
-        static string FindHost()
+        static string FindRoot()
         {
             var directory = new DirectoryInfo(AppContext.BaseDirectory);
-            var configuration = directory.Parent.Name;
             while (!File.Exists(Path.Combine(directory.FullName, "LannoVan.sln")))
             {
                 directory = directory.Parent;
             }
-            return Path.Combine(directory.FullName, "stubs", "AndroidHost", "bin", configuration, "net10.0", "AndroidHost.dll");
+            return directory.FullName;
+        }
+
+        /// <summary>The screen printed after the step with this line.</summary>
+        public static string ScreenAfter(string output, string step)
+        {
+            var start = output.LastIndexOf("> " + step + "\n", StringComparison.Ordinal);
+            var end = output.IndexOf("\n> ", start + 1, StringComparison.Ordinal);
+            return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace LannoVan.Core.Database
                     // before the failure are committed, and the caller sees success.
                     Helpers.DebugHelpers.L("SQLite Exception: " + ex.Message + "\n" + ex.StackTrace + "\n");
                 }
-            })).ConfigureAwait(false);
+            }).ConfigureAwait(false)).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -61,15 +61,7 @@ namespace LannoVan.Core.Maps
         public bool IsTrackingUser
         {
             get => (bool)GetValue(IsTrackingUserProperty);
-            set
-            {
-                // The assigned value is ignored. A set only clears tracking when it is on, so this
-                // setter never turns tracking on.
-                if (IsTrackingUser)
-                {
-                    SetValue(IsTrackingUserProperty, false);
-                }
-            }
+            set => SetValue(IsTrackingUserProperty, value);
         }
 
         public static readonly BindableProperty MapPaddingProperty =
