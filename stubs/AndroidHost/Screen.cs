@@ -222,9 +222,11 @@ namespace AndroidHost
             return false;
         }
 
+        /// <summary>Taps into the visible search bar or entry, then types the text.</summary>
         public static bool Type(string text)
         {
             var input = VisibleOnTop().FirstOrDefault(e => e is SearchBar || e is Entry);
+            (input as VisualElement)?.Focus();
             switch (input)
             {
                 case SearchBar searchBar:

@@ -58,11 +58,28 @@ namespace Xamarin.Forms.Platform.Android
             if (oldElement != null)
             {
                 oldElement.PropertyChanged -= OnElementPropertyChanged;
+                oldElement.FocusChangeRequested -= OnFocusChangeRequested;
             }
             Element = (TElement)element;
             Element.PropertyChanged += OnElementPropertyChanged;
+            Element.FocusChangeRequested += OnFocusChangeRequested;
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, Element));
             element.EffectControlProvider = this;
+        }
+
+        /// <summary>One view has the focus at a time; focusing another takes it away.</summary>
+        static VisualElement focused;
+
+        void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            var element = (VisualElement)sender;
+            if (e.Focus && focused != null && focused != element)
+            {
+                ((IVisualElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            }
+            focused = e.Focus ? element : (focused == element ? null : focused);
+            ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+            e.Result = true;
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)

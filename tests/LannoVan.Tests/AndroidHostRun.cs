@@ -20,7 +20,8 @@ namespace LannoVan.Tests
         public static Dictionary<string, string> At(string location) => new Dictionary<string, string>
         {
             ["LANNOVAN_DEVICE_LOCATION"] = location,
-            ["LANNOVAN_API_URL"] = LocatorServerRun.Url
+            ["LANNOVAN_API_URL"] = LocatorServerRun.Url,
+            ["LANNOVAN_GOOGLE_API_URL"] = LocatorServerRun.Url + "/maps/"
         };
 
         /// <summary>The touch that goes through the disclosure and tutorial at a first start.</summary>
