@@ -99,7 +99,7 @@ namespace AndroidHost
                 {
                     Assembly.LoadFrom(file);
                 }
-                catch (BadImageFormatException)
+                catch (Exception ex) when (ex is BadImageFormatException || ex is FileLoadException)
                 {
                 }
             }

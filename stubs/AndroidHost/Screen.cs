@@ -78,7 +78,9 @@ namespace AndroidHost
                 var cell = cells[i];
                 var text = cell is ViewCell viewCell
                     ? string.Join(" | ", Visible(viewCell.View).OfType<Label>().Select(LabelText).Where(t => !string.IsNullOrWhiteSpace(t)))
-                    : (cell as TextCell)?.Text ?? cell.BindingContext?.ToString();
+                    : cell is SwitchCell switchCell
+                        ? $"{switchCell.Text} ({(switchCell.On ? "on" : "off")})"
+                        : (cell as TextCell)?.Text ?? cell.BindingContext?.ToString();
                 yield return (cell, i, text);
             }
         }
@@ -90,6 +92,10 @@ namespace AndroidHost
             var text = new StringBuilder();
             var page = TopPage();
             text.AppendLine($"== {page?.Title ?? page?.GetType().Name ?? "(no page)"}");
+            foreach (var item in page?.ToolbarItems.Where(i => !string.IsNullOrEmpty(i.Text)) ?? Enumerable.Empty<ToolbarItem>())
+            {
+                text.AppendLine($"[{item.Text}]");
+            }
             foreach (var element in VisibleOnTop())
             {
                 switch (element)
@@ -108,6 +114,9 @@ namespace AndroidHost
                         break;
                     case Entry entry:
                         text.AppendLine($"<entry: {entry.Text}>");
+                        break;
+                    case WebView webView when webView.Source is UrlWebViewSource source:
+                        text.AppendLine($"web: {source.Url}");
                         break;
                     case Switch @switch:
                         text.AppendLine($"({(@switch.IsToggled ? "on" : "off")}){(@switch.IsEnabled ? "" : " (disabled)")}");
@@ -154,7 +163,19 @@ namespace AndroidHost
             {
                 return AndroidPlatform.AnswerDialog(target);
             }
+            var toolbarItem = TopPage()?.ToolbarItems.FirstOrDefault(i => i.Text == target);
+            if (toolbarItem != null)
+            {
+                ((IMenuItemController)toolbarItem).Activate();
+                return true;
+            }
             var elements = VisibleOnTop().ToList();
+            var web = elements.OfType<WebView>().FirstOrDefault();
+            if (web != null && Uri.TryCreate(target, UriKind.Absolute, out _))
+            {
+                FollowLink(web, target);
+                return true;
+            }
             return TapIn(elements, target, (a, b) => string.Equals(a, b, StringComparison.Ordinal))
                 || TapIn(elements, target, (a, b) => a.IndexOf(b, StringComparison.OrdinalIgnoreCase) >= 0);
         }
@@ -220,6 +241,17 @@ namespace AndroidHost
                 return true;
             }
             return false;
+        }
+
+        /// <summary>A link on the page: the web view goes there unless the app cancels it.</summary>
+        static void FollowLink(WebView web, string url)
+        {
+            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
+            ((IWebViewController)web).SendNavigating(navigating);
+            if (!navigating.Cancel)
+            {
+                web.Source = url;
+            }
         }
 
         /// <summary>Taps into the visible search bar or entry, then types the text.</summary>

@@ -21,6 +21,7 @@ using Xamarin.Forms.Platform.Android;
 [assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.SearchBar), typeof(SearchBarRenderer))]
 [assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Maps.Map), typeof(Xamarin.Forms.Maps.Android.MapRenderer))]
 [assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.CarouselView), typeof(CarouselViewRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(WebViewRenderer))]
 
 namespace Xamarin.Forms
 {

@@ -313,3 +313,48 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 }
+
+namespace Xamarin.Forms.Platform.Android
+{
+    /// <summary>
+    /// Loads each page the web view is sent to: says it is navigating there and, unless the app
+    /// cancels, that it arrived. The page itself is not fetched.
+    /// </summary>
+    public class WebViewRenderer : VisualElementRenderer<WebView>
+    {
+        public WebViewRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
+        {
+            base.OnElementChanged(e);
+            Load();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == WebView.SourceProperty.PropertyName)
+            {
+                Load();
+            }
+        }
+
+        void Load()
+        {
+            var webView = Element;
+            if (!(webView?.Source is UrlWebViewSource source) || string.IsNullOrEmpty(source.Url))
+            {
+                return;
+            }
+            var controller = (IWebViewController)webView;
+            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, source.Url);
+            controller.SendNavigating(navigating);
+            if (!navigating.Cancel)
+            {
+                controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, source.Url, WebNavigationResult.Success));
+            }
+        }
+    }
+}

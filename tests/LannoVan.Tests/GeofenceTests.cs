@@ -8,6 +8,7 @@ using Xunit;
 
 namespace LannoVan.Tests
 {
+    [Collection("App in this process")]
     public class GeofenceTests
     {
         class RecordingListener : IGeofenceListener

@@ -46,5 +46,48 @@ namespace LannoVan.Tests
 
             Assert.Empty(json["InstitutionNames"]);
         }
+
+        [Fact]
+        public void FiltersThatATypeCannotMeetSwitchThatTypeOffUntilTheyAreCleared()
+        {
+            var filters = Filters();
+            filters.IncludeAtms = filters.IncludePostOffices = filters.IncludeCashbackAtTheTill = filters.IncludeBankingHubs = true;
+
+            filters.PinManagement = true;
+            filters.SomeoneToHelp = true;
+
+            Assert.False(filters.PostOfficeSwitchEnabled);
+            Assert.False(filters.IncludePostOffices);
+            Assert.False(filters.IncludeBankingHubs);
+            Assert.False(filters.CashbackAtTheTillSwitchEnabled);
+            Assert.False(filters.IncludeAtms);
+            filters.IncludePostOffices = false;
+
+            filters.PinManagement = false;
+            filters.SomeoneToHelp = false;
+
+            Assert.True(filters.IncludePostOffices);
+            Assert.True(filters.IncludeAtms);
+            Assert.True(filters.IncludeCashbackAtTheTill);
+        }
+
+        [Fact]
+        public void ClosingTheSidebarRerunsTheSearchOnlyWhenTheFiltersChanged()
+        {
+            var filters = Filters();
+            filters.UpdateHashCode();
+            var updates = 0;
+            filters.ViewModelUpdated += (s, e) => updates++;
+
+            filters.OnlyFreeToUse = true;
+            filters.OnlyFreeToUse = false;
+            filters.TriggerViewModelChanged();
+            Assert.Equal(0, updates);
+
+            filters.InstitutionList[1].WillFilter = true;
+            filters.TriggerViewModelChanged();
+            filters.TriggerViewModelChanged();
+            Assert.Equal(1, updates);
+        }
     }
 }

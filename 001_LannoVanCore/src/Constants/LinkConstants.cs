@@ -69,7 +69,7 @@ namespace LannoVan.Core.Constants
             public static class Api
             {
                 public static string DevSite = "https://api-dev.northway.example";
-                public static string TestSite = "https://api-test.northway.example";
+                public static string TestSite = Environment.GetEnvironmentVariable("LANNOVAN_API_URL") ?? "https://api-test.northway.example";
                 public static string ProdSite = Environment.GetEnvironmentVariable("LANNOVAN_API_URL") ?? "https://api.northway.example";
             }
         }

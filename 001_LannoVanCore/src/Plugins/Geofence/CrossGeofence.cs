@@ -102,14 +102,12 @@ namespace LannoVan.Core.Plugins.Geofence
         internal static IGeofenceListener GeofenceListener { get; private set; }
 
         /// <summary>
-        /// Registers the listener that hears every transition, then tells it the app started.
+        /// Registers a new listener of the type to hear every transition, then tells it the app
+        /// started.
         /// </summary>
         public static void Initialize<T>() where T : IGeofenceListener, new()
         {
-            if (GeofenceListener == null)
-            {
-                GeofenceListener = new T();
-            }
+            GeofenceListener = new T();
             GeofenceListener.OnAppStarted();
         }
     }
