@@ -104,7 +104,8 @@ namespace AndroidHost
                         text.AppendLine(LabelText(label).Trim());
                         break;
                     case Button button when !string.IsNullOrWhiteSpace(Described(button)):
-                        text.AppendLine($"[{Described(button)}]{(button.IsEnabled ? "" : " (disabled)")}");
+                        var image = (button.ImageSource as FileImageSource)?.File;
+                        text.AppendLine($"[{Described(button)}]{(image == null ? "" : $" <{image}>")}{(button.IsEnabled ? "" : " (disabled)")}");
                         break;
                     case ImageButton imageButton when !string.IsNullOrWhiteSpace(Described(imageButton)):
                         text.AppendLine($"[{Described(imageButton)}]");

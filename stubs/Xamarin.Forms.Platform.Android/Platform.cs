@@ -114,6 +114,15 @@ namespace Xamarin.Forms.Platform.Android
             Realize(page);
             LayoutRoot();
             ((IPageController)page).SendAppearing();
+            // A flyout page shows its detail, and its flyout while that is open.
+            if (page is FlyoutPage flyoutPage)
+            {
+                ((IPageController)flyoutPage.Detail).SendAppearing();
+                if (flyoutPage.IsPresented)
+                {
+                    ((IPageController)flyoutPage.Flyout).SendAppearing();
+                }
+            }
         }
 
         /// <summary>Lays out the page tree on the screen, and each renderer's view with it.</summary>

@@ -81,10 +81,10 @@ namespace LannoVan.Tests
             return directory.FullName;
         }
 
-        /// <summary>The screen printed after the step with this line.</summary>
+        /// <summary>The screen printed after the first step with this line.</summary>
         public static string ScreenAfter(string output, string step)
         {
-            var start = output.LastIndexOf("> " + step + "\n", StringComparison.Ordinal);
+            var start = output.IndexOf("> " + step + "\n", StringComparison.Ordinal);
             var end = output.IndexOf("\n> ", start + 1, StringComparison.Ordinal);
             return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
         }
