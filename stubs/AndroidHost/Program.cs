@@ -22,7 +22,7 @@ namespace AndroidHost
 {
     public static class Program
     {
-        static readonly TimeSpan IdleTime = TimeSpan.FromMilliseconds(700);
+        static readonly TimeSpan IdleTime = TimeSpan.FromMilliseconds(1000);
         static Activity activity;
         static bool inForeground;
         static int notificationsShown;

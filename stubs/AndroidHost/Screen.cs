@@ -1,3 +1,4 @@
+// The host's screen: what the page on top shows, as text, and touch on it.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -21,8 +21,6 @@ namespace Android.Content
 
         public virtual Android.Content.Res.Resources.Theme Theme => Resources.NewTheme();
 
-        public virtual Context ApplicationContext => Android.App.Application.Context;
-
         public virtual Java.Lang.Object GetSystemService(string name) =>
             name == "accessibility" ? new Android.Views.Accessibility.AccessibilityManager() : null;
 

@@ -52,10 +52,6 @@ namespace Android.Runtime
 
         public static event Action HeadingChanged;
 
-        public static event Action<Android.App.Notification> NotificationPosted;
-
-        public static event Action<Android.Content.Intent> ActivityStarted;
-
         public static (double Latitude, double Longitude)? Location
         {
             get { lock (gate) return location; }
@@ -100,13 +96,11 @@ namespace Android.Runtime
         internal static void Post(Android.App.Notification notification)
         {
             lock (gate) Notifications.Add(notification);
-            NotificationPosted?.Invoke(notification);
         }
 
         internal static void Start(Android.Content.Intent intent)
         {
             lock (gate) StartedActivities.Add(intent);
-            ActivityStarted?.Invoke(intent);
         }
 
         public static (double, double)? ParseLocation(string text)
@@ -156,8 +150,6 @@ namespace Android.OS
         public bool IsCurrentThread => Thread.CurrentThread == thread;
 
         public int PendingCount => queue.Count;
-
-        public static Looper MyLooper() => MainLooper.IsCurrentThread ? MainLooper : null;
 
         /// <summary>Makes the calling thread the main thread, with a context that posts here.</summary>
         public void Prepare()
@@ -221,22 +213,6 @@ namespace Android.OS
             }
 
             public override SynchronizationContext CreateCopy() => this;
-        }
-    }
-
-    public class Handler
-    {
-        readonly Looper looper;
-
-        public Handler(Looper looper)
-        {
-            this.looper = looper;
-        }
-
-        public bool Post(Action action)
-        {
-            looper.Post(action);
-            return true;
         }
     }
 

@@ -242,9 +242,6 @@ namespace Android.Gms.Maps
         /// <summary>A tap on a marker, as the user makes it.</summary>
         public void TapMarker(Marker marker) => MarkerClick?.Invoke(this, new MarkerClickEventArgs(marker));
 
-        /// <summary>A tap on the map away from any marker.</summary>
-        public void TapMap(LatLng point) => mapClickListener?.OnMapClick(point);
-
         public interface ICancelableCallback
         {
             void OnCancel();
