@@ -64,13 +64,13 @@ namespace LannoVan.Core
             atmListItemDataTemplateSelector.Atm = new DataTemplate(() =>
             {
                 var atmAddressLayoutDataTemplate = new AtmAddressLayoutDataTemplate();
-                atmAddressLayoutDataTemplate.setBindings(this);
+                atmAddressLayoutDataTemplate.SetBindings(this);
                 return atmAddressLayoutDataTemplate.DataTemplate;
             });
             atmListItemDataTemplateSelector.PostOffice = new DataTemplate(() =>
             {
                 var atmAddressLayoutDataTemplate = new PostOfficeAddressLayoutDataTemplate();
-                atmAddressLayoutDataTemplate.setBindings(this);
+                atmAddressLayoutDataTemplate.SetBindings(this);
                 return atmAddressLayoutDataTemplate.DataTemplate;
             });
             atmListItemDataTemplateSelector.BankingHub = new DataTemplate(() =>

@@ -16,8 +16,6 @@ namespace LannoVan.Core.Controls
         public void SetBindings(MapPage mapPage)
         {
         }
-
-        public void setBindings(MapPage mapPage) => SetBindings(mapPage);
     }
 
     public class AtmAddressLayoutDataTemplate : LocationLayoutDataTemplate<AtmViewCell> { }
