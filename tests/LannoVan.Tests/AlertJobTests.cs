@@ -26,27 +26,17 @@ namespace LannoVan.Tests
 
         static long LastNotifiedTicks(string home)
         {
-            var connection = new SQLiteConnection(Path.Combine(home, "LannoVan.db3"));
-            try
+            using (var connection = new SQLiteConnection(Path.Combine(home, "LannoVan.db3")))
             {
                 return connection.ExecuteScalar<long>("SELECT LastNotified FROM FavouriteAtms WHERE Id = 'A101'");
-            }
-            finally
-            {
-                connection.Close();
             }
         }
 
         static void SetLastNotified(string home, DateTime utc)
         {
-            var connection = new SQLiteConnection(Path.Combine(home, "LannoVan.db3"));
-            try
+            using (var connection = new SQLiteConnection(Path.Combine(home, "LannoVan.db3")))
             {
                 connection.Execute("UPDATE FavouriteAtms SET LastNotified = ? WHERE Id = 'A101'", utc.Ticks);
-            }
-            finally
-            {
-                connection.Close();
             }
         }
 
