@@ -86,6 +86,10 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>The GoogleMap that the map's renderer shows, once it is ready.</summary>
+        static Android.Gms.Maps.GoogleMap GoogleMapOf(Xamarin.Forms.Maps.Map map) =>
+            (AndroidPlatform.GetRenderer(map) as Xamarin.Forms.Maps.Android.MapRenderer)?.Control?.Map;
+
         static string LabelText(Label label) => label.FormattedText?.ToString() ?? label.Text;
 
         public static string Print()
@@ -129,16 +133,12 @@ namespace AndroidHost
                             text.AppendLine($"- {row.Text}");
                         }
                         break;
-                    case Xamarin.Forms.Maps.Map map when AndroidPlatform.GetRenderer(map) is Xamarin.Forms.Maps.Android.MapRenderer renderer:
-                        var googleMap = renderer.Control?.Map;
-                        if (googleMap != null)
+                    case Xamarin.Forms.Maps.Map map when GoogleMapOf(map) is Android.Gms.Maps.GoogleMap googleMap:
+                        text.AppendLine($"map: centre {googleMap.CameraTarget}, {googleMap.Markers.Count(m => m.Visible)} markers");
+                        foreach (var marker in googleMap.Markers.Where(m => m.Visible).OrderByDescending(m => m.ZIndex))
                         {
-                            text.AppendLine($"map: centre {googleMap.CameraTarget}, {googleMap.Markers.Count(m => m.Visible)} markers");
-                            foreach (var marker in googleMap.Markers.Where(m => m.Visible).OrderByDescending(m => m.ZIndex))
-                            {
-                                var icon = marker.Icon == null ? "default" : ResourceManager.GetDrawableName(marker.Icon.ResourceId);
-                                text.AppendLine($"pin: {marker.Title ?? "(untitled)"} at {marker.Position} [{icon}, z {marker.ZIndex}]");
-                            }
+                            var icon = marker.Icon == null ? "default" : ResourceManager.GetDrawableName(marker.Icon.ResourceId);
+                            text.AppendLine($"pin: {marker.Title ?? "(untitled)"} at {marker.Position} [{icon}, z {marker.ZIndex}]");
                         }
                         break;
                 }
@@ -175,7 +175,7 @@ namespace AndroidHost
             var web = elements.OfType<WebView>().FirstOrDefault();
             if (web != null && Uri.TryCreate(target, UriKind.Absolute, out _))
             {
-                FollowLink(web, target);
+                ((Xamarin.Forms.Platform.Android.WebViewRenderer)AndroidPlatform.GetRenderer(web)).FollowLink(target);
                 return true;
             }
             return TapIn(elements, target, (a, b) => string.Equals(a, b, StringComparison.Ordinal))
@@ -205,16 +205,13 @@ namespace AndroidHost
                             return true;
                         }
                         break;
-                    case Xamarin.Forms.Maps.Map map when AndroidPlatform.GetRenderer(map) is Xamarin.Forms.Maps.Android.MapRenderer renderer:
-                        var googleMap = renderer.Control?.Map;
-                        var marker = googleMap?.Markers.FirstOrDefault(m => m.Visible && m.Title != null && shows(m.Title, target));
+                    case Xamarin.Forms.Maps.Map map when GoogleMapOf(map) is Android.Gms.Maps.GoogleMap googleMap:
+                        var marker = googleMap.Markers.FirstOrDefault(m => m.Visible && m.Title != null && shows(m.Title, target));
                         if (marker != null)
                         {
                             googleMap.TapMarker(marker);
                             return true;
                         }
-                        break;
-                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || view is Switch:
                         break;
                 }
             }
@@ -243,17 +240,6 @@ namespace AndroidHost
                 return true;
             }
             return false;
-        }
-
-        /// <summary>A link on the page: the web view goes there unless the app cancels it.</summary>
-        static void FollowLink(WebView web, string url)
-        {
-            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
-            ((IWebViewController)web).SendNavigating(navigating);
-            if (!navigating.Cancel)
-            {
-                web.Source = url;
-            }
         }
 
         /// <summary>Taps into the visible search bar or entry, then types the text.</summary>

@@ -60,26 +60,9 @@ namespace Xamarin.Essentials
         public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) =>
             InvokeOnMainThreadAsync<object>(async () => { await funcTask().ConfigureAwait(false); return null; });
 
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask)
-        {
-            if (IsMainThread)
-            {
-                return funcTask();
-            }
-            var source = new TaskCompletionSource<T>();
-            Looper.MainLooper.Post(async () =>
-            {
-                try
-                {
-                    source.TrySetResult(await funcTask().ConfigureAwait(false));
-                }
-                catch (Exception ex)
-                {
-                    source.TrySetException(ex);
-                }
-            });
-            return source.Task;
-        }
+        /// <summary>Starts the task on the main thread; completes when it does.</summary>
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) =>
+            InvokeOnMainThreadAsync<Task<T>>((Func<Task<T>>)funcTask).Unwrap();
     }
 
     public enum PermissionStatus

@@ -350,6 +350,21 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>The page a followed link leads to, already let through by the app.</summary>
+        string followed;
+
+        /// <summary>A link on the page: the web view goes there unless the app cancels it.</summary>
+        public void FollowLink(string url)
+        {
+            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, Element.Source, url);
+            ((IWebViewController)Element).SendNavigating(navigating);
+            if (!navigating.Cancel)
+            {
+                followed = url;
+                Element.Source = url;
+            }
+        }
+
         void Load()
         {
             var webView = Element;
@@ -359,7 +374,11 @@ namespace Xamarin.Forms.Platform.Android
             }
             var controller = (IWebViewController)webView;
             var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, source.Url);
-            controller.SendNavigating(navigating);
+            if (source.Url != followed)
+            {
+                controller.SendNavigating(navigating);
+            }
+            followed = null;
             if (!navigating.Cancel)
             {
                 controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, source.Url, WebNavigationResult.Success));
