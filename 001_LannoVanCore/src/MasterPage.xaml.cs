@@ -42,7 +42,10 @@ namespace LannoVan.Core
             // App.Current.NavigationPage.
             App.Current.MasterPage = this;
             Flyout = App.Current.SidebarPage = new SidebarPage(advancedSearchViewModel, settingsViewModel);
-            App.Current.MapPage = new MapPage(advancedSearchViewModel, settingsViewModel);
+            App.Current.MapPage = new MapPage(advancedSearchViewModel, settingsViewModel)
+            {
+                FirstAppearanceAction = async () => await App.Current.DoInitialSearch().ConfigureAwait(false)
+            };
             Detail = App.Current.NavigationPage = new NavigationPage(App.Current.MapPage);
 
             ShowDisclosureView();

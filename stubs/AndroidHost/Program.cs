@@ -222,8 +222,35 @@ namespace AndroidHost
                     if (location == null)
                     {
                         Console.WriteLine("! move takes LAT,LON");
+                        break;
                     }
                     DeviceState.Location = location;
+                    break;
+                case "turn":
+                    if (!double.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out var heading))
+                    {
+                        Console.WriteLine("! turn takes DEGREES");
+                        break;
+                    }
+                    DeviceState.Heading = heading;
+                    break;
+                case "drag":
+                    var centre = DeviceState.ParseLocation(argument);
+                    if (centre == null)
+                    {
+                        Console.WriteLine("! drag takes LAT,LON");
+                        break;
+                    }
+                    if (!Screen.Drag(new Android.Gms.Maps.Model.LatLng(centre.Value.Item1, centre.Value.Item2)))
+                    {
+                        Console.WriteLine("! no map to drag");
+                    }
+                    break;
+                case "tap-map":
+                    if (!Screen.TapMap())
+                    {
+                        Console.WriteLine("! no map to tap");
+                    }
                     break;
                 case "notification":
                     var notification = DeviceState.Notifications.LastOrDefault();

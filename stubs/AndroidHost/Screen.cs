@@ -86,9 +86,16 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>The map view that the map's renderer shows.</summary>
+        static Android.Gms.Maps.MapView MapViewOf(Xamarin.Forms.Maps.Map map) =>
+            (AndroidPlatform.GetRenderer(map) as Xamarin.Forms.Maps.Android.MapRenderer)?.Control;
+
         /// <summary>The GoogleMap that the map's renderer shows, once it is ready.</summary>
-        static Android.Gms.Maps.GoogleMap GoogleMapOf(Xamarin.Forms.Maps.Map map) =>
-            (AndroidPlatform.GetRenderer(map) as Xamarin.Forms.Maps.Android.MapRenderer)?.Control?.Map;
+        static Android.Gms.Maps.GoogleMap GoogleMapOf(Xamarin.Forms.Maps.Map map) => MapViewOf(map)?.Map;
+
+        /// <summary>The visible map on top whose GoogleMap is ready.</summary>
+        static Android.Gms.Maps.MapView VisibleMapView() =>
+            VisibleOnTop().OfType<Xamarin.Forms.Maps.Map>().Select(MapViewOf).FirstOrDefault(view => view?.Map != null);
 
         static string LabelText(Label label) => label.FormattedText?.ToString() ?? label.Text;
 
@@ -138,7 +145,8 @@ namespace AndroidHost
                         foreach (var marker in googleMap.Markers.Where(m => m.Visible).OrderByDescending(m => m.ZIndex))
                         {
                             var icon = marker.Icon == null ? "default" : ResourceManager.GetDrawableName(marker.Icon.ResourceId);
-                            text.AppendLine($"pin: {marker.Title ?? "(untitled)"} at {marker.Position} [{icon}, z {marker.ZIndex}]");
+                            var rotation = marker.Rotation == 0 ? "" : $", rotation {marker.Rotation.ToString(CultureInfo.InvariantCulture)}";
+                            text.AppendLine($"pin: {marker.Title ?? "(untitled)"} at {marker.Position} [{icon}, z {marker.ZIndex}{rotation}]");
                         }
                         break;
                 }
@@ -240,6 +248,22 @@ namespace AndroidHost
                 return true;
             }
             return false;
+        }
+
+        /// <summary>Drags the visible map until its centre is at the target.</summary>
+        public static bool Drag(LatLng target)
+        {
+            var mapView = VisibleMapView();
+            mapView?.Drag(target);
+            return mapView != null;
+        }
+
+        /// <summary>Taps the visible map where no marker is.</summary>
+        public static bool TapMap()
+        {
+            var mapView = VisibleMapView();
+            mapView?.Tap();
+            return mapView != null;
         }
 
         /// <summary>Taps into the visible search bar or entry, then types the text.</summary>

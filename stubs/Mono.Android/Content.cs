@@ -44,9 +44,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        NewTask = 0x10000000,
-        SingleTop = 0x20000000,
-        ClearTop = 0x04000000
+        SingleTop = 0x20000000
     }
 
     public class Intent : Java.Lang.Object
@@ -72,10 +70,6 @@ namespace Android.Content
 
         public string Component { get; set; }
 
-        public ActivityFlags Flags { get; private set; }
-
-        public IReadOnlyDictionary<string, string> Extras => extras;
-
         public Intent PutExtra(string name, string value)
         {
             extras[name] = value;
@@ -84,11 +78,7 @@ namespace Android.Content
 
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value : null;
 
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
+        public Intent SetFlags(ActivityFlags flags) => this;
 
         public Intent SetAction(string action)
         {
@@ -148,8 +138,6 @@ namespace Android.Content.PM
             .Where(a => a.Descendants("action").Any(x => (string)x.Attribute(AndroidNs + "name") == Intent.ActionMain))
             .Select(a => (string)a.Attribute(AndroidNs + "name"))
             .FirstOrDefault();
-
-        public IEnumerable<string> ServiceNames => ApplicationElement.Elements("service").Select(s => (string)s.Attribute(AndroidNs + "name"));
 
         public Intent GetLaunchIntentForPackage(string packageName) =>
             packageName == PackageName && LauncherActivityName != null
@@ -312,8 +300,6 @@ namespace Android.App
     [Flags]
     public enum StartCommandFlags
     {
-        Redelivery = 1,
-        Retry = 2
     }
 
     public abstract class Service : ContextWrapper
@@ -352,13 +338,7 @@ namespace Android.App
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
-            Name = name;
         }
-
-        public string Id { get; }
-
-        public string Name { get; }
 
         public string Description { get; set; }
     }
@@ -367,16 +347,15 @@ namespace Android.App
     {
         static readonly NotificationManager instance = new NotificationManager();
 
-        public List<NotificationChannel> Channels { get; } = new List<NotificationChannel>();
-
         public static NotificationManager FromContext(Context context) => instance;
 
-        public void CreateNotificationChannel(NotificationChannel channel) => Channels.Add(channel);
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+        }
     }
 
     public class Notification : Java.Lang.Object
     {
-        public string Tag { get; internal set; }
         public string Title { get; internal set; }
         public string Text { get; internal set; }
         public PendingIntent ContentIntent { get; internal set; }
@@ -385,8 +364,7 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags
     {
-        OneShot = 0x40000000,
-        UpdateCurrent = 0x08000000
+        OneShot = 0x40000000
     }
 
     public class PendingIntent : Java.Lang.Object
@@ -445,12 +423,8 @@ namespace AndroidX.Core.App
 
         public static NotificationManagerCompat From(Context context) => instance;
 
-        /// <summary>Posts the notification; one with the same tag and id replaces the earlier one.</summary>
-        public void Notify(string tag, int id, Android.App.Notification notification)
-        {
-            notification.Tag = tag;
-            DeviceState.Post(notification);
-        }
+        /// <summary>Posts the notification.</summary>
+        public void Notify(string tag, int id, Android.App.Notification notification) => DeviceState.Post(notification);
     }
 }
 

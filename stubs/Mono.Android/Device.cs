@@ -1,6 +1,7 @@
 // Stand-in for the phone itself: the one device state (location, heading, the user's answers to
-// permission prompts, the screen reader) read from the settings in the environment, and what the
-// app shows outside its own window (notifications, started activities). The host prints these.
+// permission prompts, the screen reader), which starts from the settings in the environment (facing
+// north) and changes with the host's touch lines, and what the app shows outside its own window
+// (notifications, started activities). The host prints these.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -228,7 +229,6 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         N = 24,
-        O = 26,
         R = 30
     }
 

@@ -12,8 +12,6 @@ namespace Android.Locations
 {
     public class Address : Java.Lang.Object
     {
-        public string FeatureName { get; set; }
-
         public double Latitude { get; set; }
 
         public double Longitude { get; set; }
@@ -44,7 +42,6 @@ namespace Android.Locations
                     var location = result["geometry"]["location"];
                     addresses.Add(new Address
                     {
-                        FeatureName = (string)result["formatted_address"],
                         Latitude = (double)location["lat"],
                         Longitude = (double)location["lng"]
                     });

@@ -1,5 +1,6 @@
 // Stand-in for Google Play services' maps (Android.Gms.Maps): a GoogleMap that keeps the markers,
-// camera and padding it is given, and reports camera moves and marker taps as the real one does.
+// camera and padding it is given, and reports camera moves, map taps and marker taps as the real
+// one does; the map view takes the user's drags and taps.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -173,15 +174,12 @@ namespace Android.Gms.Maps
         LatLngBounds bounds = new LatLngBounds(new LatLng(-60, -180), new LatLng(75, 180));
         IOnCameraMoveListener cameraMoveListener;
         IOnMapClickListener mapClickListener;
-        ILocationSource locationSource;
 
         public event EventHandler<MarkerClickEventArgs> MarkerClick;
 
         public UiSettings UiSettings { get; } = new UiSettings();
 
         public bool MyLocationEnabled { get; set; }
-
-        public string ContentDescription { get; private set; }
 
         public (int Left, int Top, int Right, int Bottom) Padding { get; private set; }
 
@@ -195,9 +193,13 @@ namespace Android.Gms.Maps
 
         public void SetOnMapClickListener(IOnMapClickListener listener) => mapClickListener = listener;
 
-        public void SetContentDescription(string description) => ContentDescription = description;
+        public void SetContentDescription(string description)
+        {
+        }
 
-        public void SetLocationSource(ILocationSource source) => locationSource = source;
+        public void SetLocationSource(ILocationSource source)
+        {
+        }
 
         public void SetPadding(int left, int top, int right, int bottom) => Padding = (left, top, right, bottom);
 
@@ -241,6 +243,28 @@ namespace Android.Gms.Maps
 
         /// <summary>A tap on a marker, as the user makes it.</summary>
         public void TapMarker(Marker marker) => MarkerClick?.Invoke(this, new MarkerClickEventArgs(marker));
+
+        /// <summary>
+        /// A drag's camera moves: the camera pans to centre on the target in steps, each reported
+        /// to the camera move listener as the real map reports a gesture's moves.
+        /// </summary>
+        internal void Pan(LatLng target)
+        {
+            const int steps = 10;
+            var start = CameraTarget;
+            for (var step = 1; step <= steps; step++)
+            {
+                Apply(new CameraUpdate
+                {
+                    Center = new LatLng(start.Latitude + (target.Latitude - start.Latitude) * step / steps,
+                        start.Longitude + (target.Longitude - start.Longitude) * step / steps)
+                });
+                cameraMoveListener?.OnCameraMove();
+            }
+        }
+
+        /// <summary>A tap on the map where no marker is.</summary>
+        internal void Click(LatLng point) => mapClickListener?.OnMapClick(point);
 
         public interface ICancelableCallback
         {
@@ -307,6 +331,22 @@ namespace Android.Gms.Maps
         {
             map = map ?? new GoogleMap();
             callback.OnMapReady(map);
+        }
+
+        /// <summary>The user's finger drags the map until its centre is at the target.</summary>
+        public void Drag(LatLng target)
+        {
+            OnInterceptTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 0, 0));
+            map?.Pan(target);
+            OnInterceptTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, 0, 0));
+        }
+
+        /// <summary>The user's finger taps the map where no marker is.</summary>
+        public void Tap()
+        {
+            OnInterceptTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 0, 0));
+            OnInterceptTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, 0, 0));
+            map?.Click(map.CameraTarget);
         }
     }
 }

@@ -19,7 +19,6 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
-        Move = 2,
         Cancel = 3
     }
 
@@ -73,14 +72,11 @@ namespace Android.Views
 
         public int Top { get; private set; }
 
-        public int BackgroundResource { get; private set; }
-
         public Android.Animation.StateListAnimator StateListAnimator { get; set; } = new Android.Animation.StateListAnimator();
 
-        /// <summary>What the view has said to the screen reader, newest last.</summary>
-        public List<string> Announcements { get; } = new List<string>();
-
-        public void SetBackgroundResource(int resid) => BackgroundResource = resid;
+        public void SetBackgroundResource(int resid)
+        {
+        }
 
         public virtual void DrawableHotspotChanged(float x, float y)
         {
@@ -92,7 +88,9 @@ namespace Android.Views
         {
         }
 
-        public void AnnounceForAccessibility(string text) => Announcements.Add(text);
+        public void AnnounceForAccessibility(string text)
+        {
+        }
 
         public void SendAccessibilityEvent(Accessibility.EventTypes eventType)
         {
@@ -185,8 +183,7 @@ namespace Android.AccessibilityServices
     [Flags]
     public enum FeedbackFlags
     {
-        Spoken = 1,
-        Haptic = 2
+        Spoken = 1
     }
 
     public class AccessibilityServiceInfo : Java.Lang.Object
@@ -313,7 +310,6 @@ namespace Android.Util
 
     public enum ComplexUnitType
     {
-        Px = 0,
         Dip = 1
     }
 

@@ -233,14 +233,11 @@ namespace Xamarin.Essentials
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
         public double Latitude { get; set; }
 
         public double Longitude { get; set; }
-
-        public DateTimeOffset Timestamp { get; set; }
     }
 
     public static class Geolocation

@@ -11,8 +11,8 @@ namespace Xamarin.Forms.Maps
     {
         public Position(double latitude, double longitude)
         {
-            Latitude = Math.Min(Math.Max(latitude, -90.0), 90.0);
-            Longitude = Math.Min(Math.Max(longitude, -180.0), 180.0);
+            Latitude = latitude;
+            Longitude = longitude;
         }
 
         public double Latitude { get; }
@@ -63,8 +63,8 @@ namespace Xamarin.Forms.Maps
         public MapSpan(Position center, double latitudeDegrees, double longitudeDegrees)
         {
             Center = center;
-            LatitudeDegrees = Math.Min(Math.Max(latitudeDegrees, 8.993203677616966E-06), 90.0);
-            LongitudeDegrees = Math.Min(Math.Max(longitudeDegrees, 8.993203677616966E-06), 180.0);
+            LatitudeDegrees = latitudeDegrees;
+            LongitudeDegrees = longitudeDegrees;
         }
 
         public Position Center { get; }

@@ -28,7 +28,7 @@ namespace LannoVan.Tests
         {
             using (var connection = new SQLiteConnection(Path.Combine(home, "LannoVan.db3")))
             {
-                return connection.ExecuteScalar<long>("SELECT LastNotified FROM FavouriteAtms WHERE Id = 'A101'");
+                return connection.ExecuteScalar<long>("SELECT LastNotified FROM FavouriteAtms WHERE Id = ?", "A101");
             }
         }
 
@@ -36,7 +36,7 @@ namespace LannoVan.Tests
         {
             using (var connection = new SQLiteConnection(Path.Combine(home, "LannoVan.db3")))
             {
-                connection.Execute("UPDATE FavouriteAtms SET LastNotified = ? WHERE Id = 'A101'", utc.Ticks);
+                connection.Execute("UPDATE FavouriteAtms SET LastNotified = ? WHERE Id = ?", utc.Ticks, "A101");
             }
         }
 

@@ -17,7 +17,7 @@ namespace LannoVan.Tests
         {
             var output = AndroidHostRun.Start(AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Other charges may apply", "back", "back",
                 "tap Post Office | Haymarket", "tap Everyday banking at the Post Office", "tap Haymarket Post Office",
-                "tap Banking Hub | London Craven Street", "tap Find out more about Banking Hubs"), AndroidHostRun.At(London));
+                "tap Banking Hub | London Craven Street", "tap Find out more about Banking Hubs", "tap-map"), AndroidHostRun.At(London));
 
             var atm = AndroidHostRun.ScreenAfter(output, "tap Fernwick Building Society on 10 Whitehall");
             Assert.Contains("Fernwick Building Society\n0.15 miles away\n10 Whitehall\nLondon\nGreater London\nSW1A 2BP\nSurcharge of £1.85 for LINK Sterling Cash Withdrawals.", atm);
@@ -28,7 +28,9 @@ namespace LannoVan.Tests
             Assert.Contains("intent: android.intent.action.VIEW https://www.postoffice.co.uk/everydaybanking", AndroidHostRun.ScreenAfter(output, "tap Everyday banking at the Post Office"));
             Assert.DoesNotContain("[Directions]", AndroidHostRun.ScreenAfter(output, "tap Haymarket Post Office"));
             Assert.Contains("London Craven Street Banking Hub\n0.56 miles away", AndroidHostRun.ScreenAfter(output, "tap Banking Hub | London Craven Street"));
-            Assert.Contains("intent: android.intent.action.VIEW https://www.cashaccess.co.uk/hubs/london-craven-street/", AndroidHostRun.LastScreen(output));
+            Assert.Contains("intent: android.intent.action.VIEW https://www.cashaccess.co.uk/hubs/london-craven-street/", AndroidHostRun.ScreenAfter(output, "tap Find out more about Banking Hubs"));
+            // A tap on the map closes the details.
+            Assert.DoesNotContain("London Craven Street Banking Hub\n0.56 miles away", AndroidHostRun.LastScreen(output));
         }
 
         [Fact]
@@ -61,7 +63,7 @@ namespace LannoVan.Tests
                 "\"Country\":\"United Kingdom\",\"WithdrawalCharge\":185,\"DepositCharge\":0,\"Audio\":false,\"FiverNotes\":false,\"Wheelchair\":true,\"PinManagement\":false," +
                 "\"DepositCapability\":\"U\",\"DepositDenomination\":\"U\",\"DepositForeignCurrencies\":\"N\",\"Currency1\":\"GBP\",\"Currency2\":\"\",\"Currency3\":\"\"," +
                 "\"Currency4\":\"\",\"Currency5\":\"\",\"Location\":\"Internal\"}]}";
-            using (var server = new FakeLocatorServer(path => path.EndsWith("GetLocationsById") ? (200, renamed) : (200, "[]")))
+            using (var server = new FakeLocatorServer(path => path.EndsWith("RetrieveInstitutionNames") ? (200, "[]") : (200, renamed)))
             {
                 var settings = AndroidHostRun.At(London);
                 settings["LANNOVAN_API_URL"] = server.Url;

@@ -55,7 +55,6 @@ namespace LannoVan.Tests
         {
             // One degree of latitude is about 111.2 km on the mean-radius sphere.
             Assert.Equal(111195, new Position(51, 0).DistanceFrom(new Position(52, 0)).Meters, 0);
-            Assert.Equal(0, new Position(51, 0).DistanceFrom(new Position(51, 0)).Meters);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace LannoVan.Tests
         [Fact]
         public void PinsShowEachTypeOpenTheirDetailsAndTheMapFollowsTheUser()
         {
-            var output = AndroidHostRun.Start(AndroidHostRun.ThroughStartUp.Concat(new[] { "tap Haymarket Post Office on 66 Haymarket", "move 51.5274,-0.1278" }), AndroidHostRun.At(London));
+            var output = AndroidHostRun.Start(AndroidHostRun.ThroughStartUp.Concat(new[] { "tap Haymarket Post Office on 66 Haymarket", "move 51.5274,-0.1278", "turn 90" }), AndroidHostRun.At(London));
 
             var map = AndroidHostRun.ScreenAfter(output, "tap Yes");
             foreach (var pin in new[] { "[atm_no_charge, z 9]", "[atm_charge, z 6]", "[atm_deposit_no_charge, z 10]", "[atm_deposit_charge, z 7]", "[atm_deposit, z 1]",
@@ -66,16 +66,17 @@ namespace LannoVan.Tests
             var details = AndroidHostRun.ScreenAfter(output, "tap Haymarket Post Office on 66 Haymarket");
             Assert.Contains("Haymarket Post Office\n0.49 miles away\n66 Haymarket", details);
             Assert.Contains("[Directions]", details);
-            Assert.Contains("map: centre 51.5274,-0.1278", AndroidHostRun.LastScreen(output));
+            Assert.Contains("map: centre 51.5274,-0.1278", AndroidHostRun.ScreenAfter(output, "move 51.5274,-0.1278"));
+            Assert.Contains("pin: (untitled) at 51.5274,-0.1278 [map_pin_person, z 12, rotation 90]", AndroidHostRun.LastScreen(output));
         }
 
         [Fact]
-        public void SearchThisAreaShowsOnceTheMapLeavesTheSearchedAreaAndSearchesThere()
+        public void SearchThisAreaShowsOnceTheMapIsDraggedOutOfTheSearchedAreaAndSearchesThere()
         {
-            var output = AndroidHostRun.Start(AndroidHostRun.ThroughStartUp.Concat(new[] { $"move {Bath}", "tap Search area for access to cash" }), AndroidHostRun.At(London));
+            var output = AndroidHostRun.Start(AndroidHostRun.ThroughStartUp.Concat(new[] { $"drag {Bath}", "tap Search area for access to cash" }), AndroidHostRun.At(London));
 
             Assert.DoesNotContain("[Search area for access to cash]", AndroidHostRun.ScreenAfter(output, "tap Yes"));
-            Assert.Contains("[Search area for access to cash]", AndroidHostRun.ScreenAfter(output, $"move {Bath}"));
+            Assert.Contains("[Search area for access to cash]", AndroidHostRun.ScreenAfter(output, $"drag {Bath}"));
             var screen = AndroidHostRun.LastScreen(output);
             Assert.Contains("3 Milsom Street", screen);
             Assert.DoesNotContain("Strand", screen);

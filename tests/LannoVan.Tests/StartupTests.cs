@@ -6,10 +6,11 @@ namespace LannoVan.Tests
     public class StartupTests
     {
         [Fact]
-        public void DisclosurePermissionAndTutorialLeadToTheMap()
+        public void DisclosurePermissionAndTutorialLeadToTheMapAndALaterStartSearchesAtOnce()
         {
-            var output = AndroidHostRun.Start(new[] { "tap Use my location", "tap Skip", "tap Yes" },
-                new Dictionary<string, string> { ["LANNOVAN_DEVICE_LOCATION"] = "51.5074,-0.1278" });
+            var home = System.IO.Directory.CreateTempSubdirectory("lannovan-home-").FullName;
+            var settings = AndroidHostRun.At("51.5074,-0.1278");
+            var output = AndroidHostRun.Start(new[] { "tap Use my location", "tap Skip", "tap Yes" }, settings, home);
 
             Assert.StartsWith("== Use your location", output.TrimStart());
             Assert.Contains("== Quick start guide", output);
@@ -18,6 +19,11 @@ namespace LannoVan.Tests
             // The map renderer's GoogleMap carries the user's pin.
             Assert.Contains("pin: (untitled) at 51.5074,-0.1278 [map_pin_person", map);
             Assert.Contains("[Find ATMs near your location]", map);
+
+            // No disclosure or tutorial again: the map opens on the nearest locations, untouched.
+            var later = AndroidHostRun.Start(new string[0], settings, home);
+            Assert.StartsWith("== MapPage", later.TrimStart());
+            Assert.Contains("- Northway Bank | Northway Bank branch, 3 Strand | 0.11 miles away", later);
         }
 
         [Fact]
