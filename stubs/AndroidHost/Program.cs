@@ -241,7 +241,7 @@ namespace AndroidHost
                         Console.WriteLine("! drag takes LAT,LON");
                         break;
                     }
-                    if (!Screen.Drag(new Android.Gms.Maps.Model.LatLng(centre.Value.Item1, centre.Value.Item2)))
+                    if (!Screen.Drag(new Android.Gms.Maps.Model.LatLng(centre.Value.Latitude, centre.Value.Longitude)))
                     {
                         Console.WriteLine("! no map to drag");
                     }

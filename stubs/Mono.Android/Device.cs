@@ -104,7 +104,7 @@ namespace Android.Runtime
             lock (gate) StartedActivities.Add(intent);
         }
 
-        public static (double, double)? ParseLocation(string text)
+        public static (double Latitude, double Longitude)? ParseLocation(string text)
         {
             var parts = text?.Split(',');
             if (parts == null || parts.Length != 2

@@ -336,17 +336,20 @@ namespace Android.Gms.Maps
         /// <summary>The user's finger drags the map until its centre is at the target.</summary>
         public void Drag(LatLng target)
         {
-            OnInterceptTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 0, 0));
+            Touch(Android.Views.MotionEventActions.Down);
             map?.Pan(target);
-            OnInterceptTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, 0, 0));
+            Touch(Android.Views.MotionEventActions.Up);
         }
 
         /// <summary>The user's finger taps the map where no marker is.</summary>
         public void Tap()
         {
-            OnInterceptTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, 0, 0));
-            OnInterceptTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, 0, 0));
+            Touch(Android.Views.MotionEventActions.Down);
+            Touch(Android.Views.MotionEventActions.Up);
             map?.Click(map.CameraTarget);
         }
+
+        /// <summary>The finger's touch reaches the view as it reaches a view group first.</summary>
+        void Touch(Android.Views.MotionEventActions action) => OnInterceptTouchEvent(new Android.Views.MotionEvent(action, 0, 0));
     }
 }
