@@ -122,6 +122,9 @@ namespace AndroidHost
                     case ImageButton imageButton when !string.IsNullOrWhiteSpace(Described(imageButton)):
                         text.AppendLine($"[{Described(imageButton)}]");
                         break;
+                    case Image picture when picture.Source is FileImageSource file:
+                        text.AppendLine($"<{file.File}>");
+                        break;
                     case SearchBar searchBar:
                         text.AppendLine($"<search: {searchBar.Text}>{(string.IsNullOrEmpty(searchBar.Text) ? " " + searchBar.Placeholder : "")}");
                         break;

@@ -83,17 +83,22 @@ namespace LannoVan.Tests
         }
 
         [Fact]
-        public void ListRowsShowEachTypeNearestFirstAndOpenTheirDetails()
+        public void ListRowsShowEachTypeNearestFirstAndOpenTheirDetailsAndTheListExpandsAndCollapses()
         {
-            var output = AndroidHostRun.Start(AndroidHostRun.ThroughStartUp.Concat(new[] { "tap Banking Hub | London Craven Street" }), AndroidHostRun.At(London));
+            var output = AndroidHostRun.Start(AndroidHostRun.ThroughStartUp.Concat(new[]
+                { "tap Access to Cash Results", "tap Banking Hub | London Craven Street", "tap-map" }), AndroidHostRun.At(London));
 
             var list = AndroidHostRun.ScreenAfter(output, "tap Yes");
             Assert.Contains("- Cash at the till (pay to Use) | Whitehall Convenience Store, Whitehall Convenience Store, 52 Whitehall | 0.40 miles away", list);
             Assert.Contains("- Post Office | Haymarket, 66 Haymarket | 0.49 miles away", list);
             Assert.Contains("- Banking Hub | London Craven Street, 80 Craven Street | 0.56 miles away", list);
-            var details = AndroidHostRun.LastScreen(output);
+            Assert.Contains("<details_up_arrow.png>", list);
+            Assert.Contains("<details_down_arrow.png>", AndroidHostRun.ScreenAfter(output, "tap Access to Cash Results"));
+            var details = AndroidHostRun.ScreenAfter(output, "tap Banking Hub | London Craven Street");
             Assert.Contains("London Craven Street Banking Hub", details);
             Assert.Contains("80 Craven Street", details);
+            // A tap on the map collapses the list again.
+            Assert.Contains("<details_up_arrow.png>", AndroidHostRun.LastScreen(output));
         }
 
         [Fact]

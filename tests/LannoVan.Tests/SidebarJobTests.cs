@@ -72,7 +72,7 @@ namespace LannoVan.Tests
         public void TheTutorialAgainIsTheAccessibleOneWithAScreenReaderAndEndsOnTheMap()
         {
             var output = AndroidHostRun.Start(AtTheMap("tap Menu and search filters", "tap Quick start guide", "tap Skip"), AndroidHostRun.At(London));
-            Assert.Contains("== Quick start guide\nThe Fernway Cash Locator", AndroidHostRun.ScreenAfter(output, "tap Quick start guide"));
+            Assert.Contains("== Quick start guide\n<ob0.png>\nThe Fernway Cash Locator", AndroidHostRun.ScreenAfter(output, "tap Quick start guide"));
             Assert.Contains("== MapPage", AndroidHostRun.LastScreen(output));
 
             var settings = AndroidHostRun.At(London);
