@@ -27,6 +27,9 @@ namespace LannoVan.Tests
         /// <summary>The touch that goes through the disclosure and tutorial at a first start.</summary>
         public static readonly string[] ThroughStartUp = { "tap Use my location", "tap Skip", "tap Yes" };
 
+        /// <summary>A first start through to the map, then this touch.</summary>
+        public static string[] AtTheMap(params string[] touch) => ThroughStartUp.Concat(touch).ToArray();
+
         public static string Start(IEnumerable<string> touch, IDictionary<string, string> settings = null, string home = null)
         {
             home = home ?? Directory.CreateTempSubdirectory("lannovan-home-").FullName;

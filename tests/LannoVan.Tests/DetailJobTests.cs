@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -10,12 +9,10 @@ namespace LannoVan.Tests
     {
         const string London = "51.5074,-0.1278";
 
-        static string[] AtTheMap(params string[] touch) => AndroidHostRun.ThroughStartUp.Concat(touch).ToArray();
-
         [Fact]
         public void DetailsOfEachTypeShowTheirFactsAndLinksAndClose()
         {
-            var output = AndroidHostRun.Start(AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Other charges may apply", "back", "back",
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Other charges may apply", "back", "back",
                 "tap Post Office | Haymarket", "tap Everyday banking at the Post Office", "tap Haymarket Post Office",
                 "tap Banking Hub | London Craven Street", "tap Find out more about Banking Hubs", "tap-map"), AndroidHostRun.At(London));
 
@@ -37,7 +34,7 @@ namespace LannoVan.Tests
         public void AFavouriteIsSavedUntilTheUserRemovesIt()
         {
             var home = Directory.CreateTempSubdirectory("lannovan-home-").FullName;
-            var first = AndroidHostRun.Start(AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Favourite"), AndroidHostRun.At(London), home);
+            var first = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Favourite"), AndroidHostRun.At(London), home);
             Assert.Contains("[Favourite] <FavouriteUnfilled.png>", AndroidHostRun.ScreenAfter(first, "tap Fernwick Building Society on 10 Whitehall"));
             Assert.Contains("[Favourite] <FavouriteFilled.png>", AndroidHostRun.LastScreen(first));
 
@@ -54,7 +51,7 @@ namespace LannoVan.Tests
         public void FavouritesAreRefreshedFromTheServerAtStart()
         {
             var home = Directory.CreateTempSubdirectory("lannovan-home-").FullName;
-            AndroidHostRun.Start(AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Favourite", "tap Fernwick Building Society",
+            AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Favourite", "tap Fernwick Building Society",
                 "tap Post Office | Haymarket", "tap Favourite"), AndroidHostRun.At(London), home);
 
             // The server now knows the ATM by a new premises name, and no longer has the Post Office.
@@ -78,7 +75,7 @@ namespace LannoVan.Tests
         [Fact]
         public void DirectionsOpenTheDevicesMapsApp()
         {
-            var output = AndroidHostRun.Start(AtTheMap("tap Free to use Cash at the till on 45 Strand", "tap Directions"), AndroidHostRun.At(London));
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Free to use Cash at the till on 45 Strand", "tap Directions"), AndroidHostRun.At(London));
 
             Assert.Contains("intent: android.intent.action.VIEW geo:51.51233,-0.13001?q=51.51233,-0.13001(Cash%20location%20-%20Cash%20at%20the%20till)", AndroidHostRun.LastScreen(output));
         }
@@ -86,7 +83,7 @@ namespace LannoVan.Tests
         [Fact]
         public void FeedbackOpensTheAtmsFeedbackPageOrThePostOfficeContactPage()
         {
-            var output = AndroidHostRun.Start(AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Feedback", "back", "back",
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Feedback", "back", "back",
                 "tap Post Office | Haymarket", "tap Feedback"), AndroidHostRun.At(London));
 
             Assert.Contains("== Feedback\nweb: https://www.northway.example/mobile-application/apps-feedback-page?AtmId=A101", AndroidHostRun.ScreenAfter(output, "tap Feedback"));

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace LannoVan.Tests
@@ -9,13 +8,11 @@ namespace LannoVan.Tests
     {
         const string London = "51.5074,-0.1278";
 
-        static string[] AtTheMap(params string[] touch) => AndroidHostRun.ThroughStartUp.Concat(touch).ToArray();
-
         [Fact]
         public void FiltersRerunTheSearchShowWhatTheyDisableAndAreKept()
         {
             var home = Directory.CreateTempSubdirectory("lannovan-home-").FullName;
-            var output = AndroidHostRun.Start(AtTheMap("tap Menu and search filters", "tap Free to use", "tap Post Offices", "tap PIN services", "tap Close menu"),
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Menu and search filters", "tap Free to use", "tap Post Offices", "tap PIN services", "tap Close menu"),
                 AndroidHostRun.At(London), home);
 
             var sidebar = AndroidHostRun.ScreenAfter(output, "tap PIN services");
@@ -36,7 +33,7 @@ namespace LannoVan.Tests
         [Fact]
         public void OperatorsComeFromTheServerAndRestrictTheSearch()
         {
-            var output = AndroidHostRun.Start(AtTheMap("tap Menu and search filters", "tap Operators", "tap Harbour Savings", "tap Millstone Bank", "tap Deselect all",
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Menu and search filters", "tap Operators", "tap Harbour Savings", "tap Millstone Bank", "tap Deselect all",
                 "tap Harbour Savings", "back"), AndroidHostRun.At(London));
 
             Assert.Contains("== Operators to filter by\n- Fernwick Building Society (off)\n- Harbour Savings (off)\n- Kestrel Cash Services (off)\n- Millstone Bank (off)\n- Northway Bank (off)",
@@ -53,7 +50,7 @@ namespace LannoVan.Tests
         [Fact]
         public void DistanceUnitsChangeTheListAndAlertsNeedAlwaysPermission()
         {
-            var output = AndroidHostRun.Start(AtTheMap("tap Menu and search filters", "tap Settings", "tap Kilometers", "back",
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Menu and search filters", "tap Settings", "tap Kilometers", "back",
                 "tap Menu and search filters", "tap Settings", "tap Show alerts", "tap Change Permissions", "tap Show alerts"), AndroidHostRun.At(London));
 
             Assert.Contains("- Northway Bank | Northway Bank branch, 3 Strand | 0.17 kilometers away", AndroidHostRun.ScreenAfter(output, "back"));
@@ -62,7 +59,7 @@ namespace LannoVan.Tests
 
             var settings = AndroidHostRun.At(London);
             settings["LANNOVAN_LOCATION_PERMISSION"] = "when-in-use";
-            var whenInUse = AndroidHostRun.Start(AtTheMap("tap Menu and search filters", "tap Settings", "tap Show alerts", "tap Change Permissions"), settings);
+            var whenInUse = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Menu and search filters", "tap Settings", "tap Show alerts", "tap Change Permissions"), settings);
             var afterPrompt = AndroidHostRun.LastScreen(whenInUse);
             Assert.Contains("withdrawals or deposits.\n(off)", afterPrompt);
             Assert.Contains("intent: android.settings.APPLICATION_DETAILS_SETTINGS package:com.telretec.atmlocator", afterPrompt);
@@ -71,7 +68,7 @@ namespace LannoVan.Tests
         [Fact]
         public void TheTutorialAgainIsTheAccessibleOneWithAScreenReaderAndEndsOnTheMap()
         {
-            var output = AndroidHostRun.Start(AtTheMap("tap Menu and search filters", "tap Quick start guide", "tap Skip"), AndroidHostRun.At(London));
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Menu and search filters", "tap Quick start guide", "tap Skip"), AndroidHostRun.At(London));
             Assert.Contains("== Quick start guide\n<ob0.png>\nThe Fernway Cash Locator", AndroidHostRun.ScreenAfter(output, "tap Quick start guide"));
             Assert.Contains("== MapPage", AndroidHostRun.LastScreen(output));
 
@@ -85,7 +82,7 @@ namespace LannoVan.Tests
         [Fact]
         public void AdviceAndAboutOpenInTheAppAndLinksElsewhereInTheLauncher()
         {
-            var output = AndroidHostRun.Start(AtTheMap("tap Menu and search filters", "tap Advice and guidance", "tap https://elsewhere.example/page", "back",
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Menu and search filters", "tap Advice and guidance", "tap https://elsewhere.example/page", "back",
                 "tap Menu and search filters", "tap About"), AndroidHostRun.At(London));
 
             Assert.Contains("== Advice and guidance\nweb: https://www.northway.example/mobile-application/apps-advice-and-guidance", AndroidHostRun.ScreenAfter(output, "tap Advice and guidance"));
