@@ -296,6 +296,9 @@ namespace LannoVan.Core
 
                 DebugHelpers.L("App is entering background");
 
+                // locator, recorded before it is stopped or restarted
+                lastLocatorServiceRunningState = LocatorService?.IsListening ?? false;
+
                 if (hasAlwaysPermission)
                 {
                     DebugHelpers.L($"App has background permission to track user location in background");
@@ -308,20 +311,21 @@ namespace LannoVan.Core
                     await StopLocationListener();
                 }
 
-                // locator
-                lastLocatorServiceRunningState = LocatorService?.IsListening ?? false;
-
-                // The user dot stays visible only while background tracking continues.
+                // The user dot stays visible only while background tracking continues; its state
+                // before is kept for the return to the foreground.
                 if (MapPage != null)
-                    lastMapIsShowingUserState = MapPage.Map.IsShowingUser = hasAlwaysPermission;
+                {
+                    lastMapIsShowingUserState = MapPage.Map.IsShowingUser;
+                    MapPage.Map.IsShowingUser = hasAlwaysPermission;
+                }
 
-                // compass
+                // compass, recorded before it is stopped or started
+                lastCompassServiceRunningState = Compass.IsMonitoring;
+
                 if (hasAlwaysPermission)
                     StartCompassListener();
                 else
                     StopCompassListener();
-
-                lastCompassServiceRunningState = Compass.IsMonitoring;
 
                 // database
 
@@ -349,6 +353,8 @@ namespace LannoVan.Core
 
             DebugHelpers.L("App is entering foreground");
 
+            // Not waited for: a location permission request on the way needs the main thread to
+            // show and answer its prompt.
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
 
@@ -368,10 +374,10 @@ namespace LannoVan.Core
                     }
                 }
 
-                // locator
+                // locator, restarted so that it leaves the background interval
                 if (lastLocatorServiceRunningState && _settingsViewModel.HasGrantedPermission)
                 {
-                    await StartLocationListener().ConfigureAwait(false);
+                    await StartLocationListener(true).ConfigureAwait(false);
                 }
 
                 if (MapPage != null)
@@ -386,7 +392,7 @@ namespace LannoVan.Core
                 // database
                 advancedSearchViewModel?.TriggerViewModelChanged();
 
-            }).ConfigureAwait(false).GetAwaiter().GetResult();
+            });
         }
 
         public async Task<bool> StartLocationListener(bool forceRestart = false)

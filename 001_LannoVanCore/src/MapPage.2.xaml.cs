@@ -163,6 +163,10 @@ namespace LannoVan.Core
                 ignoreNextTap = true;
                 switch (args.StatusType)
                 {
+                    case GestureStatus.Started:
+                        // TotalY starts again from 0 with each pan.
+                        lastTotalY = 0;
+                        return;
                     case GestureStatus.Running:
                     {
                         // Relocate the frame according to the relative movement of the drag.
@@ -179,10 +183,9 @@ namespace LannoVan.Core
                     }
                     case GestureStatus.Completed:
                     {
-                        // Fraction of the draggable height currently revealed. Despite the name, a
-                        // value under 0.5 means less than half open, and that case calls
-                        // ShowAtmListFrame.
-                        var closedPercentY = ((double)-ATMListFrame.TranslationY) / (ATMListFrame.Height - ATMListHeaderHeight);
+                        // Fraction of the draggable height still hidden: 0 fully open (TranslationY
+                        // -Height), 1 with only the header showing, so under 0.5 means mostly open.
+                        var closedPercentY = (ATMListFrame.Height + ATMListFrame.TranslationY) / (ATMListFrame.Height - ATMListHeaderHeight);
 
                         // Open or close the frame according to the relative movement of the drag's release point.
                         if (closedPercentY < 0.5)
@@ -602,8 +605,9 @@ namespace LannoVan.Core
             {
                 searchPosition = await AttemptToFindLocation().ConfigureAwait(false);
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
+                // AttemptToFindLocation wraps the lookup's error, so the cause is the inner one.
                 var exception = ex.InnerException;
                 // Only an unauthorized geolocation error produces a reason for the user; other
                 // failures show the generic message.

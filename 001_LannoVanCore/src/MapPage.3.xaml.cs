@@ -246,16 +246,17 @@ namespace LannoVan.Core
                         // Cancellation through our own token means a newer search or a switch to
                         // favourites took over, so return without touching the UI; the header,
                         // loading indicator and location button are left for that caller to reset.
-                        if (((OperationCanceledException) ex).CancellationToken.IsCancellationRequested)
+                        if (cancellationToken.Value.IsCancellationRequested)
                         {
                             // all this is due to cancellation request, we can just return
                             return;
                         }
                         else
                         {
-                            // An OperationCanceledException whose token was not cancelled comes
-                            // from elsewhere, such as an HTTP client timeout, and is reported as a
-                            // timeout.
+                            // An OperationCanceledException while our own token is not cancelled
+                            // comes from elsewhere, such as an HTTP client timeout, whose
+                            // exception carries the client's own cancelled token, and is reported
+                            // as a timeout.
                             timedOut = true;
                         }
                     }
@@ -492,6 +493,9 @@ namespace LannoVan.Core
             atmListCanExpand = lastGoodAtmListCanExpand = true;
             ATMListDragHandle.IsVisible = true;
             ATMListHeaderLoading.IsVisible = false;
+            // The cancelled search leaves these for this method to reset.
+            isCurrentlySearching = false;
+            UserLocationButton.IsEnabled = true;
 
             HideAtmListFrame();
             ShowLocationDetails(atm, doZoom: true);
@@ -533,6 +537,7 @@ namespace LannoVan.Core
                 lastGoodAtmListSearchFiltersShown = false;
             atmListCanExpand = lastGoodAtmListCanExpand = true;
             ATMListHeaderLoading.IsVisible = false;
+            isCurrentlySearching = false;
             UserLocationButton.IsEnabled = true;
             ATMListDragHandle.IsVisible = true;
             

@@ -160,8 +160,8 @@ namespace LannoVan.Core
 			NavigationPage.SetHasNavigationBar(this, false);
 			App.Current.MasterPage.IsGestureEnabled = true;
 
-			// Added on every appearance.
-			App.FavouriteLocations.CollectionChanged += async (s, e) => await FavouriteATMs_CollectionChanged(s, e).ConfigureAwait(false);
+			// Added on every appearance and removed on every disappearance.
+			App.FavouriteLocations.CollectionChanged += FavouriteLocations_CollectionChanged;
 
 			if (!App.LocatorService.IsListening)
 			{
@@ -170,7 +170,7 @@ namespace LannoVan.Core
 				// On first appearance the listener is started even without a silent permission
 				// check, so the user can be asked; later appearances only start it if permission
 				// is already granted.
-				if (isFirstAppearance || await LannoVan.Core.App.CheckLocationWhenInUsePermissionSilently().ConfigureAwait(false))
+				if (isFirstAppearance || await LannoVan.Core.App.CheckLocationWhenInUsePermissionSilently())
 				{
 					isNowListening = await this.App.StartLocationListener(false);
 				}
@@ -184,8 +184,8 @@ namespace LannoVan.Core
 				MainMap.IsShowingUser = MainMap.IsTrackingUser = isNowListening;
 			}
 
-			// Added on every appearance.
-			UserLocationButton.Clicked += async (s, e) => await OnUserLocationButtonClicked(s, e).ConfigureAwait(false);
+			// Added on every appearance and removed on every disappearance.
+			UserLocationButton.Clicked += UserLocationButton_Clicked;
 
 			// The flag is cleared before invoking the action so it runs once even if the action
 			// triggers another appearance.
@@ -200,10 +200,15 @@ namespace LannoVan.Core
 		{
 			base.OnDisappearing();
 
-			// This lambda is a new delegate instance, so it does not match the one added in
-			// OnAppearing and removes nothing.
-			App.FavouriteLocations.CollectionChanged -= async (s, e) => await FavouriteATMs_CollectionChanged(s, e).ConfigureAwait(false);
+			App.FavouriteLocations.CollectionChanged -= FavouriteLocations_CollectionChanged;
+			UserLocationButton.Clicked -= UserLocationButton_Clicked;
 		}
+
+		private async void FavouriteLocations_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) =>
+			await FavouriteATMs_CollectionChanged(sender, e).ConfigureAwait(false);
+
+		private async void UserLocationButton_Clicked(object sender, EventArgs e) =>
+			await OnUserLocationButtonClicked(sender, e).ConfigureAwait(false);
 
 		private async Task FavouriteATMs_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
 		{
@@ -460,9 +465,8 @@ namespace LannoVan.Core
 
 			await searchTask.ConfigureAwait(false);
 
-			// Set after the search awaited with ConfigureAwait(false), so this may run off the
-			// main thread.
-			MainMap.IsShowingUser = true;
+			// The search awaited with ConfigureAwait(false), so this goes back to the main thread.
+			await Essentials.MainThread.InvokeOnMainThreadAsync(() => MainMap.IsShowingUser = true).ConfigureAwait(false);
 		}
 
 		/// <summary>

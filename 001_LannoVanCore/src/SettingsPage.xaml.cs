@@ -55,7 +55,7 @@ namespace LannoVan.Core
             FavouriteATMAlerts.Tapped += async (s, e) =>
             {
                 // Make sure we've got permission to use Always On location before turning on Favourite ATM Alerts
-                bool locationAllowed = await App.CheckLocationAlwaysUsePermissionSilently().ConfigureAwait(false);
+                bool locationAllowed = await App.CheckLocationAlwaysUsePermissionSilently();
 
                 if (locationAllowed)
                 {

@@ -64,6 +64,11 @@ namespace AndroidHost
                                 continue;
                             }
                             Console.WriteLine($"> {line}");
+                            if (line.StartsWith("wait ", StringComparison.Ordinal))
+                            {
+                                Wait(line.Substring("wait ".Length));
+                                continue;
+                            }
                             Run(() => Touch(line));
                         }
                         Run(() =>
@@ -159,6 +164,18 @@ namespace AndroidHost
             {
                 Thread.Sleep(50);
             }
+        }
+
+        /// <summary>The user waits that many seconds while the app runs on, then looks at the screen.</summary>
+        static void Wait(string seconds)
+        {
+            if (!double.TryParse(seconds, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+            {
+                Console.WriteLine("! wait takes SECONDS");
+                return;
+            }
+            Thread.Sleep(TimeSpan.FromSeconds(value));
+            Run(() => { });
         }
 
         /// <summary>The notifications and activities the app started since the last screen.</summary>

@@ -38,17 +38,26 @@ namespace LannoVan.Tests
         }
 
         [Fact]
-        public async Task ExtraFilterRowsAreTrimmedToOne()
+        public async Task ExtraFilterAndSettingsRowsAreTrimmedToOneAndAMissingSettingsRowIsPutBack()
         {
             var connection = new SQLiteAsyncConnection(path);
             await DatabaseInitializer.UpdateIfOutdated(connection);
             await DatabaseInitializer.ValidateRecords(connection);
             await connection.ExecuteAsync($"INSERT INTO {DatabaseConstants.FilterTogglesTable} DEFAULT VALUES");
             await connection.ExecuteAsync($"INSERT INTO {DatabaseConstants.FilterTogglesTable} DEFAULT VALUES");
+            await connection.ExecuteAsync($"INSERT INTO {DatabaseConstants.UserPreferencesTable} (DistanceUnits) VALUES (?)", "Kilometers");
 
             await DatabaseInitializer.ValidateRecords(connection);
 
             Assert.Equal(1, await connection.ExecuteScalarAsync<int>($"SELECT COUNT(1) FROM {DatabaseConstants.FilterTogglesTable}"));
+            Assert.Equal(1, await connection.ExecuteScalarAsync<int>($"SELECT COUNT(1) FROM {DatabaseConstants.UserPreferencesTable}"));
+
+            // An empty settings table gets a row of defaults in all the columns the migrations added.
+            await connection.ExecuteAsync($"DELETE FROM {DatabaseConstants.UserPreferencesTable}");
+            await DatabaseInitializer.ValidateRecords(connection);
+
+            Assert.Equal("Miles", await connection.ExecuteScalarAsync<string>($"SELECT DistanceUnits FROM {DatabaseConstants.UserPreferencesTable}"));
+            Assert.Equal(1, await connection.ExecuteScalarAsync<int>($"SELECT FavouriteATMAlerts FROM {DatabaseConstants.UserPreferencesTable}"));
         }
     }
 }

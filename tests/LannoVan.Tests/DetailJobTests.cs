@@ -34,9 +34,15 @@ namespace LannoVan.Tests
         public void AFavouriteIsSavedUntilTheUserRemovesIt()
         {
             var home = Directory.CreateTempSubdirectory("lannovan-home-").FullName;
-            var first = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Favourite"), AndroidHostRun.At(London), home);
+            // The map page is left for settings and back before the favourite is taken off and
+            // put back in the favourites list, which then has one pin for it.
+            var first = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Fernwick Building Society on 10 Whitehall", "tap Favourite", "tap Fernwick Building Society",
+                "tap Menu and search filters", "tap Settings", "back", "tap Menu and search filters", "tap Favourites", "tap Fernwick Building Society on 10 Whitehall",
+                "tap Favourite", "tap Favourite"), AndroidHostRun.At(London), home);
             Assert.Contains("[Favourite] <FavouriteUnfilled.png>", AndroidHostRun.ScreenAfter(first, "tap Fernwick Building Society on 10 Whitehall"));
-            Assert.Contains("[Favourite] <FavouriteFilled.png>", AndroidHostRun.LastScreen(first));
+            var last = AndroidHostRun.LastScreen(first);
+            Assert.Contains("[Favourite] <FavouriteFilled.png>", last);
+            Assert.Single(Regex.Matches(last, "pin: Fernwick Building Society on 10 Whitehall"));
 
             var second = AndroidHostRun.Start(new[] { "tap Menu and search filters", "tap Favourites", "tap Fernwick Building Society on 10 Whitehall", "tap Favourite" },
                 AndroidHostRun.At(London), home);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using LannoVan.Core.Api.Entities;
 using LannoVan.Core.Database;
+using LannoVan.Core.Maps;
 using LannoVan.Core.ViewModels;
 using LannoVan.Core.ViewModels.Details;
 using LannoVan.Droid.Maps;
@@ -97,6 +98,27 @@ namespace LannoVan.Tests
             Assert.Equal($"Closed. Open {later} 10:00—16:00", Text(Open((later, "10:00", "00:00", "00:00", "16:00"))));
             // Open all day today.
             Assert.Equal("Open today 00:00—23:59", Text(Open((today, "00:00", "00:00", "00:00", "23:59:59"))));
+            // One zero break time is no break too, for each type with opening hours.
+            var oneZero = Hours<PostOfficeOpeningHours>((today, "00:00", "00:00", "12:00", "23:59:59"));
+            Assert.Equal("Open today 00:00—23:59", Text(new PostOffice { Type = "Post Office", Id = "P1", OpeningHours = oneZero }));
+            Assert.Equal("Open today 00:00—23:59", new BankingHubsDetailViewModel(new BankingHubs { Type = "Banking Hub", Id = "H1",
+                OpeningHours = Hours<BankingHubsOpeningHours>((today, "00:00", "00:00", "12:00", "23:59:59")) },
+                default, float.NaN, new AtmSettingsViewModel(), favourites, new LocationImageResolver()).OpeningHoursText);
+            Assert.Equal("Open today 00:00—23:59", new JalmelioCashbackPointDetailViewModel(new JalmelioCashbackPoint { Type = "Jalmelio Cashback Point", Id = "J1",
+                OpeningHours = Hours<JalmelioCashbackPointOpeningHours>((today, "00:00", "12:00", "00:00", "23:59:59")) },
+                default, float.NaN, new AtmSettingsViewModel(), favourites, new LocationImageResolver()).OpeningHoursText);
+        }
+
+        [Fact]
+        public async Task TwoFavouritesAtOnePlaceHaveARowAndAPinEach()
+        {
+            var favourites = await FavouritesRepository.LoadFromDatabase(await MigratedDatabase());
+            favourites.Add(Atm("A1"));
+            favourites.Add(Atm("A2"));
+
+            Assert.Equal(2, new FavouritesListAdapter(favourites, location => null).Count());
+            var resolver = new LocationImageResolver();
+            Assert.NotEqual(new LocationPin(favourites.First(), resolver), new LocationPin(favourites.Last(), resolver));
         }
     }
 }

@@ -102,15 +102,18 @@ namespace LannoVan.Tests
         }
 
         [Fact]
-        public void InTheBackgroundTheListenerStopsAndAFilterChangeIsSaved()
+        public void InTheBackgroundTheListenerStopsAndRestartsInTheForegroundAndAFilterChangeIsSaved()
         {
             var settings = AndroidHostRun.At(London);
             var home = System.IO.Directory.CreateTempSubdirectory("lannovan-home-").FullName;
             var output = AndroidHostRun.Start(AndroidHostRun.ThroughStartUp.Concat(new[]
-                { "tap Menu and search filters", "tap Wheelchair access", "home", "move 51.5274,-0.1278", "open", "back" }), settings, home);
+                { "home", "move 51.5274,-0.1278", "open", "turn 90", "tap Menu and search filters", "tap Wheelchair access", "home" }), settings, home);
 
-            // Without "always" permission the listener stops in the background and stays stopped.
-            Assert.Contains($"pin: (untitled) at {London} [map_pin_person", AndroidHostRun.LastScreen(output));
+            // Without "always" permission the listener stops in the background; back in the
+            // foreground it starts again, and so does the compass.
+            Assert.Contains($"pin: (untitled) at {London} [map_pin_person", AndroidHostRun.ScreenAfter(output, "move 51.5274,-0.1278"));
+            Assert.Contains("pin: (untitled) at 51.5274,-0.1278 [map_pin_person, z 12]", AndroidHostRun.ScreenAfter(output, "open"));
+            Assert.Contains("pin: (untitled) at 51.5274,-0.1278 [map_pin_person, z 12, rotation 90]", AndroidHostRun.ScreenAfter(output, "turn 90"));
 
             var restarted = AndroidHostRun.Start(new[] { "tap Menu and search filters" }, settings, home);
             Assert.Contains("Wheelchair access\n(on)", restarted);

@@ -12,9 +12,10 @@ namespace LannoVan.Tests
         public void FiltersRerunTheSearchShowWhatTheyDisableAndAreKept()
         {
             var home = Directory.CreateTempSubdirectory("lannovan-home-").FullName;
-            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Menu and search filters", "tap Free to use", "tap Post Offices", "tap PIN services", "tap Close menu"),
-                AndroidHostRun.At(London), home);
+            var output = AndroidHostRun.Start(AndroidHostRun.AtTheMap("tap Menu and search filters", "tap Balance enquiry", "tap Balance enquiry",
+                "tap Free to use", "tap Post Offices", "tap PIN services", "tap Close menu"), AndroidHostRun.At(London), home);
 
+            Assert.Contains("Cash at the till\n(on) (disabled)", AndroidHostRun.ScreenAfter(output, "tap Balance enquiry"));
             var sidebar = AndroidHostRun.ScreenAfter(output, "tap PIN services");
             Assert.Contains("Post Offices\n(off) (disabled)", sidebar);
             Assert.Contains("Banking Hubs\n(on) (disabled)", sidebar);

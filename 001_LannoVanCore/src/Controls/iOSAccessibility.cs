@@ -63,7 +63,7 @@ namespace LannoVan.Core.Controls
         /// apart from defaults.
         /// </summary>
         internal static BindableProperty _SetPropertiesProperty =
-            BindableProperty.CreateAttached("_SetProperties", typeof(HashSet<string>), typeof(iOSAccessibility), new HashSet<string>());
+            BindableProperty.CreateAttached("_SetProperties", typeof(HashSet<string>), typeof(iOSAccessibility), default(HashSet<string>), defaultValueCreator: (a) => new HashSet<string>());
 
         public static readonly int ReasonableDelayMilliseconds = 100;
 

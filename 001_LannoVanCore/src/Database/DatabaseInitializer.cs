@@ -51,17 +51,18 @@ namespace LannoVan.Core.Database
             {
                 DebugHelpers.L($"{nameof(ValidateRecords)}: {DatabaseConstants.UserPreferencesTable} table has {userPreferencesRowCount} rows - must only be 1 row in table. Deleting excess rows...");
 
-                // Removes all but one row. With 4 rows, LIMIT 3 leaves a single row.
-                await connection.ExecuteAsync($"DELETE FROM {DatabaseConstants.UserPreferencesTable} LIMIT {userPreferencesRowCount - 1}").ConfigureAwait(false);
+                // Removes all but one row. With 4 rows, LIMIT 3 leaves a single row. The rows are
+                // picked by rowid in a subquery, since plain SQLite has no DELETE ... LIMIT.
+                await connection.ExecuteAsync($"DELETE FROM {DatabaseConstants.UserPreferencesTable} WHERE rowid IN (SELECT rowid FROM {DatabaseConstants.UserPreferencesTable} LIMIT ?)", userPreferencesRowCount - 1).ConfigureAwait(false);
             }
             else if (userPreferencesRowCount == 0)
             {
                 // An empty preferences table gets a single default row.
                 DebugHelpers.L($"ValidateRecords: {DatabaseConstants.UserPreferencesTable} table has no rows - must have 1 row. Creating default row...");
 
-                // Supplies only the first column value. The columns added by later migrations fill
-                // in from their ADD COLUMN defaults.
-                await connection.ExecuteAsync($"INSERT INTO {DatabaseConstants.UserPreferencesTable} VALUES ('Miles')").ConfigureAwait(false);
+                // Names only the first column. The columns added by later migrations fill in from
+                // their ADD COLUMN defaults.
+                await connection.ExecuteAsync($"INSERT INTO {DatabaseConstants.UserPreferencesTable} ({DatabaseConstants.UserPreferences.DistanceUnits}) VALUES ('Miles')").ConfigureAwait(false);
             }
 
             // Check if number of rows in migrations table is the same as number of migrations applied

@@ -68,8 +68,8 @@ namespace LannoVan.Core.Geofence
                 case GeofenceTransition.Stayed:
                     {
                         // Region ids are expected to be LocationIdentity strings. An id that does
-                        // not parse stops being monitored and is then reported by throwing. A
-                        // failure to stop is only logged, so the throw still happens.
+                        // not parse stops being monitored and is then logged; nothing is thrown
+                        // from this async void handler. A failure to stop is only logged too.
                         if (!LocationIdentity.TryParse(result.RegionId, out LocationIdentity locationIdentity))
                         {
                             try
@@ -80,7 +80,8 @@ namespace LannoVan.Core.Geofence
                             {
                                 DebugHelpers.L($"Didn't remove unknown geofence due to {ex.GetType()} {ex.Message}");
                             }
-                            throw new Exception($"Geofence {result.RegionId} was not a location identity known to the app");
+                            DebugHelpers.L($"Geofence {result.RegionId} was not a location identity known to the app");
+                            return;
                         }
 
                         DebugHelpers.L($"OnRegionStateChanged 3, {App.FavouriteLocations == null}");

@@ -87,9 +87,14 @@ namespace LannoVan.Core.Maps
             }
         }
         /// <summary>
-        /// Base hash uses Label and Position, both derived from Location. Equality is left to the
-        /// base Pin class.
+        /// Base equality and hash use Label and Position, both derived from Location; pins are
+        /// equal only if they also show the same Location, which the hash includes too.
         /// </summary>
+        public override bool Equals(object obj)
+        {
+            return base.Equals(obj) && ReferenceEquals(Location, ((LocationPin)obj).Location);
+        }
+
         public override int GetHashCode()
         {
             return base.GetHashCode() * 31 ^ Location.GetHashCode();

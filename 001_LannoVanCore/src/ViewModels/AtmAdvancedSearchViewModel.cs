@@ -206,6 +206,7 @@ namespace LannoVan.Core.ViewModels
 				{
 					balanceEnquiry = value;
 					OnPropertyChanged(nameof(BalanceEnquiry));
+                    OnPropertyChanged(nameof(CashbackAtTheTillSwitchEnabled));
 				}
 			}
 		}

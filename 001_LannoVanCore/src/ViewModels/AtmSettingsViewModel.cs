@@ -126,13 +126,12 @@ namespace LannoVan.Core.ViewModels
                 {
                     MainThread.InvokeOnMainThreadAsync(async () =>
                     {
-                        var hasPermission = await App.CheckLocationAlwaysUsePermissionSilently()
-                            .ConfigureAwait(false);
+                        // Both awaits resume on the main thread, where the change is raised.
+                        var hasPermission = await App.CheckLocationAlwaysUsePermissionSilently();
 
                         if (!hasPermission)
                         {
-                            hasPermission = await App.PromptUserToAllowPermission(true)
-                                .ConfigureAwait(false);
+                            hasPermission = await App.PromptUserToAllowPermission(true);
                         }
 
                         // Stores the permission outcome, not the requested value. It notifies even

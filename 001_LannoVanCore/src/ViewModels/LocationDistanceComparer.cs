@@ -41,8 +41,10 @@ namespace LannoVan.Core.ViewModels
             var distanceX = Position(x).DistanceFrom(originPosition);
             var distanceY = Position(y).DistanceFrom(originPosition);
 
-            // Equal distances return 0, so ties keep no defined order under an unstable sort.
-            return distanceX.Meters.CompareTo(distanceY.Meters);
+            // Different locations at equal distances are ordered by identity, so that only the
+            // same location compares as 0.
+            var byDistance = distanceX.Meters.CompareTo(distanceY.Meters);
+            return byDistance != 0 ? byDistance : string.CompareOrdinal((string)x.Identity, (string)y.Identity);
         }
 
         Position Position(LocationBase location) => new Position(location.Latitude, location.Longitude);

@@ -137,7 +137,7 @@ namespace LannoVan.Core.ViewModels.Details
                     else if (ukTime.TimeOfDay < dayOpeningHours.PmTo)
                     {
                         // No break, so the place is open from AmFrom straight through to PmTo.
-                        if (dayOpeningHours.AmTo == null && dayOpeningHours.PmFrom == null)
+                        if (dayOpeningHours.AmTo == null || dayOpeningHours.PmFrom == null)
                         {
                             OpeningHoursCurrentlyOpen = true;
                             OpeningHoursText = $"Open today {FormatOpeningHours(dayOpeningHours)}";
@@ -178,7 +178,7 @@ namespace LannoVan.Core.ViewModels.Details
         /// </summary>
         private string FormatOpeningHours(BankingHubsOpeningHours openingHours, bool inSecondHalf = false)
         {
-            if (!openingHours.AmTo.HasValue && !openingHours.PmFrom.HasValue)
+            if (!openingHours.AmTo.HasValue || !openingHours.PmFrom.HasValue)
             {
                 return $"{FormatTimeRange(openingHours.AmFrom, openingHours.PmTo)}";
             }

@@ -165,7 +165,7 @@ namespace LannoVan.Core.ViewModels.Details
                     }
                     else if (ukTime.TimeOfDay < dayOpeningHours.PmTo)
                     {
-                        if (dayOpeningHours.AmTo == null && dayOpeningHours.PmFrom == null)
+                        if (dayOpeningHours.AmTo == null || dayOpeningHours.PmFrom == null)
                         {
                             OpeningHoursCurrentlyOpen = true;
                             OpeningHoursText = $"Open today {FormatOpeningHours(dayOpeningHours)}";
@@ -206,7 +206,7 @@ namespace LannoVan.Core.ViewModels.Details
         /// </summary>
         private string FormatOpeningHours(JalmelioCashbackPointOpeningHours openingHours, bool inSecondHalf = false)
         {
-            if (!openingHours.AmTo.HasValue && !openingHours.PmFrom.HasValue)
+            if (!openingHours.AmTo.HasValue || !openingHours.PmFrom.HasValue)
             {
                 return $"{FormatTimeRange(openingHours.AmFrom, openingHours.PmTo)}";
             }

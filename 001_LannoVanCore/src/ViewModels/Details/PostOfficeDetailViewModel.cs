@@ -87,7 +87,7 @@ namespace LannoVan.Core.ViewModels.Details
                     // After PmTo the loop moves on to following days.
                     if (currentLondonDateTime.TimeOfDay < openingHours.PmTo)
                     {
-                        if (!openingHours.AmTo.HasValue && !openingHours.PmFrom.HasValue)
+                        if (!openingHours.AmTo.HasValue || !openingHours.PmFrom.HasValue)
                         {
                             OpeningHoursCurrentlyOpen = true;
                             OpeningHoursText = $"Open today {FormatOpeningHours(openingHours)}";
@@ -121,7 +121,7 @@ namespace LannoVan.Core.ViewModels.Details
 
         private string FormatOpeningHours(PostOfficeOpeningHours openingHours, bool inSecondHalf = false)
         {
-            if (!openingHours.AmTo.HasValue && !openingHours.PmFrom.HasValue)
+            if (!openingHours.AmTo.HasValue || !openingHours.PmFrom.HasValue)
             {
                 return $"{FormatTimeSpanRange(openingHours.AmFrom, openingHours.PmTo)}";
             }
