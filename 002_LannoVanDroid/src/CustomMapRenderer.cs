@@ -168,7 +168,8 @@ namespace LannoVan.Droid
                 UserHeadingMarker.Visible = true;
             }
 
-            if (formsMap.IsTrackingUser)
+            // Before the native map is ready there is no marker or camera to move.
+            if (formsMap.IsTrackingUser && googleMap != null)
             {
                 if (!HasUserTouchedScreen())
                 {
@@ -206,7 +207,7 @@ namespace LannoVan.Droid
                 ((System.Collections.ObjectModel.ObservableCollection<LocationPin>)(map.LocationPins)).CollectionChanged -= OnAtmPinCollectionChanged;
                 map.PropertyChanged -= FormsMapPropertyChanged;
 
-                MessagingCenter.Unsubscribe<CustomMap, MapSpan>(this, MoveMessageName);
+                MessagingCenter.Unsubscribe<Xamarin.Forms.Maps.Map, MapSpan>(this, MoveMessageName);
                 MessagingCenter.Unsubscribe<CustomMap, Position>(this, CenterMessageName);
             }
 
@@ -317,9 +318,9 @@ namespace LannoVan.Droid
                 AddLocationPins((IList)locationPins);
             }
 
-            // ConfigureAwait(false) may resume off the UI thread, so SetUserLocation can run on a
-            // background thread.
-            var locate = await App.CheckLocationWhenInUsePermissionSilently().ConfigureAwait(false);
+            // Resumes on the UI thread, where SetUserLocation touches the markers, the camera and
+            // the icon cache.
+            var locate = await App.CheckLocationWhenInUsePermissionSilently();
 
             if (locate)
             {
@@ -543,8 +544,8 @@ namespace LannoVan.Droid
                 var canvas = new Canvas(bitmap);
                 drawable.SetBounds(0, 0, bitmap.Width, bitmap.Height);
                 drawable.Draw(canvas);
+                // The bitmap is not recycled: the cached descriptor keeps drawing from it.
                 descriptor = BitmapDescriptorFactory.FromBitmap(bitmap);
-                bitmap.Recycle();
             }
             else
             {
@@ -738,6 +739,8 @@ namespace LannoVan.Droid
             {
                 ((System.Collections.ObjectModel.ObservableCollection<LocationPin>)((CustomMap) Element).LocationPins).CollectionChanged -= OnAtmPinCollectionChanged;
                 Element.PropertyChanged -= FormsMapPropertyChanged;
+                MessagingCenter.Unsubscribe<Xamarin.Forms.Maps.Map, MapSpan>(this, MoveMessageName);
+                MessagingCenter.Unsubscribe<CustomMap, Position>(this, CenterMessageName);
             }
 
             base.Dispose(disposing);

@@ -102,9 +102,9 @@ namespace LannoVan.Droid
         public override bool OnTouchEvent(MotionEvent e)
         {
             var result = base.OnTouchEvent(e);
-            // Moves the ripple hotspot to the touch point before Pressed changes so the ripple
-            // starts there.
-            this.DrawableHotspotChanged(this.Left + e.GetX(), this.Top + e.GetY());
+            // Moves the ripple hotspot to the touch point, in this view's own coordinates, before
+            // Pressed changes so the ripple starts there.
+            this.DrawableHotspotChanged(e.GetX(), e.GetY());
             switch (e.ActionMasked)
             {
                 case MotionEventActions.Down:

@@ -68,10 +68,6 @@ namespace Android.Views
 
         public bool Pressed { get; set; }
 
-        public int Left { get; private set; }
-
-        public int Top { get; private set; }
-
         public Android.Animation.StateListAnimator StateListAnimator { get; set; } = new Android.Animation.StateListAnimator();
 
         public void SetBackgroundResource(int resid)
@@ -98,8 +94,6 @@ namespace Android.Views
 
         public void Layout(int l, int t, int r, int b)
         {
-            Left = l;
-            Top = t;
             OnLayout(true, l, t, r, b);
         }
 
@@ -241,10 +235,6 @@ namespace Android.Graphics
         public int Height { get; private set; }
 
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap { Width = width, Height = height };
-
-        public void Recycle()
-        {
-        }
 
         public sealed class Config : Java.Lang.Object
         {

@@ -76,7 +76,8 @@ namespace LannoVan.Droid.Gms
                 if (string.IsNullOrWhiteSpace(searchQuery))
                 {
                     // An empty or blank query clears the predictions at once, with no network
-                    // call.
+                    // call, and a request still running is dropped.
+                    requestCancellationTokenSource?.Cancel();
                     SearchPredictionsReceived(new LocationAutocompleteEventArgs());
 
                     // Just stop the timer if there isn't search query
