@@ -124,6 +124,7 @@ namespace LannoVan.Core
             else if(!deselect && !string.IsNullOrEmpty(selectAllToolbarItem.Text))
             {
                 selectAllToolbarItem.Text = "";
+                selectAllToolbarItem.Clicked -= DeselectAllInstitutions;
 
                 if (ToolbarItems.Count > 0)
                 {

@@ -194,9 +194,10 @@ namespace LannoVan.Core
 
             iOSAccessibility.SetAccessibilityValue(flayout, args.Value ? "On" : "Off");
 
+            // On Android the concatenator's text already ends with the switch's state.
             if (flayout.GetValue(ConcatenatorProperty) is AccessibilityChildLabelConcatenator concatenator)
             {
-                AndroidAccessibility.SetContentDescription(flayout, $"{concatenator.Text()}, {(args.Value ? "on" : "off")}");
+                AndroidAccessibility.SetContentDescription(flayout, concatenator.Text());
             }
         }
 

@@ -36,10 +36,12 @@ namespace LannoVan.Core.Controls.Details
 
         protected override void OnBindingContextChanged()
         {
-            // Clears and unhooks the old context first so its recognisers do not stay attached to
-            // this view.
+            // Takes the old context's recognisers off this view, then clears and unhooks them, so
+            // they do not stay attached; the Reset that Clear raises is not mirrored.
             if (lastBindingContext != null)
             {
+                foreach (IGestureRecognizer c in lastBindingContext.ContentGestureRecognizers)
+                    RemoveContentGestureRecognizer(c);
                 lastBindingContext.ContentGestureRecognizers.Clear();
                 lastBindingContext.ContentGestureRecognizers.CollectionChanged -= ContentGestureRecognizers_CollectionChanged;
             }
