@@ -215,6 +215,10 @@ namespace LannoVan
             InBackground = true;
             var hasAlwaysPermission = await CheckLocationAlwaysUsePermissionSilently();
             DebugHelpers.L("App is entering background");
+
+            // Remembered before it is stopped or restarted, so OnEnterForeground only restarts
+            // what was running when the app left.
+            lastLocatorServiceRunningState = LocatorService?.IsListening ?? false;
             if (hasAlwaysPermission)
             {
                 DebugHelpers.L("App has background permission to track user location in background");
@@ -228,14 +232,16 @@ namespace LannoVan
                 await StopLocationListener();
             }
 
-            // Remembered so OnEnterForeground only restarts what was running when the app left.
-            lastLocatorServiceRunningState = LocatorService?.IsListening ?? false;
             if (MapPage != null)
             {
-                // The map only shows the user while backgrounded if location can keep updating.
-                MapPage.Map.IsShowingUser = lastMapIsShowingUserState = hasAlwaysPermission;
+                // The map only shows the user while backgrounded if location can keep updating;
+                // what it showed before is kept for the foreground.
+                lastMapIsShowingUserState = MapPage.Map.IsShowingUser;
+                MapPage.Map.IsShowingUser = hasAlwaysPermission;
             }
 
+            // Remembered before the compass is stopped or started.
+            lastCompassServiceRunningState = Compass.IsMonitoring;
             if (hasAlwaysPermission)
             {
                 StartCompassListener();
@@ -244,8 +250,6 @@ namespace LannoVan
             {
                 StopCompassListener();
             }
-
-            lastCompassServiceRunningState = Compass.IsMonitoring;
             if (advancedSearchViewModel?.HasChanged() == true)
             {
                 await Database.Save(advancedSearchViewModel).ConfigureAwait(false);
@@ -273,9 +277,10 @@ namespace LannoVan
             InBackground = false;
             DebugHelpers.L("App is entering foreground");
 
+            // Restarted so the listener leaves the background settings and interval.
             if (lastLocatorServiceRunningState)
             {
-                await StartLocationListener();
+                await StartLocationListener(forceRestart: true);
             }
 
             if (MapPage != null)
@@ -461,9 +466,9 @@ namespace LannoVan
                 // NOTE: We can't request when in use and background (only) permission as iOS gives up and marks the request as denied
                 // Also, (even though we have "When In Use" set to "When in Background") iOS shows the "Use Always" modal instead of the "OK Change to Always" modal so we can't set it that way.
                 // :'''-(
-                Permissions.RequestAsync<Permissions.LocationAlways>().ConfigureAwait(continueOnCapturedContext: false);
-                // The request is not awaited; the status is polled every 50 ms until it leaves
-                // Unknown.
+                // The request runs on the main thread and is awaited, so its error is not lost; the
+                // status is then polled every 50 ms until it leaves Unknown.
+                await MainThread.InvokeOnMainThreadAsync(() => Permissions.RequestAsync<Permissions.LocationAlways>()).ConfigureAwait(continueOnCapturedContext: false);
                 while ((result = await Permissions.CheckStatusAsync<Permissions.LocationAlways>().ConfigureAwait(continueOnCapturedContext: false)) == PermissionStatus.Unknown)
                 {
                     await Task.Delay(50);

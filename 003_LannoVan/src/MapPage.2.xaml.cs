@@ -149,8 +149,12 @@ namespace LannoVan
             // closed, so any partly dragged position closes it.
             ATMListHeader.Tapped += (s, e) =>
             {
+                // Swallows one tap after a large drag, then clears the flag for the next tap.
                 if (ignoreNextTap)
+                {
+                    ignoreNextTap = false;
                     return;
+                }
 
                 if (ATMListFrame.TranslationY == ATMListHeaderTranslationY)
                     ShowAtmListFrame();

@@ -145,15 +145,13 @@ public partial class MapPage : ContentPage
                     bool timedOut = false;
                     if (ex is OperationCanceledException)
                     {
-                        // Only a cancellation whose own token was cancelled means a newer search
+                        // Only a cancellation of this search's own token means a newer search
                         // replaced this one; that search owns the loading state, so this one
                         // returns with no alert and no restore. Any other
-                        // OperationCanceledException is reported as a timeout.
-                        var oce = (OperationCanceledException)ex;
-                        // If an exception occured and we are the reason, it is
-                        // likely because of a timeout, as the call would normally throw
-                        // a WebException instead.
-                        if (oce.CancellationToken.IsCancellationRequested)
+                        // OperationCanceledException, such as an HTTP client timeout whose
+                        // exception carries the client's own cancelled token, is reported as a
+                        // timeout.
+                        if (token.IsCancellationRequested)
                         {
                             // This seems to fire when a new request is started while this one is still waiting.
                             // Otherwise invoking the function would cause a null reference exception because the secondary request is already running.
@@ -348,6 +346,9 @@ public partial class MapPage : ContentPage
             lastGoodAtmListCanExpand = atmListCanExpand = true;
             ATMListDragHandle.IsVisible = true;
             ATMListHeaderLoading.IsVisible = false;
+            // The cancelled search leaves these for this method to reset.
+            isCurrentlySearching = false;
+            UserLocationButton.IsEnabled = true;
 
             // The list panel is hidden so the detail panel for the chosen favourite is the only
             // panel open.
@@ -386,6 +387,7 @@ public partial class MapPage : ContentPage
 
 
             ATMListHeaderLoading.IsVisible = false;
+            isCurrentlySearching = false;
             UserLocationButton.IsEnabled = true;
 
             ATMListDragHandle.IsVisible = true;

@@ -212,9 +212,10 @@ namespace LannoVan
                 var isNowListening = false;
                 // On first appearance the listener is started without a silent permission check;
                 // on later appearances it is started only if permission is already granted, so
-                // returning to the page never prompts.
+                // returning to the page never prompts. The check resumes on the UI thread, where
+                // the map is changed below.
                 if (
-                    isFirstAppearance || await App.CheckLocationWhenInUsePermissionSilently().ConfigureAwait(false))
+                    isFirstAppearance || await App.CheckLocationWhenInUsePermissionSilently())
                 {
                     isNowListening = await App.StartLocationListener(false);
                 }
@@ -473,7 +474,8 @@ namespace LannoVan
                                     recentre: false,
                                     cancelToken: cancelToken).ConfigureAwait(false);
 
-                MainMap.IsShowingUser = true;
+                // The search resumed off the UI thread, so the map is changed back on it.
+                Device.BeginInvokeOnMainThread(() => MainMap.IsShowingUser = true);
             }
         }
 

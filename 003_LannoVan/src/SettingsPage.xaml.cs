@@ -17,10 +17,10 @@ namespace LannoVan
         {
             this.settingsViewModel = viewModel;
 
-            if (!settingsViewModel.FavouriteATMAlerts)
+            if (settingsViewModel.FavouriteATMAlerts)
             {
-                // Only clears the alerts flag, never sets it: the &= keeps it false when location
-                // is off, so a saved "on" is never overridden.
+                // Only clears the alerts flag, never sets it: the &= turns a saved "on" off when
+                // location is off.
                 App.GeofenceService?.IsLocationEnabled(state => settingsViewModel.FavouriteATMAlerts &= state);
             }
 
@@ -43,7 +43,7 @@ namespace LannoVan
             {
                 // The switch is flipped only with permission; otherwise the user is prompted and
                 // the setting stays as it was.
-                if (await App.CheckLocationAlwaysUsePermissionSilently().ConfigureAwait(false))
+                if (await App.CheckLocationAlwaysUsePermissionSilently())
                 {
                     FavouriteATMAlertsSwitch.IsToggled = !FavouriteATMAlertsSwitch.IsToggled;
                 }

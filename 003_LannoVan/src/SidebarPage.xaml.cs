@@ -190,7 +190,8 @@ namespace LannoVan
                 iOSAccessibility.SetAccessibilityValue(layout, (args.Value) ? "On" : "Off");
                 if (layout.GetValue(SidebarPage.ConcatenatorProperty) is AccessibilityChildLabelConcatenator concat)
                 {
-                    AndroidAccessibility.SetContentDescription(layout, concat.Text() + ", " + ((args.Value) ? "on" : "off"));
+                    // On Android the concatenator's text already ends with the switch's state.
+                    AndroidAccessibility.SetContentDescription(layout, concat.Text());
                 }
             }
         }

@@ -43,8 +43,9 @@ namespace LannoVan.Core.Commands
 
                     MainThread.InvokeOnMainThreadAsync(async () =>
                     {
-                        // When the URL cannot be opened, nothing is shown.
-                        if (await Launcher.CanOpenAsync(atmWebsiteUrl).ConfigureAwait(false))
+                        // When the URL cannot be opened, nothing is shown. The check resumes on
+                        // the main thread, where the page is built and pushed.
+                        if (await Launcher.CanOpenAsync(atmWebsiteUrl))
                         {
                             var atmPage = new WebPage { Title = "Feedback", WebView = { Source = atmWebsiteUrl } };
                             // Closes the flyout menu and stops it being swiped open over the

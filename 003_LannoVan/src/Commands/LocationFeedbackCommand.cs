@@ -33,7 +33,8 @@ namespace LannoVan.Commands
                 case Atm atm:
                     {
                         var url = new Uri($"https://www.atmnetwork.example/apps-feedback-page?AtmId={atm.Id}");
-                        if (await Launcher.CanOpenAsync(url).ConfigureAwait(false))
+                        // Resumes on the UI thread, where the page is built and pushed.
+                        if (await Launcher.CanOpenAsync(url))
                         {
                             var page = new WebPage
                             {

@@ -20,10 +20,11 @@ namespace LannoVan.Database
 			int currentFilterRows = await connection.ExecuteScalarAsync<int>($"SELECT COUNT(1) FROM {DatabaseConstants.FilterTogglesTable}")
 				.ConfigureAwait(false);
 			// This deletes count - 1 rows and keeps the one the LIMIT subquery leaves out. For
-			// example, with 3 rows the subquery picks 2 Ids, those are deleted, and 1 row remains.
+			// example, with 3 rows the subquery picks 2 rowids, those are deleted, and 1 row
+			// remains. The table declares no key column, so rows are picked by SQLite's rowid.
 			if (currentFilterRows >= 2)
 			{
-				await connection.ExecuteAsync($"DELETE FROM {DatabaseConstants.FilterTogglesTable} WHERE Id IN (SELECT Id FROM {DatabaseConstants.FilterTogglesTable} LIMIT {currentFilterRows - 1})")
+				await connection.ExecuteAsync($"DELETE FROM {DatabaseConstants.FilterTogglesTable} WHERE rowid IN (SELECT rowid FROM {DatabaseConstants.FilterTogglesTable} LIMIT {currentFilterRows - 1})")
 					.ConfigureAwait(false);
 			}
 			else if (currentFilterRows == 0)
@@ -36,16 +37,18 @@ namespace LannoVan.Database
 			int currentPreferencesRows = await connection.ExecuteScalarAsync<int>($"SELECT COUNT(1) FROM {DatabaseConstants.UserPreferencesTable}");
 			if (currentPreferencesRows >= 2)
 			{
-				// Uses the same count - 1 rule as the filter table. For example, 2 rows gives
-				// LIMIT 1, which leaves one row.
-				await connection.ExecuteAsync($"DELETE FROM {DatabaseConstants.UserPreferencesTable} LIMIT {currentPreferencesRows - 1}")
+				// Uses the same count - 1 rule and rowid subquery as the filter table, since plain
+				// SQLite has no DELETE ... LIMIT. For example, 2 rows gives LIMIT 1, which leaves
+				// one row.
+				await connection.ExecuteAsync($"DELETE FROM {DatabaseConstants.UserPreferencesTable} WHERE rowid IN (SELECT rowid FROM {DatabaseConstants.UserPreferencesTable} LIMIT ?)", currentPreferencesRows - 1)
 					.ConfigureAwait(false);
 			}
 			else if (currentPreferencesRows == 0)
 			{
 				// Re-creates the single preferences row with 'Miles' as the distance unit, the
-				// same seed CreateInitialSchema uses.
-				await connection.ExecuteAsync($"INSERT INTO {DatabaseConstants.UserPreferencesTable} VALUES ('Miles')")
+				// same seed CreateInitialSchema uses. Only that column is named; the ones later
+				// migrations added take their defaults.
+				await connection.ExecuteAsync($"INSERT INTO {DatabaseConstants.UserPreferencesTable} (DistanceUnits) VALUES ('Miles')")
 					.ConfigureAwait(false);
 			}
 		}

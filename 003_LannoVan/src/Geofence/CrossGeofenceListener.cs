@@ -74,7 +74,7 @@ namespace LannoVan.Geofence
 
 
 			// Region ids must parse as a LocationIdentity. Any other id is stopped on a
-			// best-effort basis, and then the method throws.
+			// best-effort basis and logged; nothing is thrown from this async void method.
 			if (!LocationIdentity.TryParse(result.RegionId, out LocationIdentity locationIdentity))
 			{
 				try
@@ -85,7 +85,8 @@ namespace LannoVan.Geofence
 				{
 					DebugHelpers.L($"Didn't remove unknown geofence due to {e.GetType()} {e.Message}");
 				}
-				throw new Exception($"Geofence {result.RegionId} was not a location identity known to the app");
+				DebugHelpers.L($"Geofence {result.RegionId} was not a location identity known to the app");
+				return;
 			}
 			DebugHelpers.L($"OnRegionStateChanged 3, {App.FavouriteLocations == null}");
 			// When FavouriteLocations is null, location is null and the region is stopped below.

@@ -57,9 +57,9 @@ namespace LannoVan.Geofence
 		public bool IsEnabled
 		{
 			get => isEnabled;
-			// Blocks synchronously on an async permission check. It may deadlock if awaited work
-			// needs the calling thread.
-			set => ToggleEnabled(value).GetAwaiter().GetResult();
+			// Not waited for, so the calling thread is never blocked on the permission check. The
+			// property keeps returning the old value until the toggle finishes.
+			set => ToggleEnabled(value).ConfigureAwait(false).GetAwaiter();
 		}
 
 		~FavouritesGeofencingObserver()

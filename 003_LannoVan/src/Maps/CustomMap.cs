@@ -55,20 +55,10 @@ namespace LannoVan.Maps
             set => SetValue(UserHeadingProperty, value);
         }
 
-        /// <summary>
-        /// The setter ignores the value passed in. It only ever clears tracking when tracking is
-        /// on, so setting true from code has no effect.
-        /// </summary>
         public bool IsTrackingUser
         {
             get => (bool)GetValue(IsTrackingUserProperty);
-            set
-            {
-                if (IsTrackingUser)
-                {
-                    SetValue(IsTrackingUserProperty, false);
-                }
-            }
+            set => SetValue(IsTrackingUserProperty, value);
         }
 
         public Thickness MapPadding

@@ -78,11 +78,11 @@ namespace LannoVan.ViewModels
 
 					if (!granted)
 					{
-						granted = await App.PromptUserToAllowPermission(true).ConfigureAwait(false);
+						granted = await App.PromptUserToAllowPermission(true);
 					}
 
-					// Applied after the prompt resolves, so a refused permission leaves alerts off
-					// and bindings see the setter's true request revert to false.
+					// Applied on the main thread after the prompt resolves, so a refused permission
+					// leaves alerts off and bindings see the setter's true request revert to false.
 					favouriteATMAlerts = granted;
 					NotifyPropertyChanged(nameof(FavouriteATMAlerts));
 				});

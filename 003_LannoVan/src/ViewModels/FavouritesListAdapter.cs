@@ -175,9 +175,10 @@ namespace LannoVan.ViewModels
 			var first = Position(x).DistanceFrom(originPosition);
 			var second = Position(y).DistanceFrom(originPosition);
 
-			// Different locations at the same distance compare as 0, so the sorted dictionary
-			// treats them as duplicate keys.
-			return first.Meters.CompareTo(second.Meters);
+			// Different locations at the same distance are ordered by identity, so the sorted
+			// dictionary never treats them as duplicate keys.
+			var byDistance = first.Meters.CompareTo(second.Meters);
+			return byDistance != 0 ? byDistance : string.CompareOrdinal(x.Identity, y.Identity);
 		}
 
 		private Position Position(LocationBase location) => new Position(location.Latitude, location.Longitude);

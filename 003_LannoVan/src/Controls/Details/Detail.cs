@@ -33,17 +33,24 @@ namespace LannoVan.Controls.Details
 
         protected override void OnBindingContextChanged()
         {
-            // Clearing the old context's recognizers raises CollectionChanged while still
-            // subscribed, so they are also removed from this view before unsubscribing.
+            // The old context's recognizers are removed from this view, then cleared and
+            // unsubscribed; the Reset that Clear raises is not mirrored by the handler.
             if (lastBindingContext != null)
             {
+                foreach (var gestureRecognizer in lastBindingContext.ContentGestureRecognizers)
+                {
+                    RemoveContentGestureRecognizer(gestureRecognizer);
+                }
                 lastBindingContext.ContentGestureRecognizers.Clear();
                 lastBindingContext.ContentGestureRecognizers.CollectionChanged -= ContentGestureRecognizers_CollectionChanged;
             }
             base.OnBindingContextChanged();
             lastBindingContext = BindingContext;
-            // After Dispose sets the context to null, this dereference throws, so a null context
-            // is not handled here.
+            // Dispose sets the context to null, which leaves nothing to attach.
+            if (BindingContext == null)
+            {
+                return;
+            }
             foreach (var gestureRecognizer in BindingContext.ContentGestureRecognizers)
             {
                 AddContentGestureRecognizer(gestureRecognizer);
