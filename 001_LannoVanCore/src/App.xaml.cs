@@ -621,7 +621,7 @@ namespace LannoVan.Core
                         }).ConfigureAwait(false);
                     }
                 }
-                else if (Device.RuntimePlatform == Device.Android && Xamarin.Essentials.DeviceInfo.Version.Major >= PhoneVersionConstants.API_11)
+                else if (Device.RuntimePlatform == Device.Android && Xamarin.Essentials.DeviceInfo.Version.Major >= PhoneVersionConstants.Android_11)
                 {
                     await MainThread.InvokeOnMainThreadAsync(async () =>
                     {
@@ -700,7 +700,7 @@ namespace LannoVan.Core
                 var status = PermissionStatus.Denied;
 
                 // Android requires different request methods
-                if (mustBeAlwaysPermissionType && Device.RuntimePlatform == Device.Android && Xamarin.Essentials.DeviceInfo.Version.Major >= PhoneVersionConstants.API_11)
+                if (mustBeAlwaysPermissionType && Device.RuntimePlatform == Device.Android && Xamarin.Essentials.DeviceInfo.Version.Major >= PhoneVersionConstants.Android_11)
                 {
                     // Android: 
                     if (!await CheckLocationWhenInUsePermissionSilently().ConfigureAwait(false))

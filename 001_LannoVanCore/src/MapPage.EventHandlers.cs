@@ -56,10 +56,10 @@ namespace LannoVan.Core
 						// Takes the farthest pin from the last search centre as the radius of the
 						// searched area; with no pins the radius is unbounded, so the button stays
 						// hidden whenever a previous search centre exists.
-						var closestPinDistance = MainMap.LocationPins.Count > 0 ? MainMap.LocationPins.Max(pin => pin.Position.DistanceFrom(lastRequestedPosition).Meters) : double.MaxValue;
+						var farthestPinDistance = MainMap.LocationPins.Count > 0 ? MainMap.LocationPins.Max(pin => pin.Position.DistanceFrom(lastRequestedPosition).Meters) : double.MaxValue;
 						// The button is hidden while the visible centre lies inside that radius,
 						// so it only appears once the user pans outside the area already searched.
-						if (MainMap.VisibleRegion.Center.DistanceFrom(lastRequestedPosition).Meters < closestPinDistance)
+						if (MainMap.VisibleRegion.Center.DistanceFrom(lastRequestedPosition).Meters < farthestPinDistance)
 						{
 							shouldShow = false;
 						}

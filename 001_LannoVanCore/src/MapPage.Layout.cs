@@ -69,9 +69,9 @@ namespace LannoVan.Core
             });
             atmListItemDataTemplateSelector.PostOffice = new DataTemplate(() =>
             {
-                var atmAddressLayoutDataTemplate = new PostOfficeAddressLayoutDataTemplate();
-                atmAddressLayoutDataTemplate.SetBindings(this);
-                return atmAddressLayoutDataTemplate.DataTemplate;
+                var postOfficeAddressLayoutDataTemplate = new PostOfficeAddressLayoutDataTemplate();
+                postOfficeAddressLayoutDataTemplate.SetBindings(this);
+                return postOfficeAddressLayoutDataTemplate.DataTemplate;
             });
             atmListItemDataTemplateSelector.BankingHub = new DataTemplate(() =>
             {
@@ -81,9 +81,9 @@ namespace LannoVan.Core
             });
             atmListItemDataTemplateSelector.JalmelioCashbackPoint = new DataTemplate(() =>
             {
-                var bankingHubAddressLayoutDataTemplate = new JalmelioCashbackPointLayoutDataTemplate();
-                bankingHubAddressLayoutDataTemplate.SetBindings(this);
-                return bankingHubAddressLayoutDataTemplate.DataTemplate;
+                var jalmelioCashbackPointLayoutDataTemplate = new JalmelioCashbackPointLayoutDataTemplate();
+                jalmelioCashbackPointLayoutDataTemplate.SetBindings(this);
+                return jalmelioCashbackPointLayoutDataTemplate.DataTemplate;
             });
             Resources.Add("atmListItemDataTemplateSelector", atmListItemDataTemplateSelector);
             var locationDetailDataTemplateSelector = new LocationDataTemplateSelector();
@@ -132,13 +132,13 @@ namespace LannoVan.Core
             MainMap.SetValue(RelativeLayout.HeightConstraintProperty, Constraint.RelativeToParent((parent) => { return parent.Height; }));
             ((Layout<View>)MapPageLayout).Children.Add(MainMap);
 
-            var lol = new StackLayout();
-            lol.SetValue(AndroidAccessibility.ImportantForAccessibilityProperty, ImportantForAccessibility.NoHideDescendants);
-            lol.SetValue(iOSAccessibility.IsAccessibleElementProperty, (bool?)false);
-            lol.SetValue(iOSAccessibility.AccessibilityElementsHiddenProperty, true);
-            lol.SetValue(RelativeLayout.XConstraintProperty, Constraint.RelativeToParent(parent => 0));
-            lol.SetValue(RelativeLayout.YConstraintProperty, Constraint.RelativeToParent(parent => 72));
-            lol.SetValue(RelativeLayout.WidthConstraintProperty, Constraint.RelativeToParent(parent => parent.Width));
+            var searchMapViewLayout = new StackLayout();
+            searchMapViewLayout.SetValue(AndroidAccessibility.ImportantForAccessibilityProperty, ImportantForAccessibility.NoHideDescendants);
+            searchMapViewLayout.SetValue(iOSAccessibility.IsAccessibleElementProperty, (bool?)false);
+            searchMapViewLayout.SetValue(iOSAccessibility.AccessibilityElementsHiddenProperty, true);
+            searchMapViewLayout.SetValue(RelativeLayout.XConstraintProperty, Constraint.RelativeToParent(parent => 0));
+            searchMapViewLayout.SetValue(RelativeLayout.YConstraintProperty, Constraint.RelativeToParent(parent => 72));
+            searchMapViewLayout.SetValue(RelativeLayout.WidthConstraintProperty, Constraint.RelativeToParent(parent => parent.Width));
             SearchMapViewButton = new CustomButton
             {
                 HeightRequest = 48,
@@ -165,8 +165,8 @@ namespace LannoVan.Core
                 HorizontalOptions = LayoutOptions.Center,
                 Content = SearchMapViewButton
             };
-            lol.Children.Add(SearchMapViewFrame);
-            ((Layout<View>)MapPageLayout).Children.Add(lol);
+            searchMapViewLayout.Children.Add(SearchMapViewFrame);
+            ((Layout<View>)MapPageLayout).Children.Add(searchMapViewLayout);
 
             SearchBarFrame = new Frame
             {

@@ -33,7 +33,7 @@ namespace LannoVan.Core
         #region protected methods
 
         /// <summary>
-        /// Shows the given <see cref="LocationBase"/> instances on the <see cref="MapAreaView"/> instance.
+        /// Shows the given <see cref="LocationBase"/> instances on the <see cref="CustomMap"/>.
         /// </summary>
         protected void PlotAtmsOnMap(IEnumerable<LocationBase> atms, Position? initialSelectedPinPosition = null)
         {
@@ -457,17 +457,17 @@ namespace LannoVan.Core
             var atmsList = new FavouritesListAdapter(App.FavouriteLocations, new LocationDistanceComparer(userLastPosition), CreateListViewModel);
 
             // plot the found atms on the map
-            foreach (var al in atmsList)
+            foreach (var item in atmsList)
             {
-                var locationPin = locationPinFactory.CreateLocationPin(al.Location);
+                var locationPin = locationPinFactory.CreateLocationPin(item.Location);
                 MainMap.LocationPins.Add(locationPin);
 
-                DebugHelpers.L("DisplayFavouriteLocation Added AtmPin for {0} (atm is {1})", al.Location?.Id, al.Location);
+                DebugHelpers.L("DisplayFavouriteLocation Added AtmPin for {0} (atm is {1})", item.Location?.Id, item.Location);
                 // The favourite to show is matched by Id, not by reference, because the pins are
                 // built from the adapter's items.
                 if (locationPin.Location.Id.Equals(atm.Id))
                 {
-                    DebugHelpers.L("DisplayFavouriteLocation Selecting AtmPin for {0}", al.Location?.Id);
+                    DebugHelpers.L("DisplayFavouriteLocation Selecting AtmPin for {0}", item.Location?.Id);
                     MainMap.SelectedPin = locationPin;
                 }
             }
@@ -521,9 +521,9 @@ namespace LannoVan.Core
             var atmsList = new FavouritesListAdapter(App.FavouriteLocations, new LocationDistanceComparer(userLastPosition), CreateListViewModel);
 
             // plot the found atms on the map
-            foreach (var al in atmsList)
+            foreach (var item in atmsList)
             {
-                MainMap.LocationPins.Add(locationPinFactory.CreateLocationPin(al.Location));
+                MainMap.LocationPins.Add(locationPinFactory.CreateLocationPin(item.Location));
             }
 
             // assign new source to the list

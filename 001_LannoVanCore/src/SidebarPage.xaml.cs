@@ -83,7 +83,7 @@ namespace LannoVan.Core
 	            (DepositCoinsLayout,  DepositCoinsSwitch),
 	            (FreeToUseLayout, FreeToUseSwitch),
 	            (PinManagementLayout, PinManagementSwitch),
-	            (BalancyLayout, BalanceEnquirySwitch),
+	            (BalanceEnquiryLayout, BalanceEnquirySwitch),
 	            (SomeoneToHelpLayout, SomeoneToHelpSwitch),
 	            (WheelchairLayout, WheelchairSwitch),
 	            (StepFreeLayout, StepFreeSwitch),
@@ -97,10 +97,10 @@ namespace LannoVan.Core
 	        };
 
 	        // Non-filter rows are listed too, so each whole row is read as one element.
-	        var includedLabels = new List<Layout<View>>
+	        var includedLayouts = new List<Layout<View>>
 	        {
 	            WithdrawNotesLayout, FiversLayout, WithdrawCoinsLayout, DepositNotesLayout, DepositCoinsLayout,
-	            FreeToUseLayout, PinManagementLayout, BalancyLayout, SomeoneToHelpLayout, WheelchairLayout,
+	            FreeToUseLayout, PinManagementLayout, BalanceEnquiryLayout, SomeoneToHelpLayout, WheelchairLayout,
 	            StepFreeLayout, HearingLoopLayout, AudioLayout, IncludeAtmsLayout, IncludePostOfficesLayout,
                 IncludeBankingHubsLayout, CashAtTheTillLayout, IncludeJalmelioCashbackLayout,
                 ShowAllBanksLayout, ShowSettingsLayout, FavouritesLayout, TutorialLayout, AdviceLayout, AboutLayout
@@ -109,34 +109,34 @@ namespace LannoVan.Core
 	        BindingContext = this;
 
 	        // Set the Concatenator for all listed layouts
-	        foreach (var includedLabel in includedLabels)
+	        foreach (var includedLayout in includedLayouts)
 	        {
-	            includedLabel.SetValue(ConcatenatorProperty, new AccessibilityChildLabelConcatenator(includedLabel));
+	            includedLayout.SetValue(ConcatenatorProperty, new AccessibilityChildLabelConcatenator(includedLayout));
 	        }
 
 	        foreach (var (layout, @switch) in Filters)
 	        {
-	            var layout2 = layout as TappableStackLayout;
+	            var tappableLayout = layout as TappableStackLayout;
 	            @switch.Toggled += SwitchToggledHandler;
-	            AndroidAccessibility.SetClickableAction(layout2, "Tap to toggle filter");
+	            AndroidAccessibility.SetClickableAction(tappableLayout, "Tap to toggle filter");
 
 	            // Layouts that are not TappableStackLayout still have the Toggled handler but
 	            // cannot be tapped to toggle.
-	            if (layout2 == null)
+	            if (tappableLayout == null)
 	                continue;
 
-	            layout2.Tapped += FilterTapHandler;
+	            tappableLayout.Tapped += FilterTapHandler;
 
                 // Seed the announced state from the switch's current value; after this only
                 // SwitchToggledHandler keeps it in step.
-                iOSAccessibility.SetAccessibilityValue(layout2, @switch.IsToggled ? "On" : "Off");
+                iOSAccessibility.SetAccessibilityValue(tappableLayout, @switch.IsToggled ? "On" : "Off");
 
 	            if (Device.RuntimePlatform == "Android")
 	            {
-	                // Every filter layout is also in includedLabels, so a concatenator was already
+	                // Every filter layout is also in includedLayouts, so a concatenator was already
 	                // set on it above; the announced text becomes the row's labels followed by ",
 	                // on" or ", off".
-	                if (layout2.GetValue(ConcatenatorProperty) is AccessibilityChildLabelConcatenator concatenator)
+	                if (tappableLayout.GetValue(ConcatenatorProperty) is AccessibilityChildLabelConcatenator concatenator)
 	                {
 	                    var baseTextGenerator = concatenator.Text;
 	                    // Keep the previous generator in a local before replacing Text; a lambda
@@ -189,15 +189,15 @@ namespace LannoVan.Core
 
             // Only act when the switch sits directly in a layout that has a label; the announced
             // state is set on that parent layout.
-            if (!(@switch.Parent is Layout<View> flayout) || !(flayout.Children.OfType<Label>().FirstOrDefault() is Label))
+            if (!(@switch.Parent is Layout<View> filterLayout) || !(filterLayout.Children.OfType<Label>().FirstOrDefault() is Label))
                 return;
 
-            iOSAccessibility.SetAccessibilityValue(flayout, args.Value ? "On" : "Off");
+            iOSAccessibility.SetAccessibilityValue(filterLayout, args.Value ? "On" : "Off");
 
             // On Android the concatenator's text already ends with the switch's state.
-            if (flayout.GetValue(ConcatenatorProperty) is AccessibilityChildLabelConcatenator concatenator)
+            if (filterLayout.GetValue(ConcatenatorProperty) is AccessibilityChildLabelConcatenator concatenator)
             {
-                AndroidAccessibility.SetContentDescription(flayout, concatenator.Text());
+                AndroidAccessibility.SetContentDescription(filterLayout, concatenator.Text());
             }
         }
 

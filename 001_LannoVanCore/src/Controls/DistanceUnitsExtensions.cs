@@ -11,7 +11,7 @@ namespace LannoVan.Core.Controls
         /// Matching is case-insensitive and on substrings, and "miles" is checked first, so "Miles
         /// (km)" gives Miles; a name with no match also gives Miles, and a null name throws.
         /// </summary>
-        public static DistanceUnits GetFileTypeFromName(string name)
+        public static DistanceUnits GetDistanceUnitsFromName(string name)
         {
             if (name.ToLower().Contains("miles"))
             {
@@ -26,18 +26,18 @@ namespace LannoVan.Core.Controls
 
         /// <summary>
         /// One entry per enum member in declaration order, using the member names, which
-        /// GetFileTypeFromName maps back.
+        /// GetDistanceUnitsFromName maps back.
         /// </summary>
         public static List<string> ReturnAllAsList()
         {
-            List<string> fileTypeOptions = new List<string>();
+            List<string> distanceUnitsOptions = new List<string>();
 
-            foreach (DistanceUnits op in Enum.GetValues(typeof(DistanceUnits)))
+            foreach (DistanceUnits units in Enum.GetValues(typeof(DistanceUnits)))
             {
-                fileTypeOptions.Add(op.ToString());
+                distanceUnitsOptions.Add(units.ToString());
             }
 
-            return fileTypeOptions;
+            return distanceUnitsOptions;
         }
     }
 }

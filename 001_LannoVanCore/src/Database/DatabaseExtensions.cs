@@ -53,12 +53,12 @@ namespace LannoVan.Core.Database
 
                     // OR REPLACE overwrites only rows that clash on a unique key. Without one,
                     // each save adds rows.
-                    foreach (var a in viewModel.InstitutionList)
+                    foreach (var institution in viewModel.InstitutionList)
                     {
                         c.Execute($@"INSERT OR REPLACE INTO {DatabaseConstants.FilterInstitutionsTable} (
                         InstitutionName,
                         WillFilter
-                    ) VALUES (?, ?)", a.InstitutionName, a.WillFilter);
+                    ) VALUES (?, ?)", institution.InstitutionName, institution.WillFilter);
                     }
                 }
                 catch (SQLite.SQLiteException ex)

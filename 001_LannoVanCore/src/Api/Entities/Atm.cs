@@ -21,11 +21,7 @@ namespace LannoVan.Core.Api.Entities
         private double rawDistance;
         private double distance;
         private int withdrawalCharge;
-        /// <summary>
-        /// The field is spelled depsitCharge but the property and its notification use
-        /// DepositCharge; bindings must use the property name.
-        /// </summary>
-        private int depsitCharge;
+        private int depositCharge;
         private bool audio;
         private bool fiverNotes;
         private AtmDepositCapability depositCapability;
@@ -199,12 +195,12 @@ namespace LannoVan.Core.Api.Entities
 
         public int DepositCharge
         {
-            get { return depsitCharge; }
+            get { return depositCharge; }
             set
             {
-                if (depsitCharge != value)
+                if (depositCharge != value)
                 {
-                    depsitCharge = value;
+                    depositCharge = value;
                     OnPropertyChanged("DepositCharge");
                 }
             }

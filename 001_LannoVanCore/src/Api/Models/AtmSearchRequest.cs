@@ -18,7 +18,7 @@ namespace LannoVan.Core.Api.Models
         /// </summary>
         public JObject ToJson()
         {
-            var services = new JObject
+            var withdraw = new JObject
             {
                 { "0", AdvancedSearchParameters.Notes },
                 { "1", AdvancedSearchParameters.FiverNotes },
@@ -32,7 +32,7 @@ namespace LannoVan.Core.Api.Models
                 { "1", AdvancedSearchParameters.DepositCoins }
             };
 
-            var searchPreference = new JObject
+            var service = new JObject
             {
                 { "0", AdvancedSearchParameters.OnlyFreeToUse },
                 { "1", AdvancedSearchParameters.PinManagement },
@@ -56,11 +56,11 @@ namespace LannoVan.Core.Api.Models
                 { "3", AdvancedSearchParameters.IncludeBankingHubs}
             };
 
-            var searchParameters = new JObject
+            var searchPreference = new JObject
             {
-                { "Withdraw", services },
+                { "Withdraw", withdraw },
                 { "Deposit", deposit },
-                { "Service", searchPreference },
+                { "Service", service },
                 { "Accessibility", accessibility },
                 { "CashLocation", cashAvailability }
             };
@@ -69,15 +69,15 @@ namespace LannoVan.Core.Api.Models
             {
                 {"Latitude", Latitude},
                 {"Longitude", Longitude},
-                { "SearchPreference", searchParameters}
+                { "SearchPreference", searchPreference}
             };
 
             // When every institution is selected, an empty list is sent, meaning no institution
             // filter. An empty institution list also counts as all selected, since All on an empty
             // sequence is true.
-            var IncludeFiltersAll = AdvancedSearchParameters.InstitutionList.All(ins => ins.WillFilter);
+            var includeAllInstitutions = AdvancedSearchParameters.InstitutionList.All(ins => ins.WillFilter);
 
-            if (IncludeFiltersAll)
+            if (includeAllInstitutions)
                 locationSearchParameters.Add("InstitutionNames", new JArray());
             else
             {

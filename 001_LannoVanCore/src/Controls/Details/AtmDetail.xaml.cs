@@ -33,13 +33,13 @@ namespace LannoVan.Core.Controls.Details
 
             // Wraps the generator the base set up rather than replacing it, so the child-label
             // text stays inside the ATM wording.
-            Func<string> atmDetailHeadingBaseTextGenerator = detailHeadingConcatr.Text;
-            detailHeadingConcatr.Text = () => $"ATM details for {atmDetailHeadingBaseTextGenerator()}, use this to close";
+            Func<string> atmDetailHeadingBaseTextGenerator = detailHeadingConcatenator.Text;
+            detailHeadingConcatenator.Text = () => $"ATM details for {atmDetailHeadingBaseTextGenerator()}, use this to close";
 
             // Both charge buttons open the same charges page; the lambdas only adapt the
             // Task-returning handler to the Clicked event.
             OtherChargesBtn.Clicked += async (s, e) => { await OtherChargesMayApplyButton_Tapped(s, e).ConfigureAwait(false); };
-            OtherChargesWithdrawlBtn.Clicked += async (s, e) => { await OtherChargesMayApplyButton_Tapped(s, e).ConfigureAwait(false); };
+            OtherChargesWithdrawalBtn.Clicked += async (s, e) => { await OtherChargesMayApplyButton_Tapped(s, e).ConfigureAwait(false); };
             whatIsButton.Clicked += async (s, e) => { await WhatIsCashbackAtTheTillButton_Tapped(s, e).ConfigureAwait(false); };
         }
 

@@ -22,7 +22,7 @@ namespace LannoVan.Core.Controls.Details
             base.Initialize();
             // Reads BindingContext when the label is generated, not now, so it needs a bound
             // Location at that time.
-            detailHeadingConcatr.Text = () => $"{BindingContext.Location.LocationName} Banking hubs details, use this to close";
+            detailHeadingConcatenator.Text = () => $"{BindingContext.Location.LocationName} Banking hubs details, use this to close";
         }
 
         protected override Layout<View> Heading => HeadingLayout;

@@ -18,7 +18,7 @@ namespace LannoVan.Core.Controls.Details
         public new T BindingContext => (T)base.BindingContext;
 
         protected T lastBindingContext;
-        protected AccessibilityChildLabelConcatenator detailHeadingConcatr;
+        protected AccessibilityChildLabelConcatenator detailHeadingConcatenator;
 
         protected Detail()
         {
@@ -31,7 +31,7 @@ namespace LannoVan.Core.Controls.Details
         {
             // Needs Heading, which subclasses provide from their XAML, so call this only after
             // InitializeComponent.
-            detailHeadingConcatr = new AccessibilityChildLabelConcatenator(Heading);
+            detailHeadingConcatenator = new AccessibilityChildLabelConcatenator(Heading);
         }
 
         protected override void OnBindingContextChanged()

@@ -22,7 +22,7 @@ namespace LannoVan.Core.Controls.Details
             base.Initialize();
             // Evaluated lazily like the other panels, so Location must be set before screen-reader
             // text is built.
-            detailHeadingConcatr.Text = () => $"{BindingContext.Location.LocationName} {LinkConstants.CashbackPoints} details, use this to close";
+            detailHeadingConcatenator.Text = () => $"{BindingContext.Location.LocationName} {LinkConstants.CashbackPoints} details, use this to close";
         }
 
         protected override Layout<View> Heading => HeadingLayout;

@@ -21,7 +21,7 @@ namespace LannoVan.Core.Controls.Details
         {
             base.Initialize();
             // Built when read, so it needs a bound Location by then.
-            detailHeadingConcatr.Text = () => $"{BindingContext.Location.LocationName} Post Office details, use this to close";
+            detailHeadingConcatenator.Text = () => $"{BindingContext.Location.LocationName} Post Office details, use this to close";
         }
 
         protected override Layout<View> Heading => HeadingLayout;

@@ -64,7 +64,7 @@ namespace LannoVan.Core.ViewModels.Details
             }
         }
 
-        public bool DisplayWithdrawlCharge => Location.DepositCapability != AtmDepositCapability.DepositCapable;
+        public bool DisplayWithdrawalCharge => Location.DepositCapability != AtmDepositCapability.DepositCapable;
 
         /// <summary>
         /// Charges are held in pence and divided by 100 for display, so 185 gives "Surcharge of
