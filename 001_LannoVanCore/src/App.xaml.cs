@@ -236,9 +236,7 @@ namespace LannoVan.Core
 
             // Pop back to the map first, or the map would be moved while hidden under another
             // page.
-            var popPageTask = NavigationPage.Navigation.PopToRootAsync();
-
-            await popPageTask;
+            await NavigationPage.Navigation.PopToRootAsync();
 
             MapPage.DisplayFavouriteLocation(location);
         }

@@ -35,14 +35,13 @@ namespace LannoVan.Core
             {
                 // The button image mirrors the tracking state each time IsTrackingUser changes.
                 string imagePath = MainMap.IsTrackingUser ? "UserLocationActive.png" : "UserLocationInactive.png";
-                UserLocationButton.Source = (FileImageSource)ImageSource.FromFile(imagePath);
+                UserLocationButton.Source = ImageSource.FromFile(imagePath);
 
                 // A default Position means no fix has been received yet, so the autocomplete
                 // region keeps its previous value.
                 if (userLastPosition != default(Position))
                 {
-                    var updatedLimitRegion = MapSpan.FromCenterAndRadius(userLastPosition, Distance.FromMiles(5));
-                    autocompleter.LimitToRegion = updatedLimitRegion;
+                    autocompleter.LimitToRegion = MapSpan.FromCenterAndRadius(userLastPosition, Distance.FromMiles(5));
                 }
             }
             if (e.PropertyName == "VisibleRegion")
@@ -91,8 +90,7 @@ namespace LannoVan.Core
 					}
 
 					// Track what the user is viewing
-					var updatedLimitRegion = MapSpan.FromCenterAndRadius(MainMap.VisibleRegion.Center, Distance.FromMiles(5));
-					autocompleter.LimitToRegion = updatedLimitRegion;
+					autocompleter.LimitToRegion = MapSpan.FromCenterAndRadius(MainMap.VisibleRegion.Center, Distance.FromMiles(5));
 				}
             }
         }
@@ -366,7 +364,7 @@ namespace LannoVan.Core
                     // Max 3 entries
                     var nextHeightRequest = Math.Min(autocompleteSuggestions.Count, 3) * SearchSuggestions.RowHeight;
                     switch (Device.RuntimePlatform) {
-                        case "Android":
+                        case Device.Android:
                             // Android needs an extra pixel
                             nextHeightRequest += 1;
                             break;
@@ -584,7 +582,7 @@ namespace LannoVan.Core
             // Cancels any earlier search; the token checked after the location lookup makes a
             // superseded click stop quietly.
             CurrentAtmApiRequestCancelToken?.Cancel();
-            var cts = CurrentAtmApiRequestCancelToken = new CancellationTokenSource();
+            CurrentAtmApiRequestCancelToken = new CancellationTokenSource();
             var token = CurrentAtmApiRequestCancelToken.Token;
             // Saved so the button and header text can be restored if no location is found.
             var userLocationButtonIsEnabled = UserLocationButton.IsEnabled;
@@ -689,7 +687,7 @@ namespace LannoVan.Core
             UpdateUserLastPositionInViewModels();
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
-                Map.UserLocation = new Position?(userLastPosition);
+                Map.UserLocation = userLastPosition;
             }).ConfigureAwait(false);
         }
 
@@ -708,12 +706,11 @@ namespace LannoVan.Core
                 AndroidAccessibility.SendAnnouncementEvent(SearchBox, "Searching");
                 iOSAccessibility.SendAnnouncement("Searching", -1);
 
-                var addressToSearch = address;
-                await SearchForAtms(null, addressToSearch, "Searching", true, true).ConfigureAwait(false);
+                await SearchForAtms(null, address, "Searching", true, true).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
-                Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() =>
+                MainThread.BeginInvokeOnMainThread(() =>
                 {
                     DisplayAlert("Search result", "Unable to find a suitable location", "OK").ConfigureAwait(false);
                 });

@@ -37,7 +37,7 @@ namespace LannoVan.Core {
                 }
                 else if (ea.StatusType == GestureStatus.Running) {
                     //move motion seems to be broken on android, so we use relative movement instead of absolute
-                    if (Device.RuntimePlatform == "Android") {
+                    if (Device.RuntimePlatform == Device.Android) {
                         // TotalY is added to the current offset on every update, so the movement
                         // accumulates; the clamp below keeps it in range.
                         LocationDetailFrame.TranslationY = LocationDetailFrame.TranslationY + ea.TotalY;
@@ -62,8 +62,6 @@ namespace LannoVan.Core {
                     // This is the fraction the panel is open. For example, an offset of -300 with
                     // a height of 400 gives 0.75.
                     var dragged = (-LocationDetailFrame.TranslationY / vm.Height);
-
-                    bool wasActive = locationDetailFrameActive;
 
                     // lastTotalY comes from the update before Completed, so a negative value means
                     // the drag ended moving upward.
@@ -96,8 +94,7 @@ namespace LannoVan.Core {
 
         public LocationListItemViewModel CreateListViewModel(LocationBase atm) {
             // The item uses the last known position and heading at the moment it is created.
-            var listItem = new LocationListItemViewModel(atm, userLastPosition, MainMap.UserHeading, settingsViewModel, locationImageResolver);
-            return listItem;
+            return new LocationListItemViewModel(atm, userLastPosition, MainMap.UserHeading, settingsViewModel, locationImageResolver);
         }
     }
 }

@@ -418,14 +418,12 @@ namespace LannoVan.Core
         /// <returns>The response collection containing locations</returns>
         protected async Task<AtmSearchResponse> SearchForATMsAtPosition(Position location, AtmAdvancedSearchViewModel advancedSearchParams, CancellationToken cancellationToken)
         {
-            var request = await App.Api.SearchForLocationsAroundPoint(new AtmSearchRequest()
+            return await App.Api.SearchForLocationsAroundPoint(new AtmSearchRequest()
             {
                 Latitude = location.Latitude,
                 Longitude = location.Longitude,
                 AdvancedSearchParameters = advancedSearchViewModel
             }, cancellationToken).ConfigureAwait(false);
-
-            return request;
         }
 
         #endregion

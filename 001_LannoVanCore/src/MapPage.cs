@@ -33,7 +33,7 @@ namespace LannoVan.Core
 
         public static MapSpan OuterUkExtent = new MapSpan(
             new Position(55, -3.5),
-            Math.Abs(6.0),
-            Math.Abs(-5.5));
+            6.0,
+            5.5);
     }
 }

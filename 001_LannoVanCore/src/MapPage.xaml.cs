@@ -29,14 +29,14 @@ namespace LannoVan.Core
 {
 	public partial class MapPage : ContentPage
 	{
-		private readonly LannoVan.Core.ViewModels.AtmAdvancedSearchViewModel advancedSearchViewModel;
-		private readonly LannoVan.Core.ViewModels.AtmSettingsViewModel settingsViewModel;
+		private readonly AtmAdvancedSearchViewModel advancedSearchViewModel;
+		private readonly AtmSettingsViewModel settingsViewModel;
 		private readonly uint AnimationDurationDownwardMotion = 195;
 		private readonly uint AnimationDurationUpwardMotion = 300;
 		private readonly Easing AnimationEasingDown = Easing.CubicInOut;
 		private readonly Easing AnimationEasingDownOffScreen = Easing.CubicIn;
 		private readonly Easing AnimationEasingUpward = Easing.CubicOut;
-		private LannoVan.Core.Maps.LocationPinFactory locationPinFactory;
+		private LocationPinFactory locationPinFactory;
 		private bool locationDetailFrameActive;
 		private Action locationDetailFrameDeferredAction;
 		private LocationDetailOriginator locationDetailFrameOriginator = LocationDetailOriginator.None;
@@ -44,7 +44,7 @@ namespace LannoVan.Core
 		private bool atmListCanExpand;
 		private bool atmListFrameActive;
 		private bool firstLocationSearchTriggered = false;
-		private LannoVan.Core.Maps.ILocationAutocompleter autocompleter;
+		private ILocationAutocompleter autocompleter;
 		private CancellationTokenSource currentAtmApiRequestCancelToken;
 		private Geocoder geoCoder;
 		private readonly ObservableCollection<string> autocompleteSuggestions = new ObservableCollection<string>();
@@ -57,8 +57,8 @@ namespace LannoVan.Core
 		private Position lastRequestedPosition = default(Position);
 		private Position lastSearchedPosition = default(Position);
 		public Position userLastPosition = default(Position);
-		private LannoVan.Core.Maps.Pin searchLocationPin;
-		private LannoVan.Core.Maps.ILocationImageResolver locationImageResolver;
+		private Pin searchLocationPin;
+		private ILocationImageResolver locationImageResolver;
 		/// <summary>
 		/// Milliseconds since year one, from local time ticks.
 		/// </summary>
@@ -170,7 +170,7 @@ namespace LannoVan.Core
 				// On first appearance the listener is started even without a silent permission
 				// check, so the user can be asked; later appearances only start it if permission
 				// is already granted.
-				if (isFirstAppearance || await LannoVan.Core.App.CheckLocationWhenInUsePermissionSilently())
+				if (isFirstAppearance || await App.CheckLocationWhenInUsePermissionSilently())
 				{
 					isNowListening = await this.App.StartLocationListener(false);
 				}
@@ -253,7 +253,7 @@ namespace LannoVan.Core
 			locationImageResolver = DependencyService.Get<ILocationImageResolver>();
 			locationPinFactory = new LocationPinFactory(locationImageResolver);
 
-			LannoVan.Core.App.Current.MasterPage.IsPresentedChanged += (sender, e) => OnPropertyChanged("IsPresented");
+			App.Current.MasterPage.IsPresentedChanged += (sender, e) => OnPropertyChanged("IsPresented");
 
 			geoCoder = new Geocoder();
 
@@ -405,7 +405,7 @@ namespace LannoVan.Core
 
 		public async Task DoInitialSearch()
 		{
-			var hasPermission = await LannoVan.Core.App.CheckLocationWhenInUsePermissionSilently().ConfigureAwait(false);
+			var hasPermission = await App.CheckLocationWhenInUsePermissionSilently().ConfigureAwait(false);
 
 			if (!hasPermission)
 			{
@@ -429,9 +429,7 @@ namespace LannoVan.Core
 				ATMListHeaderLabel.Text = "Finding your location";
 			}).ConfigureAwait(false);
 
-			var locationSearchTask = AttemptToFindLocation();
-
-			var position = await locationSearchTask.ConfigureAwait(false);
+			var position = await AttemptToFindLocation().ConfigureAwait(false);
 
 			// A search started elsewhere while the location lookup was awaited wins; once a
 			// position has been requested or the list has a source, this initial search quietly
@@ -455,15 +453,13 @@ namespace LannoVan.Core
 				return;
 			}
 
-			var searchTask = SearchForAtms(
+			await SearchForAtms(
 				position,
 				null,
 				"Searching for ATMs around your location",
 				centerOnSearchPosition: true,
 				plotSearchPositionPin: false,
-				cancellationToken: token);
-
-			await searchTask.ConfigureAwait(false);
+				cancellationToken: token).ConfigureAwait(false);
 
 			// The search awaited with ConfigureAwait(false), so this goes back to the main thread.
 			await Essentials.MainThread.InvokeOnMainThreadAsync(() => MainMap.IsShowingUser = true).ConfigureAwait(false);
@@ -554,7 +550,7 @@ namespace LannoVan.Core
 
 		private void HamburgerButton_Clicked(object sender, EventArgs e)
 		{
-			MessagingCenter.Send<Page>(this, LannoVan.Core.MasterPage.ShowSidebarName);
+			MessagingCenter.Send<Page>(this, MasterPage.ShowSidebarName);
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace LannoVan.Core
             InitializeComponent();
 
             // Wire up loader
-            this.SetBinding(Page.IsBusyProperty, new Binding(nameof(AtmSettingsViewModel.DistanceUnitsList), converter: new Utilities.NullToBoolConverter()));
+            this.SetBinding(Page.IsBusyProperty, new Binding(nameof(AtmSettingsViewModel.DistanceUnitsList), converter: new NullToBoolConverter()));
 
             // Set after InitializeComponent so the XAML bindings resolve against the view model.
             BindingContext = settingsViewModel;

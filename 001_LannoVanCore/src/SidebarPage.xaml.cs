@@ -131,7 +131,7 @@ namespace LannoVan.Core
                 // SwitchToggledHandler keeps it in step.
                 iOSAccessibility.SetAccessibilityValue(tappableLayout, @switch.IsToggled ? "On" : "Off");
 
-	            if (Device.RuntimePlatform == "Android")
+	            if (Device.RuntimePlatform == Device.Android)
 	            {
 	                // Every filter layout is also in includedLayouts, so a concatenator was already
 	                // set on it above; the announced text becomes the row's labels followed by ",
@@ -215,7 +215,7 @@ namespace LannoVan.Core
 	        // value for this tap as well.
 	        @switch.IsToggled = !@switch.IsToggled;
 
-	        if (Device.RuntimePlatform == "Android")
+	        if (Device.RuntimePlatform == Device.Android)
 	        {
 	            (layout.GetValue(ConcatenatorProperty) as AccessibilityChildLabelConcatenator)?.Update();
 
@@ -313,7 +313,7 @@ namespace LannoVan.Core
 	    private void ShowSettingsLayout_Tapped (object sender, EventArgs e)
 	    {
             // Do nothing if settings are already on top, so repeated taps do not stack copies.
-            if (App.Current.NavigationPage.Navigation.NavigationStack.LastOrDefault() is SettingsPage settingsPage)
+            if (App.Current.NavigationPage.Navigation.NavigationStack.LastOrDefault() is SettingsPage)
             {
                 return;
             }

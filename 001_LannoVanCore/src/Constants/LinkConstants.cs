@@ -9,7 +9,7 @@ namespace LannoVan.Core.Constants
         /// <summary>
         /// Adds "s" to the singular, giving "Jalmelio cashback points".
         /// </summary>
-        public static string CashbackPoints = $"{CashbackPoint + "s"}";
+        public static string CashbackPoints = CashbackPoint + "s";
         public static string BankingHubs = $"Banking Hubs";
         public static string BankingHubsButtonText = $"Find out more about {BankingHubs}";
 

@@ -40,7 +40,7 @@ namespace LannoVan.Core.Controls
         public static void BindToView(BindableObject obj, object oldValue, object newValue, string propertyName = null)
         {
             // On other platforms nothing is recorded and no effect is attached.
-            if (Device.RuntimePlatform != "Android")
+            if (Device.RuntimePlatform != Device.Android)
                 return;
 
             if (!string.IsNullOrWhiteSpace(propertyName))

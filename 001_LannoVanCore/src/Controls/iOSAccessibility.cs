@@ -150,30 +150,30 @@ namespace LannoVan.Core.Controls
         public static void SetAccessibilityLabel(BindableObject view, string value)
         {
             GetSetPropertiesList(view).Add(AccessibilityLabelProperty.PropertyName);
-            view.SetValue(AccessibilityLabelProperty, (object)value);
+            view.SetValue(AccessibilityLabelProperty, value);
         }
 
         public static void SetAccessibilityElementsHidden(BindableObject view, bool value)
         {
             GetSetPropertiesList(view).Add(AccessibilityElementsHiddenProperty.PropertyName);
-            view.SetValue(AccessibilityElementsHiddenProperty, (object)value);
+            view.SetValue(AccessibilityElementsHiddenProperty, value);
         }
 
         public static void SetAccessibilityTraits(BindableObject view, UIAccessibilityTraits value)
         {
             GetSetPropertiesList(view).Add(AccessibilityTraitsProperty.PropertyName);
-            view.SetValue(AccessibilityTraitsProperty, (object)value);
+            view.SetValue(AccessibilityTraitsProperty, value);
         }
 
         public static void SetAccessibilityValue(BindableObject view, string value)
         {
             GetSetPropertiesList(view).Add(AccessibilityValueProperty.PropertyName);
-            view.SetValue(AccessibilityValueProperty, (object)value);
+            view.SetValue(AccessibilityValueProperty, value);
         }
         public static void SetShouldGroupAccessibilityChildren(BindableObject view, bool value)
         {
             GetSetPropertiesList(view).Add(ShouldGroupAccessibilityChildrenProperty.PropertyName);
-            view.SetValue(ShouldGroupAccessibilityChildrenProperty, (object)value);
+            view.SetValue(ShouldGroupAccessibilityChildrenProperty, value);
         }
 
         /// <summary>
@@ -182,13 +182,13 @@ namespace LannoVan.Core.Controls
         public static void SetIsAccessibleElement(BindableObject view, bool value)
         {
             GetSetPropertiesList(view).Add(IsAccessibleElementProperty.PropertyName);
-            view.SetValue(IsAccessibleElementProperty, (object)value);
+            view.SetValue(IsAccessibleElementProperty, value);
         }
 
         public static void SetAccessibilityViewIsModal(BindableObject view, bool value)
         {
             GetSetPropertiesList(view).Add(AccessibilityViewIsModalProperty.PropertyName);
-            view.SetValue(AccessibilityViewIsModalProperty, (object)value);
+            view.SetValue(AccessibilityViewIsModalProperty, value);
         }
 
         /// <summary>

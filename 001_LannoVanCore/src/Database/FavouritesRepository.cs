@@ -254,7 +254,7 @@ namespace LannoVan.Core.Database
 			{
 				var data = new Dictionary<string, string>
 				{
-					{ "Identity", (string)atm.Identity }
+					{ "Identity", atm.Identity }
 				};
 
 				if (isFavourite)

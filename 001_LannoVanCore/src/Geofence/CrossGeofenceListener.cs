@@ -94,7 +94,7 @@ namespace LannoVan.Core.Geofence
 
                         Metrics.Events.Geofence_Entered.Track(new System.Collections.Generic.Dictionary<string, string>
                         {
-                            { "Identity", (string)locationIdentity }
+                            { "Identity", locationIdentity }
                         });
 
                         // A region whose location left the favourites stops being monitored, and
@@ -128,7 +128,7 @@ namespace LannoVan.Core.Geofence
                                              .DisplayNotification(new NearbyLocationNotification(location));
                             Metrics.Events.Geofence_Notified.Track(new System.Collections.Generic.Dictionary<string, string>
                             {
-                                {  "Identity", (string)location.Identity }
+                                {  "Identity", location.Identity }
                             });
                             DebugHelpers.L("OnRegionStateChanged 10");
                             // The time is stored only after the notification is shown. If

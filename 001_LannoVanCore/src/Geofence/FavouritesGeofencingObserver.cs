@@ -166,13 +166,13 @@ namespace LannoVan.Core.Geofence
             if (App.GeofenceService != null)
             {
                 App.GeofenceService.StartMonitoring(
-                    new GeofenceCircularRegion((string)location.Identity, location.Latitude, location.Longitude, GeofenceRadiusMeters));
+                    new GeofenceCircularRegion(location.Identity, location.Latitude, location.Longitude, GeofenceRadiusMeters));
             }
         }
         
         private void RemoveGeofence(Api.Entities.LocationBase location)
         {
-            App.GeofenceService?.StopMonitoring((string)location.Identity);
+            App.GeofenceService?.StopMonitoring(location.Identity);
         }
 
         private void RemoveAllGeofences()

@@ -44,7 +44,7 @@ namespace LannoVan.Core.ViewModels
             // Different locations at equal distances are ordered by identity, so that only the
             // same location compares as 0.
             var byDistance = distanceX.Meters.CompareTo(distanceY.Meters);
-            return byDistance != 0 ? byDistance : string.CompareOrdinal((string)x.Identity, (string)y.Identity);
+            return byDistance != 0 ? byDistance : string.CompareOrdinal(x.Identity, y.Identity);
         }
 
         Position Position(LocationBase location) => new Position(location.Latitude, location.Longitude);

@@ -2,6 +2,7 @@ using System.Linq;
 using LannoVan.Core.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using SearchRequest = LannoVan.Core.Constants.SiteConstants.CashLocatorConstants.SearchRequest;
 
 namespace LannoVan.Core.Api.Models
 {
@@ -20,40 +21,40 @@ namespace LannoVan.Core.Api.Models
         {
             var withdraw = new JObject
             {
-                { "0", AdvancedSearchParameters.Notes },
-                { "1", AdvancedSearchParameters.FiverNotes },
-                { "2", AdvancedSearchParameters.Coins },
-                { "3", AdvancedSearchParameters.Currency }
+                { SearchRequest.Withdraw.Notes, AdvancedSearchParameters.Notes },
+                { SearchRequest.Withdraw.Fivers, AdvancedSearchParameters.FiverNotes },
+                { SearchRequest.Withdraw.Coins, AdvancedSearchParameters.Coins },
+                { SearchRequest.Withdraw.Currency, AdvancedSearchParameters.Currency }
             };
 
             var deposit = new JObject
             {
-                { "0", AdvancedSearchParameters.DepositNotes },
-                { "1", AdvancedSearchParameters.DepositCoins }
+                { SearchRequest.Deposit.Notes, AdvancedSearchParameters.DepositNotes },
+                { SearchRequest.Deposit.Coins, AdvancedSearchParameters.DepositCoins }
             };
 
             var service = new JObject
             {
-                { "0", AdvancedSearchParameters.OnlyFreeToUse },
-                { "1", AdvancedSearchParameters.PinManagement },
-                { "2", AdvancedSearchParameters.SomeoneToHelp },
-                { "3", AdvancedSearchParameters.BalanceEnquiry }
+                { SearchRequest.Service.FreeToUse, AdvancedSearchParameters.OnlyFreeToUse },
+                { SearchRequest.Service.PinManagement, AdvancedSearchParameters.PinManagement },
+                { SearchRequest.Service.SomeoneToHelp, AdvancedSearchParameters.SomeoneToHelp },
+                { SearchRequest.Service.BalanceEnquiry, AdvancedSearchParameters.BalanceEnquiry }
             };
 
             var accessibility = new JObject
             {
-                {"0", AdvancedSearchParameters.Wheelchair},
-                {"1", AdvancedSearchParameters.StepFreeAccess},
-                {"2", AdvancedSearchParameters.HearingLoop},
-                {"3", AdvancedSearchParameters.Audio}
+                {SearchRequest.Accessibility.WheelChairAccess, AdvancedSearchParameters.Wheelchair},
+                {SearchRequest.Accessibility.StepFreeAccess, AdvancedSearchParameters.StepFreeAccess},
+                {SearchRequest.Accessibility.HearingLoop, AdvancedSearchParameters.HearingLoop},
+                {SearchRequest.Accessibility.AudioAssistance, AdvancedSearchParameters.Audio}
             };
 
             var cashAvailability = new JObject
             {
-                { "0", AdvancedSearchParameters.IncludeAtms},
-                { "1", AdvancedSearchParameters.IncludePostOffices},
-                { "2", AdvancedSearchParameters.IncludeCashbackAtTheTill},
-                { "3", AdvancedSearchParameters.IncludeBankingHubs}
+                { SearchRequest.CashLocation.Atms, AdvancedSearchParameters.IncludeAtms},
+                { SearchRequest.CashLocation.PostOffice, AdvancedSearchParameters.IncludePostOffices},
+                { SearchRequest.CashLocation.CashAtTheTill, AdvancedSearchParameters.IncludeCashbackAtTheTill},
+                { SearchRequest.CashLocation.BankingHubs, AdvancedSearchParameters.IncludeBankingHubs}
             };
 
             var searchPreference = new JObject

@@ -87,16 +87,16 @@ namespace LannoVan.Core.ViewModels.Details
             {
                 if (HasDirection)
                 {
-                    double lat1 = userLastPosition.Latitude * 3.1415926535897931 / 180.0;
-                    double lat2 = Location.Latitude * 3.1415926535897931 / 180.0;
+                    double lat1 = userLastPosition.Latitude * Math.PI / 180.0;
+                    double lat2 = Location.Latitude * Math.PI / 180.0;
 
-                    double lng1 = userLastPosition.Longitude * 3.1415926535897931 / 180.0;
-                    double lng2 = Location.Longitude * 3.1415926535897931 / 180.0;
+                    double lng1 = userLastPosition.Longitude * Math.PI / 180.0;
+                    double lng2 = Location.Longitude * Math.PI / 180.0;
 
                     var y = Math.Sin(lng2 - lng1) * Math.Cos(lat2);
                     var x = Math.Cos(lat1) * Math.Sin(lat2) - Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(lng2 - lng1);
                     double radiansDir = Math.Atan2(y, x);
-                    double solution = radiansDir * 180.0 / 3.1415926535897931; //Convert radians to degrees
+                    double solution = radiansDir * 180.0 / Math.PI; //Convert radians to degrees
                     
                     // The heading is subtracted so the arrow turns with the device.
                     solution -= userHeading;
