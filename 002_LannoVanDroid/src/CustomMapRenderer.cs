@@ -228,7 +228,7 @@ namespace LannoVan.Droid
                 MessagingCenter.Subscribe<CustomMap, Position>(this, CenterMessageName, OnCenterMap, (CustomMap)Element);
 
                 // The native map and its children are hidden from accessibility services; the renderer carries the description
-                ((Android.Views.View)base.Control).ImportantForAccessibility = Android.Views.ImportantForAccessibility.NoHideDescendants;
+                base.Control.ImportantForAccessibility = Android.Views.ImportantForAccessibility.NoHideDescendants;
 
                 this.ImportantForAccessibility = Android.Views.ImportantForAccessibility.Yes;
                 ContentDescription = "Map of ATMs. Refer to ATM List for details";
@@ -254,14 +254,14 @@ namespace LannoVan.Droid
                 return;
             }
 
-            var l = new Location("gps")
+            var nativeLocation = new Location("gps")
             {
                 Latitude = location.Value.Latitude,
                 Longitude = location.Value.Longitude
             };
 
-            _locationSource.Update(l);
-            OnUserLocationChange(l);
+            _locationSource.Update(nativeLocation);
+            OnUserLocationChange(nativeLocation);
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace LannoVan.Droid
                 markerOptions.SetTitle("Selected pin");
                 markerOptions.SetPosition(new LatLng(currentSelectedPin.Key.Position.Latitude, currentSelectedPin.Key.Position.Longitude));
                 var marker = googleMap.AddMarker(markerOptions);
-                marker.ZIndex = (float) MapPinZIndexConstants.SelectionPin;
+                marker.ZIndex = MapPinZIndexConstants.SelectionPin;
 
                 currentSelectedPin = new KeyValuePair<Pin, Marker>(currentSelectedPin.Key, marker);
                 DebugHelpers.L("CustomMapRenderer OnMapReady has selected pin at {0},{1}",
@@ -362,8 +362,8 @@ namespace LannoVan.Droid
         /// <returns></returns>
         public bool HasUserTouchedScreen()
         {
-            CustomMapView viewGroup = ((CustomMapView)Control);
-            if ((DateTime.UtcNow.Ticks - viewGroup.lastTouch) < 20000000 || viewGroup.currentlyBeingTouched)
+            var mapView = (CustomMapView)Control;
+            if ((DateTime.UtcNow.Ticks - mapView.lastTouch) < 20000000 || mapView.currentlyBeingTouched)
             {
                 return true;
             }
@@ -385,14 +385,12 @@ namespace LannoVan.Droid
                 return;
             }
 
-            var pj = map.Projection;
-            var vr = pj.VisibleRegion;
-            var r = vr.LatLngBounds;
-            var visibleRegion = new MapSpan(new Position(r.Center.Latitude, r.Center.Longitude),
-                r.Northeast.Latitude - r.Southwest.Latitude,
-                r.Northeast.Longitude - r.Southwest.Longitude);
+            var bounds = map.Projection.VisibleRegion.LatLngBounds;
+            var visibleRegion = new MapSpan(new Position(bounds.Center.Latitude, bounds.Center.Longitude),
+                bounds.Northeast.Latitude - bounds.Southwest.Latitude,
+                bounds.Northeast.Longitude - bounds.Southwest.Longitude);
 
-            var prop = ((CustomMap) Element).GetType().GetProperty("VisibleRegion");
+            var prop = Element.GetType().GetProperty("VisibleRegion");
             prop?.SetValue(Element, visibleRegion);
         }
 
@@ -476,7 +474,7 @@ namespace LannoVan.Droid
                     markerOptions.SetIcon(CreateBitmapDescriptorFromDrawableId(drawableId));
 
                     var marker = map.AddMarker(markerOptions);
-                    marker.ZIndex = (float) pin.ZIndex;
+                    marker.ZIndex = pin.ZIndex;
 
                     _locationMarkers.Add(pin, marker);
                 }
@@ -524,7 +522,7 @@ namespace LannoVan.Droid
 
             Drawable drawable;
 
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 drawable = Resources.GetDrawable(id);
             }
@@ -561,12 +559,12 @@ namespace LannoVan.Droid
         #region Default Map Behaviours
 
         #region Centering
-        private void OnMoveToRegion(Xamarin.Forms.Maps.Map s, MapSpan a)
+        private void OnMoveToRegion(Xamarin.Forms.Maps.Map map, MapSpan span)
         {
-            MoveToRegion(a, true);
+            MoveToRegion(span, true);
         }
 
-        private void OnCenterMap(CustomMap s, Position position)
+        private void OnCenterMap(CustomMap map, Position position)
         {
             if (googleMap != null)
             {
@@ -614,12 +612,12 @@ namespace LannoVan.Droid
                     map.MoveCamera(update);
                 }
             }
-            catch (IllegalStateException s)
+            catch (IllegalStateException ex)
             {
-                DebugHelpers.L("MoveToRegion exception: " + s);
+                DebugHelpers.L("MoveToRegion exception: " + ex);
 
                 Android.Util.Log.Warn(" Sample App - CustomMapRenderer",
-                    string.Format("MoveToRegion exception: {0}", s));
+                    string.Format("MoveToRegion exception: {0}", ex));
             }
         }
 
@@ -649,7 +647,7 @@ namespace LannoVan.Droid
             markerOptions.Flat(true);
 
             UserHeadingMarker = NativeMap.AddMarker(markerOptions);
-            UserHeadingMarker.ZIndex = (float) MapPinZIndexConstants.UserHeading;
+            UserHeadingMarker.ZIndex = MapPinZIndexConstants.UserHeading;
             UserHeadingMarker.Visible = false;
         }
         #endregion
@@ -701,7 +699,7 @@ namespace LannoVan.Droid
                     var marker = googleMap?.AddMarker(markerOptions);
                     if (marker != null)
                     {
-                        marker.ZIndex = (float) MapPinZIndexConstants.SelectionPin;
+                        marker.ZIndex = MapPinZIndexConstants.SelectionPin;
                     }
                     
                     currentSelectedPin = new KeyValuePair<Pin, Marker>(formsMap.SelectedPin, marker);

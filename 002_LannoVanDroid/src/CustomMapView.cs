@@ -9,6 +9,7 @@ using Android.Runtime;
 using Android.Util;
 using Java.Lang;
 using LannoVan.Core.Constants;
+using LannoVan.Core.Controls;
 using LannoVan.Core.Maps;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
@@ -18,7 +19,7 @@ using ResourceManager = Xamarin.Forms.Platform.Android.ResourceManager;
 using Android.Text.Style;
 using Java.Interop;
 
-[assembly: ExportRenderer(typeof(LannoVan.Core.Controls.TappableStackLayout), typeof(LannoVan.Droid.TappableStackLayoutRenderer))]
+[assembly: ExportRenderer(typeof(TappableStackLayout), typeof(LannoVan.Droid.TappableStackLayoutRenderer))]
 
 namespace LannoVan.Droid
 {
@@ -74,14 +75,14 @@ namespace LannoVan.Droid
     /// Gives tappable panels a pressed ripple; a custom background colour keeps its look and gets
     /// no ripple.
     /// </summary>
-    public class TappableStackLayoutRenderer : Xamarin.Forms.Platform.Android.VisualElementRenderer<LannoVan.Core.Controls.TappableStackLayout>
+    public class TappableStackLayoutRenderer : VisualElementRenderer<TappableStackLayout>
     {
-        public TappableStackLayoutRenderer(Android.Content.Context context) : base(context)
+        public TappableStackLayoutRenderer(Context context) : base(context)
         {
-            this.ElementChanged += (TappableStackLayoutRenderer__ElementChanged);
+            this.ElementChanged += TappableStackLayoutRenderer_ElementChanged;
         }
 
-        protected void TappableStackLayoutRenderer__ElementChanged(object source, Xamarin.Forms.Platform.Android.ElementChangedEventArgs<LannoVan.Core.Controls.TappableStackLayout> e)
+        protected void TappableStackLayoutRenderer_ElementChanged(object source, ElementChangedEventArgs<TappableStackLayout> e)
         {
             if (null != e.NewElement)
             {

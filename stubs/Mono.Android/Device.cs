@@ -228,7 +228,9 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Lollipop = 21,
         N = 24,
+        O = 26,
         R = 30
     }
 

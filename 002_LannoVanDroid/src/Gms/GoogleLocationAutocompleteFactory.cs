@@ -2,7 +2,7 @@ using LannoVan.Core.Maps;
 
 namespace LannoVan.Droid.Gms
 {
-    public class GoogleLocationAutocompleteFactory : LannoVan.Core.Maps.ILocationAutocompleterFactory
+    public class GoogleLocationAutocompleteFactory : ILocationAutocompleterFactory
     {
         /// <summary>
         /// Each call returns a new autocompleter with its own timer and request state.

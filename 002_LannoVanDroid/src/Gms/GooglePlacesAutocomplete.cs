@@ -114,9 +114,9 @@ namespace LannoVan.Droid.Gms
                 LocationAutocompleteEventArgs ev = new LocationAutocompleteEventArgs();
                 // Throws if the reply has no predictions array, since AutoCompletePlaces would
                 // then be null.
-                foreach (var res in result.AutoCompletePlaces)
+                foreach (var prediction in result.AutoCompletePlaces)
                 {
-                    ev.Results.Add(res.Description);
+                    ev.Results.Add(prediction.Description);
                 }
 
                 SearchPredictionsReceived(ev);

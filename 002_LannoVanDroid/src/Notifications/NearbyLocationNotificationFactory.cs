@@ -29,15 +29,15 @@ namespace LannoVan.Droid.Notifications
 
             // Channels exist only from API 26; on earlier versions the builder ignores the channel
             // id.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
-                var notificationManager = NotificationManager.FromContext(Application.Context);
+                var channelManager = NotificationManager.FromContext(Application.Context);
                 notificationChannel = new NotificationChannel(NotificationChannelId, "Nearby ATMs and Post Offices", NotificationImportance.Default)
                 {
                     Description = "Be notified when near your favourite ATMs and Post Offices (which can be turned off in the app settings)"
                 };
 
-                notificationManager.CreateNotificationChannel(notificationChannel);
+                channelManager.CreateNotificationChannel(notificationChannel);
             }
         }
 
@@ -49,7 +49,7 @@ namespace LannoVan.Droid.Notifications
             // Creates the intent that will be performed when the notification is clicked
             var intent = Application.Context.PackageManager.GetLaunchIntentForPackage(Application.Context.PackageName);
             // MainActivity reads this extra to open the tapped location's details.
-            intent.PutExtra(MainActivity.LocationIdentityIntentExtraKey, (string)notification.Location.Identity);
+            intent.PutExtra(MainActivity.LocationIdentityIntentExtraKey, notification.Location.Identity);
             intent.SetFlags(ActivityFlags.SingleTop);
             // The changing action makes each intent distinct, so PendingIntent does not reuse an
             // earlier one holding a different location's extra.
@@ -75,7 +75,7 @@ namespace LannoVan.Droid.Notifications
             var notify = builder.Build();
             // The location identity serves as the tag with a fixed id, so a new notice for the
             // same location replaces the old one, while different locations stack.
-            notificationManager.Notify((string)notification.Location.Identity, NotificationId, notify);
+            notificationManager.Notify(notification.Location.Identity, NotificationId, notify);
         }
     }
 }

@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Views;
 using Android.Views.Accessibility;
-using Java.Lang;
 using LannoVan.Core.Controls;
 using System;
 using Xamarin.Forms;
@@ -39,7 +38,7 @@ namespace LannoVan.Droid.Renderers
                     {
                         var eventObj = AccessibilityEvent.Obtain();
                         renderer.View.OnInitializeAccessibilityEvent(eventObj);
-                        eventObj.Text.Add((ICharSequence)new Java.Lang.String(message));
+                        eventObj.Text.Add(new Java.Lang.String(message));
                         renderer.View.AnnounceForAccessibility(message);
                     }
                 }

@@ -37,7 +37,7 @@ namespace LannoVan.Droid.Renderers
             {
                 // StateListAnimator exists only from API 21, and the original is kept so a later
                 // DisableShadow set to false can put it back.
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     oldStateListAnimator = Control.StateListAnimator;
                 }
@@ -57,7 +57,7 @@ namespace LannoVan.Droid.Renderers
 
         void UpdateShadow()
         {
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Control.StateListAnimator = Element.DisableShadow ? null : oldStateListAnimator;
             }

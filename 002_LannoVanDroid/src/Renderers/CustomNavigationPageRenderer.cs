@@ -88,9 +88,9 @@ namespace LannoVan.Droid.Renderers
         {
             if (toolbar != null)
             {
-                var CurrentPage = Element.CurrentPage;
-                var BackButtonTitleProperty = NavigationPage.GetBackButtonTitle(CurrentPage);
-                toolbar.NavigationContentDescription = BackButtonTitleProperty;
+                var currentPage = Element.CurrentPage;
+                var backButtonTitle = NavigationPage.GetBackButtonTitle(currentPage);
+                toolbar.NavigationContentDescription = backButtonTitle;
             }
         }
     }

@@ -20,7 +20,7 @@ namespace LannoVan.Droid.Gms.Services
     public class GoogleMapsApiService : IGoogleMapsApiService
     {
         private static string _googleMapsKey = null;
-        private static string ApiBaseAddress = Environment.GetEnvironmentVariable("LANNOVAN_GOOGLE_API_URL") ?? "https://maps.googleapis.com/maps/";
+        private static string ApiBaseAddress = Environment.GetEnvironmentVariable("LANNOVAN_GOOGLE_API_URL") ?? GoogleKeyConstants.GoogleUri;
 
         private HttpClient CreateClient()
         {
