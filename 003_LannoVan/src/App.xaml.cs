@@ -474,7 +474,7 @@ namespace LannoVan
                     await Task.Delay(50);
                 }
             }
-            else if (Device.RuntimePlatform == Device.Android && DeviceInfo.Version.Major >= API_11)
+            else if (Device.RuntimePlatform == Device.Android && DeviceInfo.Version.Major >= Android_11)
             {
                 // https://developer.android.com/training/location/background
                 // First 'ACCESS_COARSE_LOCATION' or 'ACCESS_FINE_LOCATION' then 'ACCESS_BACKGROUND_LOCATION' from API 29 (Android 10)
@@ -534,10 +534,10 @@ namespace LannoVan
                     await MainThread.InvokeOnMainThreadAsync(async () =>
                     {
                         var result = PermissionStatus.Denied;
-                        // On Android from API_11 the "when in use" grant has to come before
+                        // From Android 11 the "when in use" grant has to come before
                         // requesting "always".
                         var needsWhenInUseFirst = Device.RuntimePlatform == Device.Android
-                                                  && !(DeviceInfo.Version.Major < API_11);
+                                                  && !(DeviceInfo.Version.Major < Android_11);
                         if (needsWhenInUseFirst)
                         {
                             needsWhenInUseFirst = !await App.CheckLocationWhenInUsePermissionSilently();

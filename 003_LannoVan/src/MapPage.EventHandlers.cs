@@ -210,20 +210,20 @@ namespace LannoVan
 
             // The frame is translated upward by its height, so the negated TranslationY is the
             // visible height. NaN before the first layout is treated as 0.
-            double t = -LocationDetailFrame.TranslationY;
-            if (double.IsNaN(t))
-                t = 0;
+            double translation = -LocationDetailFrame.TranslationY;
+            if (double.IsNaN(translation))
+                translation = 0;
 
             // Example: the view model height is 300 and the visible height is 120. The delta is
             // 180, so the frame animates upward with the upward easing and duration.
-            double delta = LocationDetailFrame.LocationDetailViewModel.Height - t;
+            double delta = LocationDetailFrame.LocationDetailViewModel.Height - translation;
             DebugHelpers.L("LocationDetailFrameLayout_BindingContextChanged delta-translation {0}", delta);
             if (delta != 0)
             {
                 var easing = delta >= 0 ? AnimationEasingUpward : AnimationEasingDownOffScreen;
 
                 var scale = 1.0;
-                DebugHelpers.L("LocationDetailFrameLayout_BindingContextChanged {0} {1} {2} {3}", LocationDetailFrame.LocationDetailViewModel.Height, t, delta, scale);
+                DebugHelpers.L("LocationDetailFrameLayout_BindingContextChanged {0} {1} {2} {3}", LocationDetailFrame.LocationDetailViewModel.Height, translation, delta, scale);
                 var duration = Convert.ToUInt32((delta >= 0 ? AnimationDurationUpwardMotion : AnimationDurationDownwardMotion) * scale);
                 // Any running slide is stopped first, so two TranslateTo animations do not fight
                 // when the size changes quickly.

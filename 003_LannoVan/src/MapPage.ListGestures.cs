@@ -29,7 +29,7 @@ namespace LannoVan
 		public static readonly double InitialisationLocationAccuracyMax = 250;
 
 		public static MapSpan UkExtent = MapSpan.FromCenterAndRadius(new Position(53.5871, -2.6185), Distance.FromKilometers(400));
-		public static MapSpan OuterUkExtent = new MapSpan(new Position(55, -3.5), Math.Abs(6), Math.Abs(-5.5));
+		public static MapSpan OuterUkExtent = new MapSpan(new Position(55, -3.5), 6, 5.5);
 
 		private readonly DataTemplate atmCellTemplate = new DataTemplate(() => new AtmViewCell());
 		private readonly DataTemplate postOfficeCellTemplate = new DataTemplate(() => new PostOfficeViewCell());

@@ -134,9 +134,8 @@ public partial class MapPage : ContentPage
                 try
                 {
                     // Search for new ATMs based on new position.
-                    var s = await SearchForATMsAtPosition(searchPosition, advancedSearchViewModel, token)
+                    atms = await SearchForATMsAtPosition(searchPosition, advancedSearchViewModel, token)
                         .ConfigureAwait(continueOnCapturedContext: false);
-                    atms = s;
                 }
                 catch (Exception ex)
                 {

@@ -346,11 +346,11 @@ namespace LannoVan
             // sit above the header.
             MainMap.MapPadding = new Thickness(8, 70, 8, ATMListHeaderHeight);
 
-            var tgr = new TapGestureRecognizer();
+            var mapAreaTapGesture = new TapGestureRecognizer();
             // Any tap on the map closes the location detail frame, in addition to the map's own
             // Tapped handler.
-            tgr.Tapped += (s, e) => { HideLocationDetailFrame(); };
-            MainMap.GestureRecognizers.Add(tgr);
+            mapAreaTapGesture.Tapped += (s, e) => { HideLocationDetailFrame(); };
+            MainMap.GestureRecognizers.Add(mapAreaTapGesture);
 
             Xamarin.Essentials.Compass.ReadingChanged += Compass_Changed;
 
@@ -566,7 +566,7 @@ namespace LannoVan
                 var resource = MainMap.IsTrackingUser
                                    ? "UserLocationActive.png"
                                    : "UserLocationInactive.png";
-                UserLocationButton.Source = (FileImageSource)ImageSource.FromFile(resource);
+                UserLocationButton.Source = ImageSource.FromFile(resource);
 
                 // With a known user position, autocomplete suggestions are limited to 5 miles
                 // around the user whenever tracking is switched on or off.

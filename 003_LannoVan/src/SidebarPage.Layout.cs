@@ -30,25 +30,25 @@ namespace LannoVan
             var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
             NameScope.SetNameScope(this, nameScope);
 
-            var relativeLayout1 = new RelativeLayout {
+            var pageLayout = new RelativeLayout {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
 
-            relativeLayout1.SetBinding(AndroidAccessibility.ImportantForAccessibilityProperty, new Binding("IsPresented", converter: androidAccessibilityConverter));
-            relativeLayout1.SetBinding(iOSAccessibility.AccessibilityElementsHiddenProperty, new Binding("IsPresented", converter: invertBooleanConverter));
+            pageLayout.SetBinding(AndroidAccessibility.ImportantForAccessibilityProperty, new Binding("IsPresented", converter: androidAccessibilityConverter));
+            pageLayout.SetBinding(iOSAccessibility.AccessibilityElementsHiddenProperty, new Binding("IsPresented", converter: invertBooleanConverter));
 
-            var scrollView1 = new ScrollView {
+            var menuScrollView = new ScrollView {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
 
-            scrollView1.SetValue(RelativeLayout.XConstraintProperty, ToConstraint(ConstraintType.RelativeToParent, "Width", 0));
-            scrollView1.SetValue(RelativeLayout.YConstraintProperty, ToConstraint(ConstraintType.RelativeToParent, "Height", 0));
-            scrollView1.SetValue(RelativeLayout.HeightConstraintProperty, ToConstraint(ConstraintType.RelativeToParent, "Height", 1));
-            scrollView1.SetValue(RelativeLayout.WidthConstraintProperty, ToConstraint(ConstraintType.RelativeToParent, "Width", 1));
+            menuScrollView.SetValue(RelativeLayout.XConstraintProperty, ToConstraint(ConstraintType.RelativeToParent, "Width", 0));
+            menuScrollView.SetValue(RelativeLayout.YConstraintProperty, ToConstraint(ConstraintType.RelativeToParent, "Height", 0));
+            menuScrollView.SetValue(RelativeLayout.HeightConstraintProperty, ToConstraint(ConstraintType.RelativeToParent, "Height", 1));
+            menuScrollView.SetValue(RelativeLayout.WidthConstraintProperty, ToConstraint(ConstraintType.RelativeToParent, "Width", 1));
 
-            var stackLayout1 = new StackLayout {
+            var menuLayout = new StackLayout {
                 Orientation = StackOrientation.Vertical,
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.Fill,
@@ -85,7 +85,7 @@ namespace LannoVan
                 VerticalOptions = LayoutOptions.End
             });
 
-            stackLayout1.Children.Add(menuHeader);
+            menuLayout.Children.Add(menuHeader);
 
             var searchFiltersLabel = new Label {
                 Margin = new Thickness(16, 0, 16, 0),
@@ -97,37 +97,37 @@ namespace LannoVan
             };
             RegisterName(nameScope, "SearchFiltersLabel", searchFiltersLabel);
 
-            stackLayout1.Children.Add(searchFiltersLabel);
+            menuLayout.Children.Add(searchFiltersLabel);
 
             var fiversSwitch = CreateFilterSwitch("AdvancedSearchViewModel.FiverNotes");
             var fiversLayout = CreateFilterRow("fivers.png", CreateFilterLabel("£5 notes"), fiversSwitch);
             RegisterName(nameScope, "FiversLayout", fiversLayout);
             RegisterName(nameScope, "FiversSwitch", fiversSwitch);
-            stackLayout1.Children.Add(fiversLayout);
+            menuLayout.Children.Add(fiversLayout);
 
             var audioSwitch = CreateFilterSwitch("AdvancedSearchViewModel.Audio");
             var audioLayout = CreateFilterRow("audio.png", CreateFilterLabel("Audio assistance"), audioSwitch);
             RegisterName(nameScope, "AudioLayout", audioLayout);
             RegisterName(nameScope, "AudioSwitch", audioSwitch);
-            stackLayout1.Children.Add(audioLayout);
+            menuLayout.Children.Add(audioLayout);
 
             var wheelchairSwitch = CreateFilterSwitch("AdvancedSearchViewModel.Wheelchair");
             var wheelchairLayout = CreateFilterRow("wheelchair.png", CreateFilterLabel("Wheelchair access"), wheelchairSwitch);
             RegisterName(nameScope, "WheelchairLayout", wheelchairLayout);
             RegisterName(nameScope, "WheelchairSwitch", wheelchairSwitch);
-            stackLayout1.Children.Add(wheelchairLayout);
+            menuLayout.Children.Add(wheelchairLayout);
 
             var pinManagementSwitch = CreateFilterSwitch("AdvancedSearchViewModel.PinManagement");
             var pinManagementLayout = CreateFilterRow("pin.png", CreateFilterLabel("PIN management"), pinManagementSwitch);
             RegisterName(nameScope, "PinManagementLayout", pinManagementLayout);
             RegisterName(nameScope, "PinManagementSwitch", pinManagementSwitch);
-            stackLayout1.Children.Add(pinManagementLayout);
+            menuLayout.Children.Add(pinManagementLayout);
 
             var freeToUseSwitch = CreateFilterSwitch("AdvancedSearchViewModel.OnlyFreeToUse");
             var freeToUseLayout = CreateFilterRow("free.png", CreateFilterLabel("Only free-to-use"), freeToUseSwitch);
             RegisterName(nameScope, "FreeToUseLayout", freeToUseLayout);
             RegisterName(nameScope, "FreeToUseSwitch", freeToUseSwitch);
-            stackLayout1.Children.Add(freeToUseLayout);
+            menuLayout.Children.Add(freeToUseLayout);
 
             var cashLabel = CreateFilterLabel(null);
             cashLabel.SetBinding(Label.TextProperty, "CashText");
@@ -135,14 +135,14 @@ namespace LannoVan
             var cashAtTheTillLayout = CreateFilterRow("cashback_at_till.png", cashLabel, cashAtTheTillSwitch);
             RegisterName(nameScope, "CashAtTheTillLayout", cashAtTheTillLayout);
             RegisterName(nameScope, "CashAtTheTillSwitch", cashAtTheTillSwitch);
-            stackLayout1.Children.Add(cashAtTheTillLayout);
+            menuLayout.Children.Add(cashAtTheTillLayout);
 
             var showAllBanksLayout = CreateRow(72);
             RegisterName(nameScope, "ShowAllBanksLayout", showAllBanksLayout);
 
             showAllBanksLayout.Children.Add(CreateIcon("bank.png"));
 
-            var stackLayout2 = new StackLayout {
+            var operatorTextLayout = new StackLayout {
                 Orientation = StackOrientation.Vertical,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Margin = new Thickness(32, 0, 0, 0),
@@ -150,7 +150,7 @@ namespace LannoVan
                 VerticalOptions = LayoutOptions.Center
             };
 
-            var label1 = new Label {
+            var operatorLabel = new Label {
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(0, 0, 0, 0),
                 Text = "Filter by Operator",
@@ -160,10 +160,10 @@ namespace LannoVan
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
 
-            label1.SetValue(iOSAccessibility.IsAccessibleElementProperty, true);
-            stackLayout2.Children.Add(label1);
+            operatorLabel.SetValue(iOSAccessibility.IsAccessibleElementProperty, true);
+            operatorTextLayout.Children.Add(operatorLabel);
 
-            var label2 = new Label {
+            var institutionSubtextLabel = new Label {
                 VerticalOptions = LayoutOptions.Center,
                 Opacity = 0.54,
                 Margin = new Thickness(0, 0, 0, 0),
@@ -173,55 +173,55 @@ namespace LannoVan
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
 
-            label2.SetValue(iOSAccessibility.IsAccessibleElementProperty, true);
-            label2.SetBinding(Label.TextProperty, "InstitutionSubtext");
-            stackLayout2.Children.Add(label2);
+            institutionSubtextLabel.SetValue(iOSAccessibility.IsAccessibleElementProperty, true);
+            institutionSubtextLabel.SetBinding(Label.TextProperty, "InstitutionSubtext");
+            operatorTextLayout.Children.Add(institutionSubtextLabel);
 
-            showAllBanksLayout.Children.Add(stackLayout2);
+            showAllBanksLayout.Children.Add(operatorTextLayout);
 
             showAllBanksLayout.Children.Add(CreateIcon("caret_right.png"));
 
-            stackLayout1.Children.Add(showAllBanksLayout);
+            menuLayout.Children.Add(showAllBanksLayout);
 
-            stackLayout1.Children.Add(CreateSeparator());
+            menuLayout.Children.Add(CreateSeparator());
 
             var includePostOfficesSwitch = CreateFilterSwitch("AdvancedSearchViewModel.IncludePostOffices");
             var includePostOfficesLayout = CreateFilterRow("include_post_offices.png", CreateFilterLabel("Show Post Offices"), includePostOfficesSwitch);
             RegisterName(nameScope, "IncludePostOfficesLayout", includePostOfficesLayout);
             RegisterName(nameScope, "IncludePostOfficesSwitch", includePostOfficesSwitch);
-            stackLayout1.Children.Add(includePostOfficesLayout);
+            menuLayout.Children.Add(includePostOfficesLayout);
 
-            stackLayout1.Children.Add(CreateSeparator());
+            menuLayout.Children.Add(CreateSeparator());
 
-            var favouritesLayout1 = CreateRow(48);
-            RegisterName(nameScope, "FavouritesLayout", favouritesLayout1);
+            var favouritesLayout = CreateRow(48);
+            RegisterName(nameScope, "FavouritesLayout", favouritesLayout);
 
-            favouritesLayout1.Children.Add(CreateIcon("FavouriteFilled_SideMenu.png"));
-            favouritesLayout1.Children.Add(CreateFilterLabel("Favourite locations"));
+            favouritesLayout.Children.Add(CreateIcon("FavouriteFilled_SideMenu.png"));
+            favouritesLayout.Children.Add(CreateFilterLabel("Favourite locations"));
 
-            stackLayout1.Children.Add(favouritesLayout1);
+            menuLayout.Children.Add(favouritesLayout);
 
-            var showSettingsLayout1 = CreateMenuRow("Settings");
-            showSettingsLayout1.IsEnabled = true;
-            RegisterName(nameScope, "ShowSettingsLayout", showSettingsLayout1);
-            stackLayout1.Children.Add(showSettingsLayout1);
+            var showSettingsLayout = CreateMenuRow("Settings");
+            showSettingsLayout.IsEnabled = true;
+            RegisterName(nameScope, "ShowSettingsLayout", showSettingsLayout);
+            menuLayout.Children.Add(showSettingsLayout);
 
-            var tutorialLayout1 = CreateMenuRow("Quick start");
-            RegisterName(nameScope, "TutorialLayout", tutorialLayout1);
-            stackLayout1.Children.Add(tutorialLayout1);
+            var tutorialLayout = CreateMenuRow("Quick start");
+            RegisterName(nameScope, "TutorialLayout", tutorialLayout);
+            menuLayout.Children.Add(tutorialLayout);
 
-            var adviceLayout1 = CreateMenuRow("Advice and guidance");
-            adviceLayout1.IsEnabled = true;
-            RegisterName(nameScope, "AdviceLayout", adviceLayout1);
-            stackLayout1.Children.Add(adviceLayout1);
+            var adviceLayout = CreateMenuRow("Advice and guidance");
+            adviceLayout.IsEnabled = true;
+            RegisterName(nameScope, "AdviceLayout", adviceLayout);
+            menuLayout.Children.Add(adviceLayout);
 
-            var aboutLayout1 = CreateMenuRow("About");
-            aboutLayout1.IsEnabled = true;
-            RegisterName(nameScope, "AboutLayout", aboutLayout1);
-            stackLayout1.Children.Add(aboutLayout1);
+            var aboutLayout = CreateMenuRow("About");
+            aboutLayout.IsEnabled = true;
+            RegisterName(nameScope, "AboutLayout", aboutLayout);
+            menuLayout.Children.Add(aboutLayout);
 
-            scrollView1.Content = stackLayout1;
-            relativeLayout1.Children.Add(scrollView1);
+            menuScrollView.Content = menuLayout;
+            pageLayout.Children.Add(menuScrollView);
 
             var backgroundView = new BoxView {
                 Opacity = 0.1,
@@ -235,7 +235,7 @@ namespace LannoVan
 
             backgroundView.HeightRequest = new OnPlatform<double> { Android = 24, iOS = 20 };
             backgroundView.IsVisible = new OnPlatform<bool> { Android = false, iOS = true };
-            relativeLayout1.Children.Add(backgroundView);
+            pageLayout.Children.Add(backgroundView);
 
             MenuHeader = menuHeader;
             SearchFiltersLabel = searchFiltersLabel;
@@ -254,13 +254,13 @@ namespace LannoVan
             ShowAllBanksLayout = showAllBanksLayout;
             IncludePostOfficesLayout = includePostOfficesLayout;
             IncludePostOfficesSwitch = includePostOfficesSwitch;
-            FavouritesLayout = favouritesLayout1;
-            ShowSettingsLayout = showSettingsLayout1;
-            TutorialLayout = tutorialLayout1;
-            AdviceLayout = adviceLayout1;
-            AboutLayout = aboutLayout1;
+            FavouritesLayout = favouritesLayout;
+            ShowSettingsLayout = showSettingsLayout;
+            TutorialLayout = tutorialLayout;
+            AdviceLayout = adviceLayout;
+            AboutLayout = aboutLayout;
 
-            Content = relativeLayout1;
+            Content = pageLayout;
         }
 
         private static void RegisterName(INameScope nameScope, string name, Element element)

@@ -25,7 +25,7 @@ namespace LannoVan
                 typeof(string),
                 typeof(SidebarPage), string.Empty);
 
-        void ow(object sender, System.EventArgs e)
+        void IsPresentedChanged(object sender, System.EventArgs e)
         {
             // Raised first so bindings on IsPresented refresh whether the menu opens or closes.
             OnPropertyChanged(nameof(IsPresented));

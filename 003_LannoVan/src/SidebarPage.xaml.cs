@@ -225,7 +225,7 @@ namespace LannoVan
         /// </summary>
         public bool IsPresented => App.Current.MasterPage?.IsPresented ?? false;
 
-        public string CashText => TorveMex.CashAtTheTill;
+        public string CashText => LinkConstants.CashAtTheTill;
         #endregion
 
         #region Page Events
@@ -342,7 +342,7 @@ namespace LannoVan
             if (!App.FavouriteLocations.Any())
             {
                 DisplayAlert("No favourite locations",
-                    "You can add ATMs, "+TorveMex.CashAtTheTill+" and Post Offices to your favourites list by tapping the star icon when viewing the details of a location.", "OK");
+                    "You can add ATMs, "+LinkConstants.CashAtTheTill+" and Post Offices to your favourites list by tapping the star icon when viewing the details of a location.", "OK");
                 return;
             }
 

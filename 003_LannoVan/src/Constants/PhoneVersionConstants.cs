@@ -6,6 +6,6 @@ namespace LannoVan.Constants
     public static class PhoneVersionConstants
     {
         public static int iOS_14 = 14;
-        public static int API_11 = 11;
+        public static int Android_11 = 11;
     }
 }

@@ -38,7 +38,7 @@ namespace LannoVan.Controls
                 case Atm atm:
                     return Atm;
                 // The pattern variable is never used; only the type match matters.
-                case PostOffice atm:
+                case PostOffice postOffice:
                     return PostOffice;
                 default:
                     throw new NotImplementedException();

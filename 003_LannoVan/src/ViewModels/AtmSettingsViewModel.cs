@@ -168,6 +168,6 @@ namespace LannoVan.ViewModels
 
 		#endregion
 
-		public string ServiceAlertText => TorveMex.ServiceAlertText;
+		public string ServiceAlertText => LinkConstants.ServiceAlertText;
 	}
 }

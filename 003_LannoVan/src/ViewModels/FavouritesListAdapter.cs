@@ -106,10 +106,10 @@ namespace LannoVan.ViewModels
 
 					break;
 				case NotifyCollectionChangedAction.Remove:
-					var removedItemsEn = args.OldItems.Cast<LocationBase>();
+					var removedLocations = args.OldItems.Cast<LocationBase>();
 					var removedItems = new List<LocationListItemViewModel>();
 
-					foreach (var item in removedItemsEn)
+					foreach (var item in removedLocations)
 					{
 						// Removing an item that isn't present is skipped, and the event still
 						// fires even when nothing was removed.

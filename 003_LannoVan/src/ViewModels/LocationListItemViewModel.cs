@@ -155,9 +155,9 @@ namespace LannoVan.ViewModels
                 if (!HasDistance)
                     return "";
 
-                var a = new Position(Location.Latitude, Location.Longitude);
+                var locationPosition = new Position(Location.Latitude, Location.Longitude);
 
-                var distance = userLastPosition.DistanceFrom(a);
+                var distance = userLastPosition.DistanceFrom(locationPosition);
 
                 // Compared against the enum name as text, so the setting must hold exactly "Miles"
                 // to get miles; anything else gives kilometres.
@@ -179,21 +179,21 @@ namespace LannoVan.ViewModels
                 if (!HasDirection)
                     return 0;
 
-                var a = userLastPosition.Latitude * Math.PI / 180;
-                var b = Location.Latitude * Math.PI / 180;
+                var lat1 = userLastPosition.Latitude * Math.PI / 180;
+                var lat2 = Location.Latitude * Math.PI / 180;
 
-                var c = (double)userLastPosition.Longitude * Math.PI / 180;
-                var d = Location.Longitude * Math.PI / 180;
+                var lon1 = userLastPosition.Longitude * Math.PI / 180;
+                var lon2 = Location.Longitude * Math.PI / 180;
 
-                var y = Math.Sin(d - c) * Math.Cos(b);
-                var x = ((Math.Cos(a) * Math.Sin(b)) - (Math.Sin(a) * Math.Cos(b) * Math.Cos(d - c)));
+                var y = Math.Sin(lon2 - lon1) * Math.Cos(lat2);
+                var x = ((Math.Cos(lat1) * Math.Sin(lat2)) - (Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1)));
                 var bearing = Math.Atan2(y, x) * 180 / Math.PI;
 
                 // C# % keeps the sign, so the result runs from -360 to 360 rather than 0 to 360;
                 // e.g. bearing 10 with heading 90 gives -80.
-                var b2 = (bearing - userHeading) % 360;
+                var relativeBearing = (bearing - userHeading) % 360;
 
-                return Math.Round(b2, 1);
+                return Math.Round(relativeBearing, 1);
             }
         }
     }

@@ -152,9 +152,7 @@ namespace LannoVan.Api.Entities
     /// </summary>
     public bool IsOpenAtDateTime(DateTime dateTime)
     {
-      var toRet = this.OpeningHours?.Any(o => o.IsOpenAtDateTime(dateTime)) ?? false;
-
-      return toRet;
+      return this.OpeningHours?.Any(o => o.IsOpenAtDateTime(dateTime)) ?? false;
     }
   }
 }

@@ -18,32 +18,32 @@ namespace LannoVan.Api.Models
     /// </summary>
     public JObject ToJson()
     {
-      var toRet = new JObject();
+      var requestBody = new JObject();
       
-      toRet.Add("Latitude", this.Latitude);
-      toRet.Add("Longitude", this.Longitude);
-      toRet.Add("FiverNotes", this.AdvancedSearchParameters.FiverNotes);
-      toRet.Add("Audio", this.AdvancedSearchParameters.Audio);
-      toRet.Add("PinManagement", this.AdvancedSearchParameters.PinManagement);
-      toRet.Add("Wheelchair", this.AdvancedSearchParameters.Wheelchair);
-      toRet.Add("OnlyFreeToUse", this.AdvancedSearchParameters.OnlyFreeToUse);
-      toRet.Add("IncludePostOffices", this.AdvancedSearchParameters.IncludePostOffices);
+      requestBody.Add("Latitude", this.Latitude);
+      requestBody.Add("Longitude", this.Longitude);
+      requestBody.Add("FiverNotes", this.AdvancedSearchParameters.FiverNotes);
+      requestBody.Add("Audio", this.AdvancedSearchParameters.Audio);
+      requestBody.Add("PinManagement", this.AdvancedSearchParameters.PinManagement);
+      requestBody.Add("Wheelchair", this.AdvancedSearchParameters.Wheelchair);
+      requestBody.Add("OnlyFreeToUse", this.AdvancedSearchParameters.OnlyFreeToUse);
+      requestBody.Add("IncludePostOffices", this.AdvancedSearchParameters.IncludePostOffices);
       // Type ids go as a comma-separated string: "1,3" when cashback at the till is included,
       // otherwise "1".
-      toRet.Add("ATMTypeIds", this.AdvancedSearchParameters.IncludeCashbackAtTheTill ? "1,3" : "1");
+      requestBody.Add("ATMTypeIds", this.AdvancedSearchParameters.IncludeCashbackAtTheTill ? "1,3" : "1");
 
       // When every bank is selected, an empty list is sent rather than every name. An empty
       // InstitutionList also counts as all selected.
       if (this.AdvancedSearchParameters.InstitutionList.All(ins => ins.WillFilter))
       {
-        toRet.Add("InstitutionNames", new JArray());
+        requestBody.Add("InstitutionNames", new JArray());
       }
       else
       {
-        toRet.Add("InstitutionNames", new JArray(this.AdvancedSearchParameters.InstitutionList.Where(ins => ins.WillFilter).Select(ins => ins.InstitutionName)));
+        requestBody.Add("InstitutionNames", new JArray(this.AdvancedSearchParameters.InstitutionList.Where(ins => ins.WillFilter).Select(ins => ins.InstitutionName)));
       }
 
-      return toRet;
+      return requestBody;
     }
   }
 }

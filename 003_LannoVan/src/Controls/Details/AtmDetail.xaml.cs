@@ -19,8 +19,8 @@ namespace LannoVan.Controls.Details
         protected override void Initialize()
         {
             base.Initialize();
-            Func<string> atmDetailHeadingBaseTextGenerator = detailHeadingConcatr.Text;
-            detailHeadingConcatr.Text = () =>
+            Func<string> atmDetailHeadingBaseTextGenerator = detailHeadingConcatenator.Text;
+            detailHeadingConcatenator.Text = () =>
             {
                 return $"ATM details for {atmDetailHeadingBaseTextGenerator()}, tap to close";
             };
@@ -36,7 +36,7 @@ namespace LannoVan.Controls.Details
             {
                 var page = new WebPage
                 {
-                    Title = TorveMex.WhatIsText,
+                    Title = LinkConstants.WhatIsText,
                     WebView = { Source = url }
                 };
                 page.WebView.Navigating += async (navSender, navE) =>

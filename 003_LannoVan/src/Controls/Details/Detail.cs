@@ -15,7 +15,7 @@ namespace LannoVan.Controls.Details
         /// detached when the context changes.
         /// </summary>
         protected T lastBindingContext;
-        protected AccessibilityChildLabelConcatenator detailHeadingConcatr;
+        protected AccessibilityChildLabelConcatenator detailHeadingConcatenator;
         protected abstract Layout<View> Heading { get; }
         public new T BindingContext => (T)base.BindingContext;
 
@@ -28,7 +28,7 @@ namespace LannoVan.Controls.Details
         {
             // Built from Heading, so a subclass must create its heading layout before calling
             // this; subclasses wrap or replace Text afterwards.
-            detailHeadingConcatr = new AccessibilityChildLabelConcatenator(Heading);
+            detailHeadingConcatenator = new AccessibilityChildLabelConcatenator(Heading);
         }
 
         protected override void OnBindingContextChanged()

@@ -19,7 +19,7 @@ namespace LannoVan.Controls.Details
         protected override void Initialize()
         {
             base.Initialize();
-            detailHeadingConcatr.Text = () =>
+            detailHeadingConcatenator.Text = () =>
             {
                 return $"{BindingContext.Location.LocationName} Post Office details, tap to close";
             };

@@ -72,7 +72,7 @@ namespace LannoVan.ViewModels.Details
             }
         }
 
-        public string CashbackAtTillService => $"{TorveMex.CashAtTheTill} {(Location.Charge > 0 ? "pay" : "free")} to use service";
+        public string CashbackAtTillService => $"{LinkConstants.CashAtTheTill} {(Location.Charge > 0 ? "pay" : "free")} to use service";
 
         public bool IsDepositCapable => Location.DepositCapability != AtmDepositCapabilityType.None;
 
@@ -96,8 +96,8 @@ namespace LannoVan.ViewModels.Details
             }
         }
 
-        public string WhatIsText => TorveMex.WhatIsText;
+        public string WhatIsText => LinkConstants.WhatIsText;
 
-        public string CashText => TorveMex.CashAtTheTill;
+        public string CashText => LinkConstants.CashAtTheTill;
     }
 }

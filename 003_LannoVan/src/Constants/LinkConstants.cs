@@ -4,7 +4,7 @@ namespace LannoVan.Constants
     /// Derived texts are built once at type initialisation, so later changes to CashAtTheTill do
     /// not update them.
     /// </summary>
-    public static class TorveMex
+    public static class LinkConstants
     {
         public static string CashAtTheTill = "Cash at the till";
         /// <summary>
